@@ -1,0 +1,21 @@
+using System.Threading.Tasks;
+using Domain;
+
+namespace Application.Rdp
+{
+    public interface IRdpConnectionService
+    {
+        /// <summary>
+        /// Session duration defaults to 20 when omitted; this overload takes no explicit
+        /// credentials.
+        /// </summary>
+        Task ConnectToRemoteResourceAsync(IRemoteResource remoteResource, int sessionDuration = 20);
+
+        Task ConnectToRemoteResourceAsync(IRemoteResource remoteResource, Credentials credentials, int sessionDuration = 20);
+
+        /// <summary>
+        /// Reports whether the licence agreement has been accepted.
+        /// </summary>
+        Task<bool> IsEulaAccepted();
+    }
+}

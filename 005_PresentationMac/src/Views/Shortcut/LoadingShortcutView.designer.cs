@@ -1,0 +1,9 @@
+namespace Presentation.Mac.Views.Shortcut
+{
+    public partial class LoadingShortcutView
+    {
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}
