@@ -17,6 +17,7 @@ namespace Application
         CorpTechAdmin,
         CorpTechUser,
         PersonalUser,
-        FreePersonalUser
+        FreePersonalUser,
+        Empty
     }
 }

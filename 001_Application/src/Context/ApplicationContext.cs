@@ -164,12 +164,12 @@ namespace Application.Context
         {
             return userRole switch
             {
-                Roles.Administrator => spApplicationWasApproved ? ApplicationRoles.SpAdmin : ApplicationRoles.CorpAdmin,
-                Roles.TechAdministrator => spApplicationWasApproved ? ApplicationRoles.SpTechAdmin : ApplicationRoles.CorpTechAdmin,
-                Roles.TechUser => spApplicationWasApproved ? canHaveCustomerElements ? ApplicationRoles.TechAdmin: ApplicationRoles.SpTechUser
+                Roles.mspadmin => spApplicationWasApproved ? ApplicationRoles.SpAdmin : ApplicationRoles.CorpAdmin,
+                Roles.SpTechAdmin => spApplicationWasApproved ? ApplicationRoles.SpTechAdmin : ApplicationRoles.CorpTechAdmin,
+                Roles.msptechnician => spApplicationWasApproved ? canHaveCustomerElements ? ApplicationRoles.TechAdmin: ApplicationRoles.SpTechUser
                                                            : ApplicationRoles.CorpTechUser,
-                Roles.NotActivatedSPAdministrator => ApplicationRoles.SpAdminNotActivated,
-                Roles.CustomerAdministrator => ApplicationRoles.CustomerAdmin,
+                Roles.spadminnotactivated => ApplicationRoles.SpAdminNotActivated,
+                Roles.CustomerAdmin => ApplicationRoles.CustomerAdmin,
                 Roles.CustomerUser => ApplicationRoles.CustomerUser,
                 Roles.PersonalUser => ApplicationRoles.PersonalUser,
                 Roles.FreePersonalUser => ApplicationRoles.FreePersonalUser,

@@ -12,11 +12,11 @@ namespace Application.Helpers
         /// <summary>
         /// Static and writable, so changing it alters every tech-role check.
         /// </summary>
-        public static Roles TechRoles = Roles.MspTechUser | Roles.MspRelAdmin | Roles.MspTechAdmin;
+        public static Roles TechRoles = Roles.msptechnician | Roles.MspRelAdmin | Roles.SpTechAdmin;
         
         public static bool IsMspAdmin(Roles roles)
         {
-            return roles.HasFlag(Roles.MspAdmin);
+            return roles.HasFlag(Roles.mspadmin);
         }
 
         public static bool CanNavigateToAppsFromWelcomePage(ApplicationRoles applicationRoles)
@@ -48,13 +48,13 @@ namespace Application.Helpers
 
         public static bool IsPersonalUser(this Roles role)
         {
-            // True for MspRemoteUser or zero, since HasFlag(0) is always true.
-            return Roles.MspRemoteUser.HasFlag(role);
+            // True for a personal role or zero, since HasFlag(0) is always true.
+            return Roles.PersonalRoles.HasFlag(role);
         }
 
         public static bool IsRegisteredAdmin(this Roles role)
         {
-            return role == Roles.Admin || role == Roles.MspAdmin;
+            return role == Roles.fenlelioadmin || role == Roles.mspadmin;
         }
 
         public static bool IsTechRole(this Roles role)

@@ -10,7 +10,6 @@ using Application.Services.Credentials;
 using Application.Services.LoginApi;
 using Common.Enums;
 using Common.Exceptions;
-using Common.Extensions;
 using Common.Network;
 using Domain;
 using Domain.User;
@@ -180,7 +179,7 @@ namespace Application.User
 			var roles = ApplicationContext.Instance.UserRole;
 			// Remote users may not sign in through this client, so this is treated as an invalid
 			// login address.
-			if(roles.HasFlag(Roles.RemoteUser))
+			if(roles.HasFlag(Roles.noncorporateuser))
 			{
 				throw new LoginException("Invalid login email address", new InvalidRoleException(roles));
 			}

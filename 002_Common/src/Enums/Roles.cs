@@ -20,6 +20,7 @@ namespace Common.Enums
         CustomerUser = 256,
         PersonalUser = 512,
         FreePersonalUser = 1024,
+        MspRelAdmin = 2048,
 
         /// <summary>
         /// A role can belong to several groups: spadminnotactivated is in both NotValidRoles and

@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Application.Dto;
 using Application.Helpers;
-using Application.Services.Branding;
 using Common.Network;
 using Newtonsoft.Json;
 using LogManager=NLog.LogManager;

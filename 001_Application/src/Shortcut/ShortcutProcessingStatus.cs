@@ -1,0 +1,68 @@
+namespace Application.Shortcut
+{
+    /// <summary>
+    /// Where the processing of a shortcut file ended. The shortcut processors, the screens they
+    /// open and the loading screen name each outcome several ways; every name of one outcome has
+    /// the same value.
+    /// </summary>
+    public enum ShortcutProcessingStatus
+    {
+        Success = 0,
+        ProcessSuccess = Success,
+        Completed = Success,
+
+        Failed = 1,
+        Error = Failed,
+        Unknown = Failed,
+        Undefined = Failed,
+        UnableToConnectToAD = Failed,
+
+        Canceled = 2,
+        Stop = Canceled,
+        RequestCanceled = Canceled,
+
+        MfaSetupRequired = 3,
+        ShortcutMfaRequired = MfaSetupRequired,
+        LoginMfaPin = MfaSetupRequired,
+
+        MaxAttemptsExceeded = 4,
+        AttemptsLimitExceeded = MaxAttemptsExceeded,
+        LimitAttemptsExceeded = MaxAttemptsExceeded,
+        AttemptLimitExceeded = MaxAttemptsExceeded,
+        AttemptsExceeded = MaxAttemptsExceeded,
+
+        NotEnoughLicense = 5,
+        NotEnoughLicenses = NotEnoughLicense,
+
+        RapidClickDelayNeeded = 6,
+        RapidClicks = RapidClickDelayNeeded,
+
+        NotInternetConnection = 7,
+        NoInernetConnection = NotInternetConnection,
+
+        PasswordUpdateRequired = 8,
+        PasswordExpired = PasswordUpdateRequired,
+        ExpiredCredentials = PasswordUpdateRequired,
+
+        UserBlocked = 9,
+        LimitedAccess = UserBlocked,
+        PasswordVaultNotAvailable = UserBlocked,
+
+        NewSession = 10,
+        AuthCredentials = NewSession,
+
+        Retry = 11,
+        FileNotFound = 12,
+        NotValidUserInput = 13,
+        UpdateApplication = 14,
+        Disconnected = 15,
+        LoginFailure = 16,
+        UserAuthentificationFailed = 17,
+        SecurityLimitReached = 18,
+        TrustedDeviceFailure = 19,
+        ErroneousLogin = 20,
+        UserCredentialsInvalid = 21,
+        ServerOverload = 22,
+        MfaRequestLimitExceeded = 23,
+    }
+}

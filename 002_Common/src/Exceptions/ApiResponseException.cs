@@ -1,0 +1,11 @@
+using System;
+
+namespace Common.Exceptions
+{
+    public class ApiResponseException : Exception
+    {
+        public ApiResponseException(System.Net.HttpStatusCode statusCode, string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Common.Exceptions
+{
+    public class AttemptsLimitExceededException : Exception
+    {
+        public AttemptsLimitExceededException(string message) : base(message)
+        {
+        }
+    }
+}

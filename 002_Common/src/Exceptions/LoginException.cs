@@ -1,0 +1,11 @@
+using System;
+
+namespace Common.Exceptions
+{
+    public class LoginException : Exception
+    {
+        public LoginException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
+    }
+}

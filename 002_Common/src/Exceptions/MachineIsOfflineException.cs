@@ -1,0 +1,11 @@
+using System;
+
+namespace Common.Exceptions
+{
+    public class MachineIsOfflineException : Exception
+    {
+        public MachineIsOfflineException() : base("The machine is offline.")
+        {
+        }
+    }
+}

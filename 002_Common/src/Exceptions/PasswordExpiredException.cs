@@ -1,0 +1,11 @@
+using System;
+
+namespace Common.Exceptions
+{
+    public class PasswordExpiredException : Exception
+    {
+        public PasswordExpiredException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Common.Exceptions
+{
+    public class RapidClicksNotAcceptableException : Exception
+    {
+        public RapidClicksNotAcceptableException() : base("Please wait a few seconds before connecting again.")
+        {
+        }
+    }
+}

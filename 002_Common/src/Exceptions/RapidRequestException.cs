@@ -1,0 +1,11 @@
+using System;
+
+namespace Common.Exceptions
+{
+    public class RapidRequestException : Exception
+    {
+        public RapidRequestException(string message, int seconds) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Common.Exceptions
+{
+    public class SentryCommunicationException : Exception
+    {
+        public SentryCommunicationException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Common.Exceptions
+{
+    public class SigninValidationException : Exception
+    {
+        public SigninValidationException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace TG.Connector.Application.Rdp.RdpFile
+{
+    public class RdpFileTemplateExtractionService : IRdpFileTemplateExtractionService
+    {
+    }
+}

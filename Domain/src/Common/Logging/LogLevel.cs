@@ -1,0 +1,10 @@
+namespace Domain.Common.Logging
+{
+    public enum LogLevel
+    {
+        Debug,
+        Info,
+        Warn,
+        Error,
+    }
+}

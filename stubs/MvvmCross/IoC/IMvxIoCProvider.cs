@@ -1,0 +1,31 @@
+// Stand-in for MvvmCross's IoC container contract.
+using System;
+
+namespace MvvmCross.IoC
+{
+    public interface IMvxIoCProvider
+    {
+        bool CanResolve<T>() where T : class;
+        bool CanResolve(Type type);
+
+        T Resolve<T>() where T : class;
+        object Resolve(Type type);
+
+        bool TryResolve<T>(out T resolved) where T : class;
+        bool TryResolve(Type type, out object resolved);
+
+        T IoCConstruct<T>() where T : class;
+        object IoCConstruct(Type type);
+
+        void RegisterType<TFrom, TTo>() where TFrom : class where TTo : class, TFrom;
+
+        void RegisterSingleton<TInterface>(TInterface theObject) where TInterface : class;
+        void RegisterSingleton<TInterface>(Func<TInterface> theConstructor) where TInterface : class;
+        void RegisterSingleton(Type interfaceType, Func<object> theConstructor);
+
+        void LazyConstructAndRegisterSingleton<TInterface, TType>() where TInterface : class where TType : class, TInterface;
+        void LazyConstructAndRegisterSingleton(Type interfaceType, Type implementationType);
+
+        TInterface ConstructAndRegisterSingleton<TInterface, TType>() where TInterface : class where TType : class, TInterface;
+    }
+}

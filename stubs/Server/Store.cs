@@ -1,0 +1,192 @@
+// Stands in for the vendor's sign-in/management service: its data (loaded from seed.json) and the
+// state kept while it runs: sessions, one-time codes, counters, settings.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+using System.Threading;
+using Microsoft.AspNetCore.Http;
+
+namespace Server
+{
+    public class Store
+    {
+        public const int MaxWrongInputs = 5;
+        public const int MaxCodeRequests = 5;
+        public const int RapidRequestSeconds = 10;
+        public const string SessionCookie = "session";
+        static readonly TimeSpan CodeLifetime = TimeSpan.FromMinutes(5);
+
+        readonly Dictionary<string, Session> _sessions = new();
+        readonly List<PendingCode> _codes = new();
+        readonly Dictionary<string, DateTime> _lastConnect = new();
+        readonly Dictionary<Guid, HashSet<Guid>> _licensedUsers = new();
+
+        public SeedData Data { get; }
+        public SemaphoreSlim Gate { get; } = new(1, 1);
+        public SignalRHub Hub { get; set; }
+
+        public Store(string seedPath)
+        {
+            var options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true, ReadCommentHandling = JsonCommentHandling.Skip };
+            Data = JsonSerializer.Deserialize<SeedData>(File.ReadAllText(seedPath), options);
+            foreach (var user in Data.Users.Where(u => string.IsNullOrEmpty(u.MfaToken)))
+                user.MfaToken = Convert.ToBase64String(RandomNumberGenerator.GetBytes(10)).TrimEnd('=').Replace('+', 'A').Replace('/', 'B').ToUpperInvariant();
+        }
+
+        public UserRec UserByLogin(string login) =>
+            login == null ? null : Data.Users.FirstOrDefault(u => string.Equals(u.Login, login.Trim(), StringComparison.OrdinalIgnoreCase));
+
+        public UserRec UserById(Guid id) => Data.Users.FirstOrDefault(u => u.Id == id);
+
+        public UserRec UserById(string id) => Guid.TryParse(id, out var guid) ? UserById(guid) : null;
+
+        public DomainRec DomainOf(UserRec user) => user.DomainId == null ? null : Domain(user.DomainId.Value);
+
+        public DomainRec Domain(Guid id) => Data.Domains.FirstOrDefault(d => d.Id == id);
+
+        public bool HasRole(UserRec user, string role) => user.Roles.Any(r => string.Equals(r, role, StringComparison.OrdinalIgnoreCase));
+
+        public bool IsPersonal(UserRec user) => HasRole(user, "PersonalUser") || HasRole(user, "FreePersonalUser");
+
+        public bool IsCustomerRole(UserRec user) => HasRole(user, "CustomerUser") || HasRole(user, "CustomerAdmin");
+
+        public bool IsSpRole(UserRec user) => !IsPersonal(user) && !IsCustomerRole(user);
+
+        public bool IsAzure(UserRec user) => DomainOf(user)?.IsAzure == true;
+
+        // An on-premises domain reaches its Active Directory only through an online sentry.
+        public bool DirectoryUnreachable(UserRec user)
+        {
+            var domain = DomainOf(user);
+            return domain != null && !domain.IsAzure && domain.Sentries.Count > 0 && !domain.Sentries.Any(s => s.IsOnline);
+        }
+
+        // Customer domains an SP user manages: those whose service provider is the user's own domain.
+        public IEnumerable<DomainRec> ManagedDomains(UserRec user) =>
+            user.DomainId == null || !IsSpRole(user) ? Enumerable.Empty<DomainRec>() : Data.Domains.Where(d => d.SpDomainId == user.DomainId);
+
+        public Session GetSession(HttpContext ctx)
+        {
+            var token = ctx.Request.Cookies[SessionCookie];
+            return token != null && _sessions.TryGetValue(token, out var session) ? session : null;
+        }
+
+        public Session BindSession(HttpContext ctx, UserRec user)
+        {
+            var session = GetSession(ctx);
+            if (session == null || session.UserId != user.Id)
+            {
+                if (session != null)
+                    _sessions.Remove(session.Token);
+                session = new Session { Token = NewToken(), UserId = user.Id };
+                _sessions[session.Token] = session;
+                ctx.Response.Cookies.Append(SessionCookie, session.Token, new CookieOptions { HttpOnly = true, Path = "/" });
+            }
+            return session;
+        }
+
+        public void EndSession(Session session) => _sessions.Remove(session.Token);
+
+        // The signed-in user of the request's cookie session, or null.
+        public UserRec SignedInUser(HttpContext ctx)
+        {
+            var session = GetSession(ctx);
+            return session != null && session.Authenticated ? UserById(session.UserId) : null;
+        }
+
+        // The user the session was opened for at sign-in validation (signed in or not yet).
+        public UserRec SessionUser(HttpContext ctx)
+        {
+            var session = GetSession(ctx);
+            return session == null ? null : UserById(session.UserId);
+        }
+
+        public static string NewToken() => Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
+
+        // Makes a random six-digit code and "delivers" it by writing it to the console.
+        public PendingCode IssueCode(UserRec user, CodePurpose purpose, string channel, int? countryCode = null, string phone = null)
+        {
+            var code = new PendingCode
+            {
+                Hash = NewToken(),
+                Code = RandomNumberGenerator.GetInt32(0, 1_000_000).ToString("D6"),
+                UserId = user.Id,
+                Purpose = purpose,
+                CountryCode = countryCode,
+                Phone = phone,
+                Expires = DateTime.UtcNow + CodeLifetime
+            };
+            _codes.RemoveAll(c => c.Expires < DateTime.UtcNow);
+            _codes.Add(code);
+            Console.WriteLine($"[code] {user.Login} {channel} {code.Code}");
+            return code;
+        }
+
+        // A sign-in code goes to the user's own MFA channel; the authenticator's is also pushed to
+        // the user's registered hub clients after a short delay, as the phone app would.
+        public PendingCode IssueSignInCode(UserRec user)
+        {
+            var channel = user.Mfa == MfaKind.Sms ? "sms" : user.Mfa == MfaKind.Email ? "email" : "authenticator";
+            var code = IssueCode(user, CodePurpose.SignIn, channel);
+            if (user.Mfa == MfaKind.Authenticator)
+                Hub?.PushLater(user.Id, "onApproveSignIn", code.Code, TimeSpan.FromSeconds(1));
+            return code;
+        }
+
+        public PendingCode FindCode(string hash, params CodePurpose[] purposes) =>
+            _codes.FirstOrDefault(c => c.Hash == hash && c.Expires >= DateTime.UtcNow && purposes.Contains(c.Purpose));
+
+        public void Consume(PendingCode code) => _codes.Remove(code);
+
+        // Checks a typed code against the user's unexpired codes of one purpose and uses it up.
+        public bool TakeCode(UserRec user, CodePurpose purpose, string typed)
+        {
+            var code = _codes.FirstOrDefault(c => c.UserId == user.Id && c.Purpose == purpose && c.Expires >= DateTime.UtcNow && c.Code == typed?.Trim());
+            if (code == null)
+                return false;
+            _codes.Remove(code);
+            return true;
+        }
+
+        // Rapid clicks: the same user asking for the same resource within three seconds.
+        public bool IsRapidConnect(UserRec user, Guid resourceId)
+        {
+            var key = $"{user.Id}/{resourceId}";
+            var now = DateTime.UtcNow;
+            var rapid = _lastConnect.TryGetValue(key, out var last) && now - last < TimeSpan.FromSeconds(3);
+            _lastConnect[key] = now;
+            return rapid;
+        }
+
+        // Each distinct user connecting into a domain takes one of its licences.
+        public bool TakeLicence(DomainRec domain, UserRec user)
+        {
+            if (!_licensedUsers.TryGetValue(domain.Id, out var users))
+                _licensedUsers[domain.Id] = users = new HashSet<Guid>();
+            if (users.Contains(user.Id))
+                return true;
+            if (users.Count >= domain.Licenses)
+                return false;
+            users.Add(user.Id);
+            return true;
+        }
+
+        public static string MaskEmail(string email)
+        {
+            var at = email?.IndexOf('@') ?? -1;
+            return at < 1 ? email : email[0] + new string('*', Math.Max(3, at - 1)) + email[at..];
+        }
+
+        public static string MaskPhone(string phone)
+        {
+            var digits = new string((phone ?? "").Where(char.IsDigit).ToArray());
+            return digits.Length < 4 ? null : "(***) ***-" + digits[^4..];
+        }
+
+        public static string Hash(string text) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
+    }
+}
