@@ -18,6 +18,7 @@ namespace Application
         CorpTechUser,
         PersonalUser,
         FreePersonalUser,
-        Empty
+        Empty,
+        ReadOnly
     }
 }

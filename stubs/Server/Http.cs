@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
@@ -13,7 +14,7 @@ namespace Server
 {
     public static class Reply
     {
-        public static readonly JsonSerializerOptions Options = new() { PropertyNamingPolicy = null };
+        public static readonly JsonSerializerOptions Options = new() { PropertyNamingPolicy = null, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
         public static IResult Json(object value, int status = 200) =>
             Results.Content(JsonSerializer.Serialize(value, Options), "application/json; charset=utf-8", null, status);
@@ -103,14 +104,19 @@ namespace Server
             Kind == null || Kind.Equals("All", StringComparison.OrdinalIgnoreCase) || Kind.Equals("Pooled", StringComparison.OrdinalIgnoreCase) == isPooled;
 
         // Sorts by the named field (the first one when the name is unknown), pages, and writes
-        // the X-Pagination header.
-        public IResult Page<T>(HttpContext ctx, IEnumerable<T> items, Dictionary<string, Func<T, IComparable>> sortFields, Func<T, object> toDto)
+        // the X-Pagination header; machine lists add the unfiltered and assigned counts.
+        public IResult Page<T>(HttpContext ctx, IEnumerable<T> items, Dictionary<string, Func<T, IComparable>> sortFields, Func<T, object> toDto,
+            int allMachines = 0, int assignedMachines = 0)
         {
             var key = OrderField != null && sortFields.TryGetValue(OrderField, out var chosen) ? chosen : sortFields.Values.First();
             var sorted = Descending ? items.OrderByDescending(key) : items.OrderBy(key);
             var all = sorted.ToList();
             var pages = (int)Math.Ceiling(all.Count / (double)PageSize);
-            var info = new { CurrentPage = PageNumber, PageSize, TotalCount = all.Count, TotalPages = pages };
+            var info = new
+            {
+                CurrentPage = PageNumber, PageSize, TotalCount = all.Count, TotalPages = pages,
+                AllMachinesCount = allMachines, AssignedMachinesCount = assignedMachines
+            };
             ctx.Response.Headers["X-Pagination"] = JsonSerializer.Serialize(info, Reply.Options);
             return Reply.Json(all.Skip((PageNumber - 1) * PageSize).Take(PageSize).Select(toDto).ToList());
         }

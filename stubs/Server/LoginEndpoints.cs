@@ -10,6 +10,9 @@ namespace Server
 {
     public static class LoginEndpoints
     {
+        // Users without a domain (personal users) belong to the service itself.
+        const string PersonalOrigin = "FenleLio";
+
         // MfaType, as the client's enum reads it by name.
         public static string MfaTypeName(string kind) => kind switch
         {
@@ -242,8 +245,7 @@ namespace Server
             };
             if (user.Phone != null)
                 result["PhoneMask"] = Store.MaskPhone(user.Phone);
-            if (domain != null)
-                result["DomainOrigin"] = domain.Origin;
+            result["DomainOrigin"] = domain?.Origin ?? PersonalOrigin;
             return result;
         }
 
@@ -284,8 +286,7 @@ namespace Server
                 ["canHaveCustomerElements"] = sp,
                 ["TimeoutDuration"] = user.TimeoutDuration
             };
-            if (domain != null)
-                result["domainOrigin"] = domain.Origin;
+            result["domainOrigin"] = domain?.Origin ?? PersonalOrigin;
             return result;
         }
     }

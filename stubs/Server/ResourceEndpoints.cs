@@ -39,6 +39,9 @@ namespace Server
 
         static bool AssignedTo(List<string> users, UserRec user) => users.Any(u => string.Equals(u, user.Login, StringComparison.OrdinalIgnoreCase));
 
+        static bool IsMine(MachineRec m, UserRec user) =>
+            AssignedTo(m.AssignedUsers, user) || string.Equals(m.Owner, user.Login, StringComparison.OrdinalIgnoreCase);
+
         static readonly Dictionary<string, Func<MachineRec, IComparable>> MachineSort = new(StringComparer.OrdinalIgnoreCase)
         {
             ["hostname"] = m => m.Hostname,
@@ -68,25 +71,30 @@ namespace Server
                     return user == null ? Reply.NotSignedIn() : handler(ctx, user, ListQuery.From(ctx));
                 });
 
-            IResult Machines(HttpContext ctx, ListQuery q, IEnumerable<MachineRec> machines, bool customer) =>
-                q.Page(ctx, machines.Where(m => q.KindMatches(m.IsPooled) && q.Matches(m.Hostname, m.Ip, DomainName(store, m.DomainId))),
-                    MachineSort, m => MachineDto(store, m, customer));
+            // A machine list: the user's scope, then the kind, "My" and search filters.
+            IResult Machines(HttpContext ctx, UserRec user, ListQuery q, IEnumerable<MachineRec> scope, bool customer)
+            {
+                var machines = scope.ToList();
+                var mine = machines.Where(m => IsMine(m, user)).ToList();
+                var shown = (q.OnlyMine ? mine : machines).Where(m => q.KindMatches(m.IsPooled) && q.Matches(m.Hostname, m.Ip, DomainName(store, m.DomainId)));
+                return q.Page(ctx, shown, MachineSort, m => MachineDto(store, m, customer), machines.Count, mine.Count);
+            }
 
             List("/api/v2/Machines/PersonalMachines", (ctx, user, q) =>
-                Machines(ctx, q, store.Data.Machines.Where(m => string.Equals(m.Owner, user.Login, StringComparison.OrdinalIgnoreCase)), false));
+                Machines(ctx, user, q, store.Data.Machines.Where(m => string.Equals(m.Owner, user.Login, StringComparison.OrdinalIgnoreCase)), false));
 
             List("/api/v2/Machines/AssignedMachines", (ctx, user, q) =>
-                Machines(ctx, q, store.Data.Machines.Where(m => m.DomainId == user.DomainId && user.DomainId != null && AssignedTo(m.AssignedUsers, user)), false));
+                Machines(ctx, user, q, store.Data.Machines.Where(m => user.DomainId != null && m.DomainId == user.DomainId
+                    && (AssignedTo(m.AssignedUsers, user) || store.HasRole(user, "CustomerAdmin"))), false));
 
             List("/api/v2/Machines/DomainMachines", (ctx, user, q) =>
-                Machines(ctx, q, store.Data.Machines.Where(m => m.DomainId == (q.DomainId ?? user.DomainId) && m.DomainId != null
-                    && (m.DomainId == user.DomainId || store.ManagedDomains(user).Any(d => d.Id == m.DomainId))
-                    && (!q.OnlyMine || AssignedTo(m.AssignedUsers, user))), false));
+                Machines(ctx, user, q, store.Data.Machines.Where(m => m.DomainId != null && m.DomainId == (q.DomainId ?? user.DomainId)
+                    && (m.DomainId == user.DomainId || store.ManagedDomains(user).Any(d => d.Id == m.DomainId))), false));
 
             List("/api/v2/machines/CustomerDomainMachines", (ctx, user, q) =>
             {
                 var domains = store.ManagedDomains(user).Where(d => q.DomainId == null || d.Id == q.DomainId).Select(d => d.Id).ToHashSet();
-                return Machines(ctx, q, store.Data.Machines.Where(m => m.DomainId != null && domains.Contains(m.DomainId.Value)), true);
+                return Machines(ctx, user, q, store.Data.Machines.Where(m => m.DomainId != null && domains.Contains(m.DomainId.Value)), true);
             });
 
             List("/api/v2/Domains/GetCustomerDomains", (ctx, user, q) =>
@@ -105,7 +113,7 @@ namespace Server
 
             List("/api/v2/MachinesApplications/GetAssignedPublishedApplications", (ctx, user, q) =>
                 q.Page(ctx, store.Data.Apps.Where(a => a.DomainId == user.DomainId && AssignedTo(a.AssignedUsers, user) && q.Matches(a.Name, a.Group)),
-                    AppSort, a => new { a.Id, ResourceId = a.Id, appName = a.Name, name = a.Group, Icon = a.Icon ?? "default" }));
+                    AppSort, a => new { ResourceId = a.Id, appName = a.Name, name = a.Group, Icon = a.Icon ?? "default" }));
 
             List("/api/v2/MachinesApplications/GetCustomerPublishedApplications", (ctx, user, q) =>
             {
@@ -153,8 +161,7 @@ namespace Server
         // A user may reach a machine they own or are assigned to, or any machine of a domain they
         // administer.
         static bool MayUse(Store store, UserRec user, MachineRec m) =>
-            string.Equals(m.Owner, user.Login, StringComparison.OrdinalIgnoreCase) || AssignedTo(m.AssignedUsers, user)
-            || (m.DomainId != null && (store.HasRole(user, "CustomerAdmin") || store.IsSpRole(user)) && m.DomainId == user.DomainId)
+            IsMine(m, user) || (m.DomainId != null && (store.HasRole(user, "CustomerAdmin") || store.IsSpRole(user)) && m.DomainId == user.DomainId)
             || store.ManagedDomains(user).Any(d => d.Id == m.DomainId);
 
         static void MapConnect(WebApplication app, Store store)

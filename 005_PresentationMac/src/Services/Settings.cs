@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
+using System;
 using Application.Services;
+using Application.Services.Credentials;
 using Domain;
 using Newtonsoft.Json;
 using Plugin.SecureStorage;
@@ -8,7 +10,11 @@ using Plugin.SecureStorage.Abstractions;
 
 namespace Presentation.Mac.Services
 {
-    public class Settings
+    /// <summary>
+    /// The saved values of the app, kept encrypted in secure storage; it is also the store of the
+    /// remembered user's credentials.
+    /// </summary>
+    public class Settings : ICredentialsManager
     {
         private const string PREFIX = "FenleLio Native Connector";
 		private const string PREFIX_NEW = "FenleLio";
@@ -80,6 +86,24 @@ namespace Presentation.Mac.Services
 	        return defaultValue;
         }
 		
+		public bool UserCredentialsExists() => UserCredentials != null;
+
+		public Credentials GetUserCredentials() => UserCredentials;
+
+		/// <summary>
+		/// The remembered credentials when they belong to that user, else null.
+		/// </summary>
+		public Credentials GetCredentialsForUser(string userName) =>
+			string.Equals(UserCredentials?.Username, userName, StringComparison.OrdinalIgnoreCase) ? UserCredentials : null;
+
+		public void SetUserCredentials(Credentials credentials) => UserCredentials = credentials;
+
+		public void RemoveUserCredentials() => RemoveValue(UserCredentialsKey);
+
+		public void SetInstallationId(string id) => InstallationId = id;
+
+		public string GetInstallationId() => InstallationId;
+
 		public void RemoveValue(string name)
 		{
 			SecureStorage.DeleteKey(PREFIX_NEW + " " + name);

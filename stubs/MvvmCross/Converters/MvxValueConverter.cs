@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross's typed value converter: the untyped calls cast the value and call the
-// typed overload; a value of the wrong type, or a direction not overridden, gives UnsetValue.
+// typed overload; any failure (wrong value type, a direction not overridden) gives UnsetValue.
 using System;
 using System.Globalization;
 
@@ -13,7 +13,7 @@ namespace MvvmCross.Converters
             {
                 return Convert((TFrom)value, targetType, parameter, culture);
             }
-            catch (Exception e) when (e is InvalidCastException || e is NullReferenceException || e is NotSupportedException)
+            catch (Exception)
             {
                 return MvxBindingConstant.UnsetValue;
             }
@@ -25,7 +25,7 @@ namespace MvvmCross.Converters
             {
                 return ConvertBack((TTo)value, targetType, parameter, culture);
             }
-            catch (Exception e) when (e is InvalidCastException || e is NullReferenceException || e is NotSupportedException)
+            catch (Exception)
             {
                 return MvxBindingConstant.UnsetValue;
             }

@@ -194,10 +194,10 @@ namespace Presentation.Core.ViewModels.Login
                 {
                     await NavigationService.Navigate<SetupPhoneViewModel, SetupPhoneNavModel>(
                         new SetupPhoneNavModel(
-                            isModal: false,
-                            isPhoneSetup: true,
-                            showStep: SetupPhoneViewState.ShowStep,
-                            enterVerificationCodeStepViewState: EnterVerificationCodeStepViewState.SecondStep,
+                            isAddOptionFlow: false,
+                            isFirstStep: true,
+                            viewState: SetupPhoneViewState.ShowStep,
+                            verificationCodeViewState: EnterVerificationCodeStepViewState.SecondStep,
                             loginParameter: _loginParameter));
                 }
             },
@@ -309,7 +309,7 @@ namespace Presentation.Core.ViewModels.Login
 
                         switch (task.Result)
                         {
-                            case MfaReceiver.Status.Success:
+                            case MfaReceiver.Status.Completed:
                                 // A received code signs in automatically, but only if it passes
                                 // the same check as the button, such as an exact length of six.
                                 if (LoginCommand.CanExecute())
@@ -364,7 +364,7 @@ namespace Presentation.Core.ViewModels.Login
                                 "Reset Your MFA",
                                 dto.EmailMask,
                                 MfaCodeSellCount,
-                                isContactButtonVisible: true)
+                                isVerificationCode: true)
                             {
                                 IsRegisteredAdmin = _isRegisteredAdmin,
                                 IsEmail = true
@@ -388,7 +388,7 @@ namespace Presentation.Core.ViewModels.Login
                             "Validate Your Phone",
                             _loginParameter.PhoneMask,
                             SmsCodeSellCount,
-                            isContactButtonVisible: false)
+                            isVerificationCode: false)
                         {
                             IsRegisteredAdmin = _isRegisteredAdmin
                         }

@@ -101,7 +101,7 @@ namespace Presentation.Core.ViewModels.Login
 
             LoginCommand.RaiseCanExecuteChanged();
 
-            Log.LogInformation(nameof(Initialized));
+            Log.LogInformation("Initialized");
         }
 
         private async Task OnLogin()
@@ -292,7 +292,7 @@ namespace Presentation.Core.ViewModels.Login
             // changes; ViewDisappeared removes the handler.
             Password.PropertyChanged += OnLoginValueChanged;
 
-            Log.LogInformation(nameof(Appeared));
+            Log.LogInformation("Appeared");
         }
 
         public override void ViewDisappeared()
@@ -303,7 +303,7 @@ namespace Presentation.Core.ViewModels.Login
             // empty field and a disabled login command.
             Password.Value = string.Empty;
 
-            Log.LogInformation(nameof(Disappeared));
+            Log.LogInformation("Disappeared");
         }
 
         private void OnLoginValueChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)

@@ -49,7 +49,7 @@ namespace Presentation.Core.ViewModels.Login
             LoginCommand = new MvxAsyncCommand(OnLoginAsync, CanLogin);
             LoginCommand.RaiseCanExecuteChanged();
 
-            Log.LogInformation(nameof(Initialized));
+            Log.LogInformation("Initialized");
         }
 
         private async Task OnLoginAsync()
@@ -133,7 +133,7 @@ namespace Presentation.Core.ViewModels.Login
 
             Login.PropertyChanged += OnLoginValueChanged;
 
-            Log.LogInformation(nameof(Appeared));
+            Log.LogInformation("Appeared");
         }
 
         public override void ViewDisappeared()
@@ -141,7 +141,7 @@ namespace Presentation.Core.ViewModels.Login
             base.ViewDisappeared();
             Login.PropertyChanged -= OnLoginValueChanged;
 
-            Log.LogInformation(nameof(Disappeared));
+            Log.LogInformation("Disappeared");
         }
     }
 }

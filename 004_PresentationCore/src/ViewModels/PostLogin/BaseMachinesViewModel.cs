@@ -33,11 +33,11 @@ namespace Presentation.Core.ViewModels.PostLogin
 
         protected virtual bool IsTechAdmin =>
             ApplicationContext.Instance.ApplicationRole == ApplicationRoles.TechAdmin ||
-            ApplicationContext.Instance.ApplicationRole == ApplicationRoles.TechSupport;
+            ApplicationContext.Instance.ApplicationRole == ApplicationRoles.SpTechUser;
         public virtual bool IsAzureUser => ApplicationContext.Instance.UserInfo.DomainOrigin == DomainOrigin.AzureAD;
         public virtual bool IsAdmin =>
-           ApplicationContext.Instance.ApplicationRole == ApplicationRoles.SuperAdmin ||
-           ApplicationContext.Instance.ApplicationRole == ApplicationRoles.Reader;
+           ApplicationContext.Instance.ApplicationRole == ApplicationRoles.SpAdmin ||
+           ApplicationContext.Instance.ApplicationRole == ApplicationRoles.CorpAdmin;
 
         /// <summary>
         /// The &amp;&amp; binds tighter than ||. The grouped roles need a non-Azure origin, and a
@@ -45,8 +45,8 @@ namespace Presentation.Core.ViewModels.PostLogin
         /// </summary>
         public virtual bool AdditionalFilter => (IsTechAdmin ||
                 ApplicationContext.Instance.ApplicationRole == ApplicationRoles.CustomerAdmin ||
-                ApplicationContext.Instance.ApplicationRole == ApplicationRoles.SuperAdmin ||
-                ApplicationContext.Instance.ApplicationRole == ApplicationRoles.Reader)
+                ApplicationContext.Instance.ApplicationRole == ApplicationRoles.SpAdmin ||
+                ApplicationContext.Instance.ApplicationRole == ApplicationRoles.CorpAdmin)
                 && !IsAzureUser ||
                 (ApplicationContext.Instance.UserInfo.DomainOrigin == DomainOrigin.AD_AAD && IsTechAdmin);
 

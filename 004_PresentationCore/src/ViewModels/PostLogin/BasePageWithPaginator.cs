@@ -292,29 +292,29 @@ namespace Presentation.Core.ViewModels.PostLogin
                     {
                         switch (applicationRole.GetValueOrDefault())
                         {
-                            case ApplicationRoles.Business:
+                            case ApplicationRoles.PersonalUser:
                                 pageType = EmptyPageType.NoDesktopsPersonalUser;
                                 break;
-                            case ApplicationRoles.ClientAdmin:
+                            case ApplicationRoles.CustomerAdmin:
                                 pageType = EmptyPageType.NoWorkSpaceCustomerAdmin;
                                 break;
-                            case ApplicationRoles.SuperAdmin:
+                            case ApplicationRoles.SpAdmin:
                                 // A SuperAdmin or Reader with no sentries who is not an Azure user
                                 // gets the page that suggests installing one.
                                 pageType = (ApplicationContext.Instance.UserInfo.Sentries?.Length ?? 0) == 0 && !ApplicationContext.Instance.IsAzureUser ?
-                                EmptyPageType.NoDesktopsClientAdminNoSentries : EmptyPageType.NoComputersAssigned;
+                                EmptyPageType.NoSentryCustomerAdmin : EmptyPageType.NoComputersAssigned;
                                 break;
-                            case ApplicationRoles.Reader:
+                            case ApplicationRoles.CorpAdmin:
                                 pageType = (ApplicationContext.Instance.UserInfo.Sentries?.Length ?? 0) == 0 && !ApplicationContext.Instance.IsAzureUser ?
-                                EmptyPageType.NoDesktopsClientAdminNoSentries : EmptyPageType.NoComputersAssigned;
+                                EmptyPageType.NoSentryCustomerAdmin : EmptyPageType.NoComputersAssigned;
                                 break;
-                            case ApplicationRoles.Personal:
+                            case ApplicationRoles.FreePersonalUser:
                                 pageType = EmptyPageType.NoDesktopsBusinessUser;
                                 break;
                             case ApplicationRoles.TechAdmin:
                                 pageType = EmptyPageType.NoComputersAssigned;
                                 break;
-                            case ApplicationRoles.TechSupport:
+                            case ApplicationRoles.SpTechUser:
                                 pageType = EmptyPageType.NoComputersAssigned;
                                 break;
 
@@ -327,10 +327,10 @@ namespace Presentation.Core.ViewModels.PostLogin
                         pageType = EmptyPageType.NoWorkSpaceCustomerUser;
                     break;
                 case DataViewType.Apps:
-                    if (applicationRole.HasValue && (applicationRole.GetValueOrDefault() == ApplicationRoles.SuperAdmin ||
-                        applicationRole.GetValueOrDefault() == ApplicationRoles.TechSupport ||
-                        applicationRole.GetValueOrDefault() == ApplicationRoles.ClientAdmin ||
-                        applicationRole.GetValueOrDefault() == ApplicationRoles.Reader ||
+                    if (applicationRole.HasValue && (applicationRole.GetValueOrDefault() == ApplicationRoles.SpAdmin ||
+                        applicationRole.GetValueOrDefault() == ApplicationRoles.SpTechUser ||
+                        applicationRole.GetValueOrDefault() == ApplicationRoles.CustomerAdmin ||
+                        applicationRole.GetValueOrDefault() == ApplicationRoles.CorpAdmin ||
                         applicationRole.GetValueOrDefault() == ApplicationRoles.TechAdmin))
                     {
                         pageType = EmptyPageType.NoAppsAssignmentsOnWeb;

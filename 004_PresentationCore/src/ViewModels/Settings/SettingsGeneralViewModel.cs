@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using Application;
 using Common.Validation.DataErrorValidation;
+using Common.Validation.DataErrorValidation.Rules;
 using Domain.Rdp;
 using MvvmCross.Commands;
+using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using Presentation.Core.Helpers.Extensions;
+using Presentation.Core.Mvvm;
 using Presentation.Core.ViewModels.Parameters;
 using Presentation.Core.Services;
 
@@ -20,6 +24,30 @@ namespace Presentation.Core.ViewModels.Settings
         /// 1024 and a height of 768.
         /// </summary>
         private string CustomScreenResolutionString => $"{Configuration.DesktopHeight} x {Configuration.DesktopWidth} (custom)";
+
+        public SettingsGeneralViewModel(IViewModelContext viewModelContext, IMvxMessenger messenger)
+            : base(viewModelContext, messenger)
+        {
+            _dialogService = viewModelContext.DialogService;
+
+            // The last Dimension value stands for the custom size, whose entry is added only once
+            // a size is set.
+            var dimensions = EnumExtensions.GetDescriptions<Dimension>();
+            ScreenResolutionOptions = dimensions.GetRange(0, dimensions.Count - 1);
+
+            CustomScreenWidth = new ValidatableObject<string>(string.Empty, ScreenResolutionRules());
+            CustomScreenHeight = new ValidatableObject<string>(string.Empty, ScreenResolutionRules());
+            CollapseUiInteraction = new MvxInteraction();
+            ApplyCustomResolutionCommand = new MvxCommand(OnApplyCustomResolution, ApplyCustomResolutionCanExecute);
+            CancelCustomResolutionCommand = new MvxCommand(ResetEditCustomResolutionMode);
+        }
+
+        private static IValidationRule<string>[] ScreenResolutionRules() => new IValidationRule<string>[]
+        {
+            new RegexValidation("[0-9]+") { ValidationMessage = "Numbers only" },
+            new MinLengthValidation(AppConstants.SCREEN_RESOLUTION_MIN_LENGTH),
+            new MaxLengthValidation(AppConstants.SCREEN_RESOLUTION_MAX_LENGTH)
+        };
 
         public int SelectedScreenModeIndex
         {

@@ -474,14 +474,14 @@ namespace Presentation.Core.ViewModels.Settings
             switch (applicationRole)
             {
                 case ApplicationRoles.CustomerAdmin:
-                case ApplicationRoles.CloudAdmin:
+                case ApplicationRoles.CorpAdmin:
                     return new List<DomainShortDataDto>
                     {
                         await _rdpConfigurationApiService.GetAssignedDomainAsync(CancellationTokenSource.Token)
                     };
                 case ApplicationRoles.TechAdmin:
-                case ApplicationRoles.SystemAdmin:
-                case ApplicationRoles.Helpdesk:
+                case ApplicationRoles.SpTechAdmin:
+                case ApplicationRoles.SpTechUser:
                     return new List<DomainShortDataDto>(await _rdpConfigurationApiService.GetCustomerDomainsAsync(CancellationTokenSource.Token));
                 default:
                     var domains = new List<DomainShortDataDto>

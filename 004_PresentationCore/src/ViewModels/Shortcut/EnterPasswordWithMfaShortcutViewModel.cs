@@ -198,13 +198,13 @@ namespace Presentation.Core.ViewModels.Shortcut
                         // A received code submits the login automatically, but only when CanLogin
                         // passes, which means a password is present and the code is exactly six
                         // characters.
-                        case MfaReceiver.Status.Recieved:
+                        case MfaReceiver.Status.Completed:
                             if (UpdateCommand.CanExecute())
                             {
                                 UpdateCommand.Execute();
                             }
                             break;
-                        case MfaReceiver.Status.Failed:
+                        case MfaReceiver.Status.Timeout:
                             _dialogService.ShowToast(CannotReceiveCode, ToastTypeEnum.Error, 2000);
                             break;
                     }

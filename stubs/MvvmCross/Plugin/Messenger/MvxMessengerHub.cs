@@ -20,7 +20,7 @@ namespace MvvmCross.Plugin.Messenger
                 throw new ArgumentNullException(nameof(deliveryAction));
 
             var id = Guid.NewGuid();
-            var subscription = new Subscription(deliveryAction, reference);
+            var subscription = new Subscription<TMessage>(deliveryAction, reference);
             lock (_subscriptions)
             {
                 if (!_subscriptions.TryGetValue(typeof(TMessage), out var ofType))
@@ -68,25 +68,32 @@ namespace MvvmCross.Plugin.Messenger
             }
         }
 
-        private sealed class Subscription
+        private abstract class Subscription
         {
-            private readonly Delegate _strong;
-            private readonly MvxWeakDelegate<Delegate> _weak;
+            public abstract bool IsAlive { get; }
 
-            public Subscription(Delegate deliveryAction, MvxReference reference)
+            public abstract void Deliver(object message);
+        }
+
+        private sealed class Subscription<TMessage> : Subscription
+        {
+            private readonly Action<TMessage> _strong;
+            private readonly MvxWeakDelegate<Action<TMessage>> _weak;
+
+            public Subscription(Action<TMessage> deliveryAction, MvxReference reference)
             {
                 if (reference == MvxReference.Strong)
                     _strong = deliveryAction;
                 else
-                    _weak = new MvxWeakDelegate<Delegate>(deliveryAction);
+                    _weak = new MvxWeakDelegate<Action<TMessage>>(deliveryAction);
             }
 
-            public bool IsAlive => _strong != null || _weak.IsAlive;
+            public override bool IsAlive => _strong != null || _weak.IsAlive;
 
-            public void Deliver(object message)
+            public override void Deliver(object message)
             {
                 var action = _strong ?? _weak.TryGetDelegate();
-                action?.DynamicInvoke(message);
+                action?.Invoke((TMessage)message);
             }
         }
     }

@@ -8,6 +8,7 @@ namespace MvvmCross.Plugin.Messenger
     public sealed class MvxSubscriptionToken : IDisposable
     {
         private Action _unsubscribe;
+        // Never read: holding it is what keeps the delegate alive.
         private readonly object _deliveryAction;
 
         public MvxSubscriptionToken(Guid id, Action unsubscribe, object deliveryAction)

@@ -9,7 +9,6 @@ using Common.Validation.DataErrorValidation;
 using MvvmCross.Commands;
 using Presentation.Core.Helpers;
 using Presentation.Core.Mvvm;
-using Presentation.Core.Navigation;
 using Presentation.Core.Services;
 using Presentation.Core.ViewModels.Parameters;
 

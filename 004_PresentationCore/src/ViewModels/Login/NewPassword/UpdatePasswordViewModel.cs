@@ -142,10 +142,10 @@ namespace Presentation.Core.ViewModels.Login.NewPassword
             if (ApplicationContext.Instance.UserInfo.ShouldSetupPhoneForPasswordReset)
             {
                 await NavigationService.Navigate<AddResetPasswordOptionViewModel, SetupPhoneNavModel>(
-                    new SetupPhoneNavModel(isSocialSetup: true,
-                                           isPasswordReset: true,
-                                           showAll: Helpers.SetupPhoneViewState.ShowAll,
-                                           stepViewState: Helpers.EnterVerificationCodeStepViewState.FirstStep,
+                    new SetupPhoneNavModel(isAddOptionFlow: true,
+                                           isFirstStep: true,
+                                           viewState: Helpers.SetupPhoneViewState.ShowAll,
+                                           verificationCodeViewState: Helpers.EnterVerificationCodeStepViewState.FirstStep,
                                            loginParameter: loginParameter));
             }
             else if (!_updatePasswordNavigationParams.LoginNavigationParameter.IsMfaPinSetup && _updatePasswordNavigationParams.LoginNavigationParameter.IsMfaEnabled)

@@ -6,7 +6,6 @@ using Application.Dto;
 using Application.Services.LoginApi;
 using Microsoft.Extensions.Logging;
 using Presentation.Core.Mvvm;
-using Presentation.Core.Navigation;
 using Presentation.Core.Services;
 using Presentation.Core.ViewModels.Parameters;
 

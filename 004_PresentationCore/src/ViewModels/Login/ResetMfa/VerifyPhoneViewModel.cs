@@ -8,7 +8,6 @@ using Common.Validation.DataErrorValidation;
 using Microsoft.Extensions.Logging;
 using Presentation.Core.Helpers;
 using Presentation.Core.Mvvm;
-using Presentation.Core.Navigation;
 using Presentation.Core.Services;
 using Presentation.Core.ViewModels.Parameters;
 

@@ -2,6 +2,7 @@ using System;
 using Application.Context;
 using Application.Services.LoginApi;
 using Common.Exceptions;
+using Microsoft.Extensions.Logging;
 using Presentation.Core.Helpers;
 using Presentation.Core.Mvvm;
 using Presentation.Core.Services;
@@ -61,6 +62,19 @@ namespace Presentation.Core.ViewModels.Login.ResetPassword
                 {
                     OnException = OnGetCodeOnException
                 });
+        }
+
+        /// <summary>
+        /// Skip tells the server not to offer the phone again, and goes on to the post-login shell
+        /// as adding one does.
+        /// </summary>
+        protected override Task SkipAction()
+        {
+            return TryInvokeAsync(async () =>
+            {
+                await _passwordManagementApiService.SkipForeverPhoneSetupForPasswordReset();
+                await NavigationService.Navigate<PostLoginShellViewModel>();
+            });
         }
 
         private async void OnGetCodeOnException(Exception exception)

@@ -3,7 +3,6 @@ using Application.Context;
 using Application.Services.LoginApi;
 using Common.Enums;
 using Common.Exceptions;
-using Presentation.Core.Extensions;
 using Presentation.Core.Services;
 using Presentation.Core.ViewModels.Login.NewPassword;
 using Presentation.Core.ViewModels.Parameters;

@@ -5,7 +5,6 @@ using Application.Dto;
 using Application.Services.LoginApi;
 using Presentation.Core.Helpers;
 using Presentation.Core.Mvvm;
-using Presentation.Core.Navigation;
 using Presentation.Core.Services;
 using Presentation.Core.ViewModels.Parameters;
 

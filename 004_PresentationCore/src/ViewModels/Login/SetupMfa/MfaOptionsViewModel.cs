@@ -78,7 +78,7 @@ namespace Presentation.Core.ViewModels.Login.SetupMfa
                     _navModel.LoginParameter.MfaType = MfaType.Phone;
                     await NavigationService.Navigate<SetupPhoneViewModel, SetupPhoneNavModel>
                     (
-                        new SetupPhoneNavModel(showTerms: false, needToRegister: true, SetupPhoneViewState.ShowStep, EnterVerificationCodeStepViewState.SecondStep,  _navModel.LoginParameter)
+                        new SetupPhoneNavModel(isAddOptionFlow: false, isFirstStep: true, SetupPhoneViewState.ShowStep, EnterVerificationCodeStepViewState.SecondStep,  _navModel.LoginParameter)
                     );
                     break;
                 case MfaType.Email:
@@ -110,10 +110,10 @@ namespace Presentation.Core.ViewModels.Login.SetupMfa
                     new EnterVerificationCodeNavModel(_navModel.LoginParameter,
                         pinHashResult.PinHash,
                         new EnterVerificationCodeViewConfig(
-                            stepState: EnterVerificationCodeStepViewState.NoneStep,
+                            stepViewState: EnterVerificationCodeStepViewState.NoneStep,
                             title: "Verify Your Email",
-                            description: _navModel.LoginParameter.EmailMask,
-                            mfaCount: MfaSellCount, isShowTimer: true) { IsEmail = true }.ShowTimer())
+                            phoneOrEmail: _navModel.LoginParameter.EmailMask,
+                            cellCount: MfaSellCount, isVerificationCode: true) { IsEmail = true }.ShowTimer())
                 );
             }, new InvokeAsyncParameter { OnException = OnRequestEmailException });
         }

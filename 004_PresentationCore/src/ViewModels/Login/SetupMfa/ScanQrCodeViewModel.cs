@@ -103,7 +103,7 @@ namespace Presentation.Core.ViewModels.Login.SetupMfa
                 {
                     await NavigationService.Navigate<SetupPhoneViewModel, SetupPhoneNavModel>
                     (
-                        new SetupPhoneNavModel(showTerms: false, needToRegister: false, showView: SetupPhoneViewState.ShowStep, EnterVerificationCodeStepViewState.ThirdStep, _loginNavigationParameter)
+                        new SetupPhoneNavModel(isAddOptionFlow: false, isFirstStep: false, viewState: SetupPhoneViewState.ShowStep, EnterVerificationCodeStepViewState.ThirdStep, _loginNavigationParameter)
                     );
                 }
             }, new InvokeAsyncParameter { OnException = OnContinueException });

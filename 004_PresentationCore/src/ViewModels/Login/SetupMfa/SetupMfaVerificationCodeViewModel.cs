@@ -4,6 +4,7 @@ using Application.Context;
 using Application.Dto;
 using Application.Services.LoginApi;
 using Common.Exceptions;
+using Microsoft.Extensions.Logging;
 using Presentation.Core.Helpers;
 using Presentation.Core.Mvvm;
 using Presentation.Core.Services;

@@ -9,7 +9,6 @@ using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using Presentation.Core.Helpers;
 using Presentation.Core.Mvvm;
-using Presentation.Core.Tokens;
 
 namespace Presentation.Core.ViewModels.PostLogin.CustomerUser
 {

@@ -11,7 +11,6 @@ using Domain.Machine;
 using MvvmCross.Plugin.Messenger;
 using Presentation.Core.Helpers;
 using Presentation.Core.Mvvm;
-using Presentation.Core.Tokens;
 using PaginationResult = Application.Dto.PaginationResult<Domain.Machine.Machine>;
 
 namespace Presentation.Core.ViewModels.PostLogin.CustomerUser
@@ -52,7 +51,7 @@ namespace Presentation.Core.ViewModels.PostLogin.CustomerUser
 
                 // Set only for the plain User role when a pooled-kind request returned no
                 // machines.
-                IsNoComputersAssigned = !machineData.Result.Any() && paginator.Kind == Kind.Pooled && ApplicationContext.Instance.UserRole == Common.Enums.Roles.User;
+                IsNoComputersAssigned = !machineData.Result.Any() && paginator.Kind == Kind.Pooled && ApplicationContext.Instance.UserRole == Common.Enums.Roles.CustomerUser;
                 {
                     DataSource = new List<Machine>(machineData.Result);
                     TotalCount = machineData.Pagination.TotalCount;

@@ -10,7 +10,6 @@ using Domain.Machine;
 using MvvmCross.Plugin.Messenger;
 using Presentation.Core.Helpers;
 using Presentation.Core.Mvvm;
-using Presentation.Core.Tokens;
 
 namespace Presentation.Core.ViewModels.PostLogin.PersonalUser
 {

@@ -13,7 +13,6 @@ using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using Presentation.Core.Helpers;
 using Presentation.Core.Mvvm;
-using Presentation.Core.Tokens;
 using Presentation.Core.ViewModels.Parameters;
 
 namespace Presentation.Core.ViewModels.PostLogin.SpUser

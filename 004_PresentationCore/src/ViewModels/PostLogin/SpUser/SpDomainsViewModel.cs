@@ -11,7 +11,6 @@ using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using Presentation.Core.Helpers;
 using Presentation.Core.Mvvm;
-using Presentation.Core.Tokens;
 using Presentation.Core.ViewModels.Parameters;
 
 namespace Presentation.Core.ViewModels.PostLogin.SpUser

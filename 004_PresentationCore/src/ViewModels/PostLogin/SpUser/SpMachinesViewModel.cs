@@ -11,7 +11,6 @@ using Domain.Machine;
 using MvvmCross.Plugin.Messenger;
 using Presentation.Core.Helpers;
 using Presentation.Core.Mvvm;
-using Presentation.Core.Tokens;
 using PaginationResult = Application.Dto.PaginationResult<Domain.Machine.Machine>;
 
 namespace Presentation.Core.ViewModels.PostLogin.SpUser
@@ -31,7 +30,7 @@ namespace Presentation.Core.ViewModels.PostLogin.SpUser
                                    IShortcutService shortcutService) : base(viewModelContext, messenger, connectionService, platformService, machinesService, shortcutService)
         {
             // Filters are hidden for users with no application role or a read-only one.
-            HasFilters = ApplicationContext.Instance.ApplicationRole != Application.ApplicationRoles.None
+            HasFilters = ApplicationContext.Instance.ApplicationRole != Application.ApplicationRoles.Empty
                          && ApplicationContext.Instance.ApplicationRole != Application.ApplicationRoles.ReadOnly;
         }
 
@@ -60,7 +59,7 @@ namespace Presentation.Core.ViewModels.PostLogin.SpUser
 
                 // True only when a pooled-kind request returned nothing for a user in the plain
                 // User role.
-                IsNoComputersAssigned = !machineData.Result.Any() && paginator.Kind == Kind.Pooled && ApplicationContext.Instance.UserRole == Common.Enums.Roles.User;
+                IsNoComputersAssigned = !machineData.Result.Any() && paginator.Kind == Kind.Pooled && ApplicationContext.Instance.UserRole == Common.Enums.Roles.SpUser;
                 {
                     DataSource = new List<Machine>(machineData.Result);
                     TotalCount = machineData.Pagination.TotalCount;

@@ -3,7 +3,6 @@ using AppKit;
 using Foundation;
 using MvvmCross.Platforms.Mac.Presenters.Attributes;
 using MvvmCross.Platforms.Mac.Views;
-using Presentation.Core.Constants;
 using Presentation.Core.ViewModels.Settings.ApplySettings;
 using Presentation.Mac.Controls;
 
