@@ -9,6 +9,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.WebUtilities;
 
 namespace Server
 {
@@ -34,8 +35,14 @@ namespace Server
 
     public static class Req
     {
-        public static async Task<IFormCollection> Form(HttpContext ctx) =>
-            ctx.Request.HasFormContentType ? await ctx.Request.ReadFormAsync() : FormCollection.Empty;
+        // A url-encoded form; the hub client sends one without a Content-Type.
+        public static async Task<IFormCollection> Form(HttpContext ctx)
+        {
+            if (ctx.Request.HasFormContentType)
+                return await ctx.Request.ReadFormAsync();
+            using var reader = new StreamReader(ctx.Request.Body);
+            return new FormCollection(QueryHelpers.ParseQuery(await reader.ReadToEndAsync()));
+        }
 
         public static async Task<JsonNode> Body(HttpContext ctx)
         {

@@ -15,7 +15,7 @@ namespace Server
         public static void Map(WebApplication app, Store store)
         {
             app.MapGet("/api/Countries", () => Reply.Json(store.Data.Countries.ToDictionary(
-                c => c.Key, c => new { name = c.Value.Name, dial_code = c.Value.Dial_code, code = c.Value.Code })));
+                c => c.Key, c => new { name = c.Value.Name, dial_code = c.Value.DialCode, code = c.Value.Code })));
 
             app.MapGet("/api/auth/mfa/RequestVerificationCodeByEmail", (HttpContext ctx) =>
             {
@@ -41,7 +41,7 @@ namespace Server
                 if (++user.CodeRequests > Store.MaxCodeRequests)
                     return Reply.Reason(409, TooManyCodes);
                 var forMfa = !string.Equals(Req.Query(ctx, "isMfaSetup"), "False", StringComparison.OrdinalIgnoreCase);
-                var code = store.IssueCode(user, forMfa ? CodePurpose.PhoneMfa : CodePurpose.PhoneReset, $"sms +{dial}{phone}", dial, phone);
+                var code = store.IssueCode(user, forMfa ? CodePurpose.PhoneMfa : CodePurpose.PhoneReset, $"sms:+{dial}{phone}", dial, phone);
                 return Reply.Json(new { EmailMask = (string)null, PhoneMask = Store.MaskPhone(phone), PinHash = code.Hash });
             });
 

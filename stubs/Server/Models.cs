@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
 
 namespace Server
 {
@@ -122,7 +123,8 @@ namespace Server
     public class CountryRec
     {
         public string Name { get; set; }
-        public string Dial_code { get; set; }
+        [JsonPropertyName("dial_code")]
+        public string DialCode { get; set; }
         public string Code { get; set; }
     }
 

@@ -15,6 +15,7 @@ namespace AppKit
         private static Thread _mainThread;
         private static bool _running;
         private static bool _stopRequested;
+        private static int _modalSessions;
 
         public static bool IsMainThread => Thread.CurrentThread == _mainThread;
 
@@ -63,6 +64,31 @@ namespace AppKit
             if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
         }
 
+        // A person's input: like Send, but it also returns once the input has opened a modal session (an alert),
+        // so the caller can answer it.
+        public static void SendInput(Action action)
+        {
+            if (IsMainThread)
+            {
+                action();
+                return;
+            }
+            Exception error = null;
+            var waiting = true;
+            var sessions = Volatile.Read(ref _modalSessions);
+            using var done = new ManualResetEventSlim();
+            Post(() =>
+            {
+                try { action(); }
+                catch (Exception e) when (Volatile.Read(ref waiting)) { error = e; }
+                finally { done.Set(); }
+            });
+            while (!done.Wait(20))
+                if (Volatile.Read(ref _modalSessions) > sessions) break;
+            Volatile.Write(ref waiting, false);
+            if (done.IsSet && error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
         private static void StartOwnThread()
         {
             var thread = new Thread(() =>
@@ -87,6 +113,7 @@ namespace AppKit
                     outer = true;
                 }
             }
+            if (!outer) Interlocked.Increment(ref _modalSessions);
             try
             {
                 while (true)

@@ -11,7 +11,6 @@ namespace AppKit
     {
         public NSResponder() { }
         protected NSResponder(IntPtr handle) : base(handle) { }
-        public NSResponder(NSCoder coder) { }
 
         public virtual NSResponder NextResponder { get; set; }
 
@@ -50,8 +49,6 @@ namespace AppKit
         public nint ClickCount { get; }
         public NSTrackingArea TrackingArea { get; }
         public double Timestamp { get; }
-        public string Characters { get; internal set; }
-        public nfloat ScrollingDeltaY { get; internal set; }
 
         public static NSObject AddLocalMonitorForEventsMatchingMask(NSEventMask mask, Func<NSEvent, NSEvent> handler)
         {
@@ -123,7 +120,6 @@ namespace AppKit
 
         private readonly Action<NSClickGestureRecognizer> _typed;
 
-        public nint NumberOfClicksRequired { get; set; } = 1;
 
         internal void Click()
         {

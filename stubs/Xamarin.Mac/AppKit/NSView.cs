@@ -56,7 +56,7 @@ namespace AppKit
 
         public override NSResponder NextResponder
         {
-            get => base.NextResponder ?? (NSResponder)ViewController ?? Superview;
+            get => base.NextResponder ?? (NSResponder)ViewController ?? (NSResponder)Superview ?? HostWindow;
             set => base.NextResponder = value;
         }
 
@@ -94,13 +94,11 @@ namespace AppKit
         public bool TranslatesAutoresizingMaskIntoConstraints { get; set; } = true;
         public NSLayoutConstraint[] Constraints => _constraints.ToArray();
         public virtual CGSize FittingSize => Frame.Size;
-        public virtual CGSize IntrinsicContentSize => new CGSize(-1, -1);
         public bool PostsBoundsChangedNotifications { get; set; }
         public bool PostsFrameChangedNotifications { get; set; }
         public NSView NextKeyView { get; set; }
         public NSView PreviousKeyView => Window?.ContentView?.AllViews().FirstOrDefault(v => v.NextKeyView == this);
         public NSFocusRingType FocusRingType { get; set; }
-        public bool NeedsDisplay { get; set; }
         public bool NeedsLayout { get; set; }
         public NSTrackingArea[] TrackingAreas() => _trackingAreas.ToArray();
         public NSGestureRecognizer[] GestureRecognizers => _gestureRecognizers.ToArray();
@@ -174,7 +172,6 @@ namespace AppKit
         }
 
         public virtual void ViewDidMoveToSuperview() { }
-        public virtual void ViewDidMoveToWindow() { }
 
         public void AddConstraint(NSLayoutConstraint constraint)
         {
@@ -183,7 +180,7 @@ namespace AppKit
             constraint.Owner = this;
         }
 
-        public void AddConstraints(NSLayoutConstraint[] constraints)
+        public void AddConstraints(params NSLayoutConstraint[] constraints)
         {
             foreach (var c in constraints) AddConstraint(c);
         }
@@ -193,7 +190,7 @@ namespace AppKit
             if (constraint != null && _constraints.Remove(constraint)) constraint.Owner = null;
         }
 
-        public void RemoveConstraints(NSLayoutConstraint[] constraints)
+        public void RemoveConstraints(params NSLayoutConstraint[] constraints)
         {
             foreach (var c in constraints) RemoveConstraint(c);
         }
@@ -218,7 +215,6 @@ namespace AppKit
         public virtual void ViewWillDraw() { }
         public virtual void DidChangeBackingProperties() { }
         public void Display() { }
-        public void SetNeedsDisplayInRect(CGRect invalidRect) => NeedsDisplay = true;
 
         public void AddTrackingArea(NSTrackingArea trackingArea)
         {
@@ -227,18 +223,11 @@ namespace AppKit
 
         public void RemoveTrackingArea(NSTrackingArea trackingArea) => _trackingAreas.Remove(trackingArea);
 
-        public virtual void UpdateTrackingAreas() { }
-
         public void AddGestureRecognizer(NSGestureRecognizer gestureRecognizer)
         {
             if (gestureRecognizer == null) return;
             gestureRecognizer.View = this;
             _gestureRecognizers.Add(gestureRecognizer);
-        }
-
-        public void RemoveGestureRecognizer(NSGestureRecognizer gestureRecognizer)
-        {
-            if (_gestureRecognizers.Remove(gestureRecognizer)) gestureRecognizer.View = null;
         }
 
         // The view's origin in its window's coordinates (frames are taken as flipped: origin at the top left).
@@ -260,9 +249,6 @@ namespace AppKit
             return new CGPoint(aPoint.X + from.X - to.X, aPoint.Y + from.Y - to.Y);
         }
 
-        public CGPoint ConvertPointToView(CGPoint aPoint, NSView aView)
-            => aView == null ? new CGPoint(aPoint.X + OriginInWindow().X, aPoint.Y + OriginInWindow().Y) : aView.ConvertPointFromView(aPoint, this);
-
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
@@ -276,10 +262,11 @@ namespace AppKit
         {
             foreach (var view in subtreeRoot.AllViews().ToList())
             {
-                var vc = view.ViewController;
-                if (vc == null || vc.View != view) continue;
                 var onScreen = view.Window?.IsVisible == true && !view.HiddenOrHasHiddenAncestor;
-                vc.SetAppeared(onScreen);
+                if (onScreen && view is NSTableView table) table.EnsureLoaded();
+                if (onScreen && view is NSCollectionView collection) collection.EnsureLoaded();
+                var vc = view.ViewController;
+                if (vc != null && vc.ViewIfLoaded == view) vc.SetAppeared(onScreen);
             }
         }
     }
@@ -298,7 +285,6 @@ namespace AppKit
         public NSLayoutAttribute SecondAttribute { get; private set; }
         public nfloat Multiplier { get; private set; } = 1;
         public nfloat Constant { get; set; }
-        public float Priority { get; set; } = 1000;
         internal NSView Owner { get; set; }
 
         // Active means installed in a view (the closest common ancestor of its items, simplified to the first item's superview).

@@ -8,6 +8,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using CoreGraphics;
 using Foundation;
 
 namespace AppKit
@@ -58,8 +59,9 @@ namespace AppKit
             return (NSObject)Activator.CreateInstance(type, true);
         }
 
-        // Loads the named nib with the owner as File's Owner; returns the new top-level objects.
-        public static List<NSObject> LoadNib(string nibName, NSObject owner, NSView root = null)
+        // Loads a nib with the owner as File's Owner (which nib makes no difference: its content is the owner's outlets);
+        // returns the new top-level objects.
+        public static List<NSObject> LoadNib(NSObject owner, NSView root = null)
         {
             var outlets = OutletProperties(owner.GetType()).ToList();
             var rootOutlet = outlets.FirstOrDefault(p => p.Name == "View" && typeof(NSView).IsAssignableFrom(p.PropertyType));
@@ -82,7 +84,7 @@ namespace AppKit
                 p.SetValue(owner, obj);
                 created.Add(obj);
                 if (obj is NSView view && view.Superview == null && root != null && !ReferenceEquals(view, root))
-                    root.AddSubview(view);
+                    root.AddSubview(obj is NSTableView || obj is NSCollectionView ? new NSScrollView(view.Frame) { DocumentView = view } : view);
             }
 
             var tables = created.OfType<NSTableView>().ToList();
@@ -117,7 +119,6 @@ namespace AppKit
             {
                 case NSViewController vc:
                     vc.StoryboardName = storyboard;
-                    vc.Identifier = identifier;
                     break;
                 case NSWindowController wc:
                     wc.StoryboardName = storyboard;
@@ -126,15 +127,18 @@ namespace AppKit
             return controller;
         }
 
-        // A view made from a nib or prototype registered under the identifier (its outlets filled).
-        public static NSView MakeView(string identifier)
+        // A view made from a nib or cell prototype under the identifier (its outlets filled).
+        public static NSView MakeView(Type type, string identifier)
         {
-            var type = FindType(identifier);
-            if (type == null || !typeof(NSView).IsAssignableFrom(type)) return null;
             var view = (NSView)Create(type);
-            LoadNib(identifier, view, view);
+            LoadNib(view, view);
             view.Identifier = identifier;
             return view;
         }
+
+        // Nibs carry each view's geometry; without them a decoded view gets a nominal frame of its kind, so that
+        // positions and hit tests have an area to work with.
+        public static CGRect DecodedFrame(Type viewType)
+            => typeof(NSControl).IsAssignableFrom(viewType) ? new CGRect(0, 0, 120, 32) : new CGRect(0, 0, 480, 320);
     }
 }

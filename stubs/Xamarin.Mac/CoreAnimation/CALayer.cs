@@ -31,8 +31,6 @@ namespace CoreAnimation
         }
 
         public CGRect Bounds { get; set; }
-        public CGPoint Position { get => new CGPoint(Frame.GetMidX(), Frame.GetMidY()); set => _frame.Location = new CGPoint(value.X - _frame.Width / 2, value.Y - _frame.Height / 2); }
-        public CGPoint AnchorPoint { get; set; } = new CGPoint(0.5f, 0.5f);
         public CGColor BackgroundColor { get; set; }
         public CGColor BorderColor { get; set; }
         public nfloat BorderWidth { get; set; }
@@ -50,10 +48,7 @@ namespace CoreAnimation
         public CGSize ShadowOffset { get; set; } = new CGSize(0, -3);
         public float ShadowOpacity { get; set; }
         public nfloat ShadowRadius { get; set; } = 3;
-        public CGPath ShadowPath { get; set; }
-        public string Name { get; set; }
         public CALayer SuperLayer { get; private set; }
-        public bool NeedsDisplay { get; private set; }
 
         public CALayer[] Sublayers
         {
@@ -73,28 +68,16 @@ namespace CoreAnimation
             layer.SuperLayer = this;
         }
 
-        public void InsertSublayer(CALayer layer, int index)
-        {
-            layer.RemoveFromSuperLayer();
-            _sublayers.Insert(Math.Min(index, _sublayers.Count), layer);
-            layer.SuperLayer = this;
-        }
-
         public void RemoveFromSuperLayer()
         {
             SuperLayer?._sublayers.Remove(this);
             SuperLayer = null;
         }
 
-        public void SetNeedsDisplay() => NeedsDisplay = true;
-        public void SetNeedsLayout() { }
         public void LayoutIfNeeded() { }
-        public void LayoutSublayers() { }
 
         public void AddAnimation(CAAnimation animation, string key) => _animations[key ?? string.Empty] = animation;
         public void RemoveAnimation(string key) => _animations.Remove(key ?? string.Empty);
-        public void RemoveAllAnimations() => _animations.Clear();
-        public CAAnimation AnimationForKey(string key) => _animations.TryGetValue(key ?? string.Empty, out var a) ? a : null;
         public string[] AnimationKeys => _animations.Count == 0 ? null : _animations.Keys.ToArray();
     }
 
@@ -108,25 +91,21 @@ namespace CoreAnimation
 
     public class CATextLayer : CALayer
     {
-        private NSObject _font;
-
         public string String { get; set; }
         public NSAttributedString AttributedString { get; set; }
         public nfloat FontSize { get; set; } = 36;
         public CGColor ForegroundColor { get; set; }
         public bool Wrapped { get; set; }
         public CATextLayerTruncationMode TextTruncationMode { get; set; }
-        public string TextAlignmentMode { get; set; }
 
-        public void SetFont(NSFont font) => _font = font;
-        public void SetFont(string fontName) => _font = new NSString(fontName);
-        public NSObject WeakFont => _font;
+        public NSFont Font { get; private set; }
+
+        public void SetFont(NSFont font) => Font = font;
     }
 
     public class CAGradientLayer : CALayer
     {
         public CGColor[] Colors { get; set; }
-        public NSNumber[] Locations { get; set; }
         public CGPoint StartPoint { get; set; } = new CGPoint(0.5f, 0);
         public CGPoint EndPoint { get; set; } = new CGPoint(0.5f, 1);
         public CAGradientLayerType LayerType { get; set; }
@@ -136,7 +115,6 @@ namespace CoreAnimation
     {
         public double Duration { get; set; }
         public float RepeatCount { get; set; }
-        public bool RemovedOnCompletion { get; set; } = true;
     }
 
     public class CABasicAnimation : CAAnimation

@@ -15,11 +15,7 @@ namespace CoreFoundation
             _isMain = isMain;
         }
 
-        public DispatchQueue(string label) : this(label, false) { }
-
         public static DispatchQueue MainQueue { get; } = new DispatchQueue("com.apple.main-thread", true);
-
-        public static DispatchQueue GetGlobalQueue(DispatchQueuePriority priority) => new DispatchQueue("global", false);
 
         public string Label { get; }
 
@@ -28,19 +24,5 @@ namespace CoreFoundation
             if (_isMain) AppKit.MainLoop.Post(action);
             else Task.Run(action);
         }
-
-        public void DispatchSync(Action action)
-        {
-            if (_isMain) AppKit.MainLoop.Send(action);
-            else action();
-        }
-    }
-
-    public enum DispatchQueuePriority
-    {
-        High = 2,
-        Default = 0,
-        Low = -2,
-        Background = short.MinValue,
     }
 }

@@ -75,23 +75,10 @@ namespace CoreGraphics
             set { Width = value.Width; Height = value.Height; }
         }
 
-        public nfloat Left => X;
-        public nfloat Top => Y;
-        public nfloat Right => X + Width;
-        public nfloat Bottom => Y + Height;
-        public nfloat GetMinX() => X;
-        public nfloat GetMinY() => Y;
-        public nfloat GetMidX() => X + Width / 2;
-        public nfloat GetMidY() => Y + Height / 2;
-        public nfloat GetMaxX() => X + Width;
-        public nfloat GetMaxY() => Y + Height;
         public bool IsEmpty => Width <= 0 || Height <= 0;
 
         public bool Contains(CGPoint p) => p.X >= X && p.X < X + Width && p.Y >= Y && p.Y < Y + Height;
-        public bool Contains(CGRect r) => r.X >= X && r.Y >= Y && r.Right <= Right && r.Bottom <= Bottom;
-        public bool IntersectsWith(CGRect r) => r.X < Right && X < r.Right && r.Y < Bottom && Y < r.Bottom;
 
-        public CGRect Inset(nfloat dx, nfloat dy) => new CGRect(X + dx, Y + dy, Width - 2 * dx, Height - 2 * dy);
 
         public static bool operator ==(CGRect a, CGRect b) => a.Equals(b);
         public static bool operator !=(CGRect a, CGRect b) => !a.Equals(b);

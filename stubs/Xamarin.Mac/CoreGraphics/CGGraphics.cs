@@ -21,10 +21,7 @@ namespace CoreGraphics
             Components = new[] { source.Components[0], source.Components[1], source.Components[2], alpha };
         }
 
-        public static CGColor CreateSrgb(nfloat red, nfloat green, nfloat blue, nfloat alpha) => new CGColor(red, green, blue, alpha);
-
         public nfloat[] Components { get; }
-        public nint NumberOfComponents => Components.Length;
         public nfloat Alpha => Components[3];
 
         public bool Equals(CGColor other) => other != null && Components[0] == other.Components[0] && Components[1] == other.Components[1]
@@ -41,19 +38,6 @@ namespace CoreGraphics
         public CGRect BoundingBox { get; private set; }
 
         public static CGPath FromRoundedRect(CGRect rect, nfloat cornerWidth, nfloat cornerHeight) => new CGPath { BoundingBox = rect };
-
-        public static CGPath FromRect(CGRect rect) => new CGPath { BoundingBox = rect };
-
-        public void AddRect(CGRect rect) => BoundingBox = BoundingBox.IsEmpty ? rect : Union(BoundingBox, rect);
-
-        private static CGRect Union(CGRect a, CGRect b)
-        {
-            var x = a.X < b.X ? a.X : b.X;
-            var y = a.Y < b.Y ? a.Y : b.Y;
-            var r = a.Right > b.Right ? a.Right : b.Right;
-            var t = a.Bottom > b.Bottom ? a.Bottom : b.Bottom;
-            return new CGRect(x, y, r - x, t - y);
-        }
 
         public void Dispose() { }
     }
@@ -75,28 +59,25 @@ namespace CoreGraphics
     // A drawing context that keeps its state stack and current settings; strokes and fills draw nothing.
     public class CGContext : IDisposable
     {
-        private readonly Stack<(nfloat lineWidth, CGColor stroke, CGColor fill)> _saved = new Stack<(nfloat, CGColor, CGColor)>();
+        private readonly Stack<(nfloat lineWidth, CGColor stroke)> _saved = new Stack<(nfloat, CGColor)>();
 
         public nfloat LineWidth { get; private set; } = 1;
         public CGColor StrokeColor { get; private set; }
-        public CGColor FillColor { get; private set; }
         public CGPoint CurrentPoint { get; private set; }
 
-        public void SaveState() => _saved.Push((LineWidth, StrokeColor, FillColor));
+        public void SaveState() => _saved.Push((LineWidth, StrokeColor));
 
         public void RestoreState()
         {
             if (_saved.Count == 0) return;
-            (LineWidth, StrokeColor, FillColor) = _saved.Pop();
+            (LineWidth, StrokeColor) = _saved.Pop();
         }
 
         public void SetLineWidth(nfloat width) => LineWidth = width;
         public void SetStrokeColor(CGColor color) => StrokeColor = color;
-        public void SetFillColor(CGColor color) => FillColor = color;
         public void MoveTo(nfloat x, nfloat y) => CurrentPoint = new CGPoint(x, y);
         public void AddLineToPoint(nfloat x, nfloat y) => CurrentPoint = new CGPoint(x, y);
         public void StrokePath() { }
-        public void FillRect(CGRect rect) { }
 
         public void Dispose() { }
     }

@@ -28,12 +28,10 @@ namespace CoreText
         public CTFont(CTFontDescriptor descriptor, nfloat size) : this(descriptor.Name, size) { }
 
         public string FamilyName { get; }
-        public string PostScriptName => FamilyName;
         public nfloat Size { get; }
         // Typical proportions of a text face: ascent 0.8 and descent 0.2 of the point size.
         public nfloat AscentMetric => Size * 0.8f;
         public nfloat DescentMetric => Size * 0.2f;
-        public nfloat LeadingMetric => 0;
 
         public CTFontDescriptor GetFontDescriptor() => new CTFontDescriptor(FamilyName, Size);
 
@@ -46,7 +44,6 @@ namespace CoreText
 
         public CTFont Font { get => Get<CTFont>("NSFont"); set => Values["NSFont"] = value; }
         public CGColor ForegroundColor { get => Get<CGColor>("CTForegroundColor"); set => Values["CTForegroundColor"] = value; }
-        public bool ForegroundColorFromContext { get => Get<object>("CTForegroundColorFromContext") is true; set => Values["CTForegroundColorFromContext"] = value; }
 
         private T Get<T>(string key) where T : class => Values.TryGetValue(key, out var v) ? v as T : null;
     }

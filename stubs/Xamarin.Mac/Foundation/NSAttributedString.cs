@@ -108,18 +108,6 @@ namespace Foundation
 
         public CGSize Size => BoundingRectWithSize(CGSize.Empty, 0).Size;
 
-        public NSAttributedString Substring(nint start, nint length)
-        {
-            var copy = new NSMutableAttributedString(Value.Substring((int)start, (int)length));
-            foreach (var run in Runs)
-            {
-                var s = Math.Max(run.Start, (int)start);
-                var e = Math.Min(run.Start + run.Length, (int)(start + length));
-                if (e > s) copy.AddRun(s - (int)start, e - s, run.Attributes);
-            }
-            return copy;
-        }
-
         public override string ToString() => Value;
     }
 
@@ -142,45 +130,11 @@ namespace Foundation
                 AddRun(offset + run.Start, run.Length, run.Attributes);
         }
 
-        public void Append(NSAttributedString other, params object[] attributes) => Append(other);
-
-        public void AddAttribute(NSString name, NSObject value, NSRange range)
-            => AddRun((int)range.Location, (int)range.Length, new Dictionary<string, object> { [name.ToString()] = value });
-
         public void AddAttributes(NSStringAttributes attributes, NSRange range)
             => AddRun((int)range.Location, (int)range.Length, attributes?.Values);
 
         public void AddAttributes(CTStringAttributes attributes, NSRange range)
             => AddRun((int)range.Location, (int)range.Length, attributes?.Values);
-
-        public void SetAttributes(NSStringAttributes attributes, NSRange range)
-        {
-            RemoveAttributes(range);
-            AddAttributes(attributes, range);
-        }
-
-        private void RemoveAttributes(NSRange range)
-        {
-            var start = (int)range.Location;
-            var end = start + (int)range.Length;
-            var kept = new List<Run>();
-            foreach (var run in Runs)
-            {
-                if (run.Start < start) kept.Add(new Run { Start = run.Start, Length = Math.Min(run.Length, start - run.Start), Attributes = run.Attributes });
-                if (run.Start + run.Length > end) kept.Add(new Run { Start = Math.Max(run.Start, end), Length = run.Start + run.Length - Math.Max(run.Start, end), Attributes = run.Attributes });
-            }
-            Runs.Clear();
-            Runs.AddRange(kept);
-        }
-
-        public void Replace(NSRange range, string newValue)
-        {
-            RemoveAttributes(range);
-            Text.Remove((int)range.Location, (int)range.Length).Insert((int)range.Location, newValue);
-            var delta = (newValue?.Length ?? 0) - (int)range.Length;
-            foreach (var run in Runs.Where(r => r.Start >= range.Location + range.Length))
-                run.Start += delta;
-        }
     }
 
     public enum NSDocumentType

@@ -18,16 +18,14 @@ namespace Foundation
         public static NSBundle MainBundle { get; } = new NSBundle(AppContext.BaseDirectory);
 
         public string BundlePath { get; }
-        public string ResourcePath => BundlePath;
         public string BundleIdentifier => InfoDictionary["CFBundleIdentifier"]?.ToString();
 
         public NSDictionary InfoDictionary => _info ??= ReadInfo();
 
-        public NSObject ObjectForInfoDictionary(string key) => InfoDictionary[key];
 
         public bool LoadNibNamed(string nibName, NSObject owner, out NSArray topLevelObjects)
         {
-            topLevelObjects = new NSArray(AppKit.NibLoader.LoadNib(nibName, owner));
+            topLevelObjects = new NSArray(AppKit.NibLoader.LoadNib(owner));
             return true;
         }
 
@@ -43,7 +41,7 @@ namespace Foundation
                 {
                     if (nodes[i].Name != "key") continue;
                     var value = nodes[i + 1];
-                    info[new NSString(nodes[i].Value)] = value.Name == "true" ? NSNumber.FromBoolean(true)
+                    info[(NSObject)new NSString(nodes[i].Value)] = value.Name == "true" ? NSNumber.FromBoolean(true)
                         : value.Name == "false" ? NSNumber.FromBoolean(false)
                         : value.Name == "string" ? new NSString(value.Value)
                         : null;
@@ -51,11 +49,11 @@ namespace Foundation
             }
             var entry = Assembly.GetEntryAssembly()?.GetName();
             if (info["CFBundleIdentifier"] == null)
-                info[new NSString("CFBundleIdentifier")] = new NSString(entry?.Name ?? "app");
+                info[(NSObject)new NSString("CFBundleIdentifier")] = new NSString(entry?.Name ?? "app");
             if (info["CFBundleName"] == null)
-                info[new NSString("CFBundleName")] = new NSString(entry?.Name ?? "app");
+                info[(NSObject)new NSString("CFBundleName")] = new NSString(entry?.Name ?? "app");
             if (info["CFBundleShortVersionString"] == null)
-                info[new NSString("CFBundleShortVersionString")] = new NSString((entry?.Version ?? new Version(1, 0, 0)).ToString(3));
+                info[(NSObject)new NSString("CFBundleShortVersionString")] = new NSString((entry?.Version ?? new Version(1, 0, 0)).ToString(3));
             return info;
         }
     }

@@ -19,14 +19,6 @@ namespace Foundation
             return d;
         }
 
-        public static NSDictionary FromObjectsAndKeys(object[] objects, object[] keys)
-        {
-            var d = new NSDictionary();
-            for (var i = 0; i < objects.Length; i++)
-                d.Items[FromObject(keys[i])] = FromObject(objects[i]);
-            return d;
-        }
-
         public nuint Count => (nuint)Items.Count;
         public NSObject[] Keys => Items.Keys.ToArray();
         public NSObject[] Values => Items.Values.ToArray();
@@ -37,10 +29,10 @@ namespace Foundation
             set => throw new NotSupportedException("NSDictionary is immutable");
         }
 
-        public NSObject this[string key] => this[new NSString(key)];
+        public NSObject this[NSString key] => this[(NSObject)key];
+        public NSObject this[string key] => this[(NSObject)new NSString(key)];
 
         public bool ContainsKey(NSObject key) => Items.ContainsKey(key);
-        public NSObject ObjectForKey(NSObject key) => this[key];
 
         public IEnumerator<KeyValuePair<NSObject, NSObject>> GetEnumerator() => Items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -79,8 +71,6 @@ namespace Foundation
 
         internal NSArray(IEnumerable<NSObject> items) { _items = new List<NSObject>(items); }
 
-        public static NSArray FromNSObjects(params NSObject[] items) => new NSArray(items);
-
         public nuint Count => (nuint)_items.Count;
         public T GetItem<T>(nuint index) where T : NSObject => (T)_items[(int)index];
         public NSObject this[nuint index] => _items[(int)index];
@@ -105,17 +95,9 @@ namespace Foundation
             return set;
         }
 
-        public static NSIndexSet FromNSRange(NSRange range)
-        {
-            var set = new NSIndexSet();
-            for (var i = range.Location; i < range.Location + range.Length; i++) set.Indexes.Add((nuint)i);
-            return set;
-        }
-
         public nuint Count => (nuint)Indexes.Count;
         // NSNotFound when empty, as in Foundation.
         public nuint FirstIndex => Indexes.Count > 0 ? Indexes.Min : nuint.MaxValue >> 1;
-        public nuint LastIndex => Indexes.Count > 0 ? Indexes.Max : nuint.MaxValue >> 1;
         public bool Contains(nuint index) => Indexes.Contains(index);
         public bool Contains(nint index) => index >= 0 && Indexes.Contains((nuint)index);
         public nuint[] ToArray() => Indexes.ToArray();

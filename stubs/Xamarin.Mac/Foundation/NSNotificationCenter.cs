@@ -25,7 +25,6 @@ namespace Foundation
     public class NSOperationQueue : NSObject
     {
         public static NSOperationQueue MainQueue { get; } = new NSOperationQueue();
-        public static NSOperationQueue CurrentQueue => AppKit.MainLoop.IsMainThread ? MainQueue : null;
 
         public void AddOperation(Action action)
         {

@@ -88,11 +88,6 @@ namespace Foundation
             }
         }
 
-        public string StringForKey(string key) => ValueForKey(new NSString(key))?.ToString();
-        public bool BoolForKey(string key) => (ValueForKey(new NSString(key)) as NSNumber)?.BoolValue ?? false;
-        public nint IntForKey(string key) => (ValueForKey(new NSString(key)) as NSNumber)?.NIntValue ?? 0;
-        public double DoubleForKey(string key) => (ValueForKey(new NSString(key)) as NSNumber)?.DoubleValue ?? 0;
-        public float FloatForKey(string key) => (ValueForKey(new NSString(key)) as NSNumber)?.FloatValue ?? 0;
 
         // Only the standard domain (the bundle identifier) exists here; removing it clears every value.
         public void RemovePersistentDomain(string domainName)

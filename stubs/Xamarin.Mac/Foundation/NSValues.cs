@@ -33,18 +33,13 @@ namespace Foundation
         public static NSNumber FromBoolean(bool value) => new NSNumber(value ? 1 : 0, true);
         public static NSNumber FromInt32(int value) => new NSNumber(value, false);
         public static NSNumber FromInt64(long value) => new NSNumber(value, false);
-        public static NSNumber FromNInt(nint value) => new NSNumber(value, false);
         public static NSNumber FromFloat(float value) => new NSNumber(value, false);
         public static NSNumber FromDouble(double value) => new NSNumber(value, false);
-        public static NSNumber FromNFloat(nfloat value) => new NSNumber(value, false);
 
         public bool BoolValue => _value != 0;
         public int Int32Value => (int)_value;
-        public long Int64Value => (long)_value;
-        public nint NIntValue => (nint)_value;
         public float FloatValue => (float)_value;
         public double DoubleValue => _value;
-        public nfloat NFloatValue => (nfloat)_value;
 
         public override bool Equals(object obj) => obj is NSNumber n && n._value.Equals(_value);
         public override int GetHashCode() => _value.GetHashCode();
@@ -75,7 +70,6 @@ namespace Foundation
 
         public nuint Length => (nuint)_bytes.Length;
         public byte[] ToArray() => (byte[])_bytes.Clone();
-        public Stream AsStream() => new MemoryStream(_bytes, false);
         public override string ToString() => Encoding.UTF8.GetString(_bytes);
     }
 
@@ -83,11 +77,8 @@ namespace Foundation
     {
         public NSUrl(string urlString) { AbsoluteString = urlString; }
 
-        public static NSUrl FromFilename(string path) => new NSUrl(new Uri(Path.GetFullPath(path)).AbsoluteUri);
-
         public string AbsoluteString { get; }
         public string Scheme => Uri.TryCreate(AbsoluteString, UriKind.Absolute, out var u) ? u.Scheme : null;
-        public bool IsFileUrl => Scheme == "file";
         public string Path => Uri.TryCreate(AbsoluteString, UriKind.Absolute, out var u) ? (u.IsFile ? u.LocalPath : u.AbsolutePath) : AbsoluteString;
 
         public override bool Equals(object obj) => obj is NSUrl u && u.AbsoluteString == AbsoluteString;

@@ -6,7 +6,6 @@ namespace ObjCRuntime
     public static class Constants
     {
         public const string FoundationLibrary = "/System/Library/Frameworks/Foundation.framework/Foundation";
-        public const string AppKitLibrary = "/System/Library/Frameworks/AppKit.framework/AppKit";
     }
 
     public class RuntimeException : Exception
@@ -20,7 +19,6 @@ namespace Foundation
     [AttributeUsage(AttributeTargets.All)]
     public sealed class PreserveAttribute : Attribute
     {
-        public bool AllMembers;
         public bool Conditional;
     }
 }

@@ -33,7 +33,7 @@ namespace Presentation.Mac.Services.ShortcutServices
                 )
                 .AddComponent(nameof(CustomIdComponent), new CustomIdComponent())
                 .AddComponent(nameof(InstallationIdComponent), new InstallationIdComponent(_appIdService))
-                .WithFormatter(new StringDeviceIdFormatter(
+                .UseFormatter(new StringDeviceIdFormatter(
                     new HashDeviceIdComponentEncoder(SHA256.Create, new Base64UrlByteArrayEncoder()), ""))
                 .ToString();
 

@@ -1,0 +1,63 @@
+// Stand-in for Xamarin.Mac: NSWorkspace. Opening an http(s) address acts as the user's browser (a GET that follows
+// redirects, in the background, as the browser loads the page while the app goes on); any other address is written
+// to the log, standing in for the application that would open it.
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Foundation;
+
+namespace AppKit
+{
+    public class NSWorkspace : NSObject
+    {
+        private static readonly HttpClient Browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true });
+
+        public static NSWorkspace SharedWorkspace { get; } = new NSWorkspace();
+
+        public bool OpenUrl(NSUrl url) => OpenURL(url, NSWorkspaceLaunchOptions.Default, null, out _);
+
+        public bool OpenURL(NSUrl url, NSWorkspaceLaunchOptions options, NSDictionary configuration, out NSError error)
+        {
+            error = null;
+            var address = url?.AbsoluteString;
+            if (string.IsNullOrEmpty(address) || !Uri.TryCreate(address, UriKind.Absolute, out var uri))
+            {
+                error = new NSError(new NSString("NSCocoaErrorDomain"), 262);
+                return false;
+            }
+            if (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
+            {
+                Console.Out.WriteLine($"[browser] open: {address}");
+                Task.Run(async () =>
+                {
+                    try
+                    {
+                        using var response = await Browser.GetAsync(uri);
+                        Console.Out.WriteLine($"[browser] loaded: {response.RequestMessage?.RequestUri} ({(int)response.StatusCode})");
+                    }
+                    catch (Exception e)
+                    {
+                        Console.Out.WriteLine($"[browser] failed: {address} ({e.GetBaseException().Message})");
+                    }
+                });
+                return true;
+            }
+            Console.Out.WriteLine($"[workspace] open: {address}");
+            return true;
+        }
+    }
+
+    [Flags]
+    public enum NSWorkspaceLaunchOptions : ulong
+    {
+        Print = 2,
+        InhibitingBackgroundOnly = 0x80,
+        WithoutAddingToRecents = 0x100,
+        WithoutActivation = 0x200,
+        Async = 0x10000,
+        Default = Async,
+        NewInstance = 0x80000,
+        Hide = 0x100000,
+        HideOthers = 0x200000,
+    }
+}
