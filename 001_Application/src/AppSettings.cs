@@ -71,7 +71,8 @@ namespace Application
 				AzureAd = new AzureAd
 				{
 					ClientId = azureAdData.ClientId,
-					RedirectUri = azureAdData.RedirectUri
+					RedirectUri = azureAdData.RedirectUri,
+					Authority = azureAdData.Authority
 				};
 			}
 			catch (Exception e)

@@ -7,5 +7,6 @@ namespace Application
 	{
 		public string ClientId { get; internal set; }
 		public string RedirectUri { get; internal set; }
+		public string Authority { get; internal set; }
 	}
 }

@@ -14,6 +14,18 @@ namespace AppKit
 
         public static NSWorkspace SharedWorkspace { get; } = new NSWorkspace();
 
+        /// <summary>
+        /// The application that opens the address: this stand-in's browser for http(s), its log
+        /// for any other scheme (as OpenURL does); null for an address that is not absolute.
+        /// </summary>
+        public NSUrl UrlForApplication(NSUrl url)
+        {
+            if (!Uri.TryCreate(url?.AbsoluteString, UriKind.Absolute, out var uri))
+                return null;
+            var handler = uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps ? "browser" : "workspace-log";
+            return new NSUrl($"file:///stand-in/{handler}.app");
+        }
+
         public bool OpenUrl(NSUrl url) => OpenURL(url, NSWorkspaceLaunchOptions.Default, null, out _);
 
         public bool OpenURL(NSUrl url, NSWorkspaceLaunchOptions options, NSDictionary configuration, out NSError error)
