@@ -36,7 +36,8 @@ namespace Presentation.Core.Helpers
         AppName,
         DnsName,
         Hostname,
-        ResourceName
+        ResourceName,
+        MachineType
     }
 
     /// <summary>

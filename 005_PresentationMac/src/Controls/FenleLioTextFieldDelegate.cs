@@ -1,6 +1,5 @@
 using System;
 using AppKit;
-using Application.Core.Attributes;
 using Application.Helpers;
 using Foundation;
 using Presentation.Mac.Helpers;

@@ -20,7 +20,7 @@ namespace Presentation.Mac.Services
         public string GetVersion()
         {
             var version = new Version(((NSString)NSBundle.MainBundle.InfoDictionary["CFBundleShortVersionString"]).ToString());
-            var appVersion = AppSettings.Environment == AppEnvironment.LIVE ? version.ToString(3) : $"{version} {AppSettings.Environment}";
+            var appVersion = AppSettings.Environment == AppEnvironment.Production ? version.ToString(3) : $"{version} {AppSettings.Environment}";
             return appVersion;
         }
         

@@ -180,6 +180,7 @@ namespace AppKit
         public nfloat LineSpacing { get; set; }
         public nfloat MinimumLineHeight { get; set; }
         public nfloat MaximumLineHeight { get; set; }
+        public nfloat LineHeightMultiple { get; set; }
     }
 
     public class NSMutableParagraphStyle : NSParagraphStyle

@@ -13,6 +13,7 @@ namespace AppKit
         protected NSResponder(IntPtr handle) : base(handle) { }
 
         public virtual NSResponder NextResponder { get; set; }
+        public virtual NSMenu Menu { get; set; }
 
         public virtual bool AcceptsFirstResponder() => false;
         public virtual bool BecomeFirstResponder() => true;

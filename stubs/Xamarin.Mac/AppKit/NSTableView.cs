@@ -16,6 +16,7 @@ namespace AppKit
         private readonly List<NSTableRowView> _rows = new List<NSTableRowView>();
         private readonly Dictionary<string, Stack<NSView>> _reuse = new Dictionary<string, Stack<NSView>>();
         private NSIndexSet _selection = new NSIndexSet();
+        private NSSortDescriptor[] _sortDescriptors = Array.Empty<NSSortDescriptor>();
         private bool _loaded;
         private bool _askingForRowView;
         private NSTableViewDataSource _dataSource;
@@ -52,6 +53,21 @@ namespace AppKit
         public nfloat RowHeight { get; set; } = 24;
         public NSTableViewSelectionHighlightStyle SelectionHighlightStyle { get; set; }
         public NSColor BackgroundColor { get; set; }
+
+        // Setting the sort tells the data source, as a click on a sortable column header does.
+        public NSSortDescriptor[] SortDescriptors
+        {
+            get => _sortDescriptors;
+            set
+            {
+                var old = _sortDescriptors;
+                _sortDescriptors = value ?? Array.Empty<NSSortDescriptor>();
+                _dataSource?.SortDescriptorsChanged(this, old);
+            }
+        }
+
+        // The row of the last right-click (-1 when it was outside the rows); read while its context menu is open.
+        public nint ClickedRow { get; internal set; } = -1;
 
         public NSTableColumn[] TableColumns() => _columns.ToArray();
 
@@ -221,6 +237,7 @@ namespace AppKit
         public string Title { get => HeaderCell?.Title ?? string.Empty; set { if (HeaderCell != null) HeaderCell.Title = value; } }
         public nfloat Width { get; set; } = 100;
         public nfloat MinWidth { get; set; } = 10;
+        public NSSortDescriptor SortDescriptorPrototype { get; set; }
         public bool Hidden { get; set; }
         public NSTableView TableView { get; internal set; }
     }
@@ -262,6 +279,7 @@ namespace AppKit
     public class NSTableViewDataSource : NSObject
     {
         [Export("numberOfRowsInTableView:")] public virtual nint GetRowCount(NSTableView tableView) => 0;
+        [Export("tableView:sortDescriptorsDidChange:")] public virtual void SortDescriptorsChanged(NSTableView tableView, NSSortDescriptor[] oldDescriptors) { }
     }
 
     public class NSTableViewDelegate : NSObject

@@ -21,5 +21,7 @@ namespace Presentation.Core.ViewModels.PostLogin
         NoComputersAssigned,
         NoDomainDesktopsAndUsers,
         NoDomainDesktops,
+        Generic,
+        NoLicensPackageFound,
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using Domain.Common.Interfaces.Services;
 using Foundation;
 using MvvmCross.Converters;
 

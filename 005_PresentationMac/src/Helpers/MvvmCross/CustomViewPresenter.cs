@@ -15,8 +15,6 @@ using MvvmCross.ViewModels;
 using NLog;
 using Presentation.Core.Mvvm;
 using Presentation.Core.ViewModels;
-using Presentation.Mac.Core.Messages;
-using Presentation.Mac.Extensions;
 using Presentation.Mac.Services;
 using Presentation.Mac.Views;
 

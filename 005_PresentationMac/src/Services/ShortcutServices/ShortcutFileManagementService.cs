@@ -77,7 +77,7 @@ namespace Presentation.Mac.Services.ShortcutServices
 
             var shortcutPath = await CreateAndWriteShortcut(resource, currentDeviceId);
 
-            _dialogService.ShowToast("Shortcut successfully created", ToastTypeEnum.Info);
+            _dialogService.ShowToast("Shortcut successfully created", ToastTypeEnum.Success);
             LogHelper.LogInfo(_logger, nameof(CreateShortcutAsync), "Shortcut created",
                 new Dictionary<string, object> { { "shortcutPath", shortcutPath } });
         }

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using AppKit;
 using Presentation.Mac.Services.ShortcutServices.Processors;
-using Application.Constants;
 using Application.Helpers;
 using Application.Machines.Services;
 using Application.PublishedApps.Services;
@@ -86,7 +85,7 @@ namespace Presentation.Mac.Services.ShortcutServices
                     mainThreadAsyncDispatcher));
         }
         
-        public async Task<(ShortcutProcessingStatus status, ExtendedShortcutProcessorContext context)> ProcessShortcutFile(string pathToShortcut, CancellationToken ct)
+        public async Task<(ShortcutProcessingStatus, ExtendedShortcutProcessorContext)> ProcessShortcutFile(string pathToShortcut, CancellationToken ct)
         {
             try
             {
@@ -166,7 +165,7 @@ namespace Presentation.Mac.Services.ShortcutServices
             }
         }
 
-        public async Task<(ShortcutProcessingStatus status, ExtendedShortcutProcessorContext context)> ContinueProcessFile(ExtendedShortcutProcessorContext context, CancellationToken ct)
+        public async Task<(ShortcutProcessingStatus, ExtendedShortcutProcessorContext)> ContinueProcessFile(ExtendedShortcutProcessorContext context, CancellationToken ct)
         {
             // Resuming needs the context from an earlier ProcessShortcutFile call.
             if (_context is null) throw new TypeInitializationException("ShortcutProcessorContexttry call ProcessShortcutFile method before", null);

@@ -1,7 +1,6 @@
 using System;
 
 using AppKit;
-using Common.Helpers;
 using Foundation;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Commands;
@@ -188,17 +187,17 @@ namespace Presentation.Mac.Views.Login
             {
                 // Without a step label the title moves up into its place, so its top constraint is
                 // set to a fixed 32.
-                case EnterVerificationCodeStepViewState.None:
+                case EnterVerificationCodeStepViewState.NoneStep:
                     StepLabel.RemoveFromSuperview();
                     TitleLabelTopConstraint.Constant = 32;
                     break;
-                case EnterVerificationCodeStepViewState.Step1:
+                case EnterVerificationCodeStepViewState.FirstStep:
                     StepLabel.StringValue = VerifyStepLabel1;
                     break;
-                case EnterVerificationCodeStepViewState.Step2:
+                case EnterVerificationCodeStepViewState.SecondStep:
                     StepLabel.StringValue = VerifyStepLabel2;
                     break;
-                case EnterVerificationCodeStepViewState.Step3:
+                case EnterVerificationCodeStepViewState.ThirdStep:
                     StepLabel.StringValue = VerifyStepLabel3;
                     break;
                 default:
@@ -390,7 +389,7 @@ namespace Presentation.Mac.Views.Login
         [Action("ContactUsAction:")]
         void ContactUsAction(NSButton sender)
         {
-            Mvx.IoCProvider.Resolve<IPlatformService>().OpenURL(hyperLinkString: "https://www.vendor.example/contact-us");
+            Mvx.IoCProvider.Resolve<IPlatformService>().OpenURL(url: "https://www.vendor.example/contact-us");
         }
         #endregion
 

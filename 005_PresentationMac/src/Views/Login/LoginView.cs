@@ -13,9 +13,7 @@ using MvvmCross.Platforms.Mac.Views;
 using MvvmCross.Platforms.Mac.WeakSubscription;
 using NLog;
 using Presentation.Core.ViewModels.Login;
-using Presentation.Mac.Controls.NewControls.ToolTips;
 using Presentation.Mac.Helpers.MvvmCross;
-using Presentation.Mac.Helpers.Utils;
 using ObjCRuntime;
 
 namespace Presentation.Mac.Views.Login

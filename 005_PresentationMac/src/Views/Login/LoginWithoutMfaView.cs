@@ -80,7 +80,7 @@ namespace Presentation.Mac.Views.Login
 
         void InitializeBindings()
         {
-            var set = CreateBindingSet<LoginWithoutMfaView, LoginWithoutMfaViewModel>();
+            var set = this.CreateBindingSet<LoginWithoutMfaView, LoginWithoutMfaViewModel>();
 
             set.Bind(BackImageButton).For(view => view.ClickCommand).To(vm => vm.ChangeUserCommand);
 

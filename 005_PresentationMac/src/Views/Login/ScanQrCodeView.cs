@@ -110,7 +110,7 @@ namespace Presentation.Mac.Views.Login
 
         private void InitializeBindings()
         {
-            var set = CreateBindingSet<ScanQrCodeView, ScanQrCodeViewModel>();
+            var set = this.CreateBindingSet<ScanQrCodeView, ScanQrCodeViewModel>();
             set.Bind(BackButton).For(x => x.ClickCommand).To(vm => vm.BackCommand);
 
             // QrCode

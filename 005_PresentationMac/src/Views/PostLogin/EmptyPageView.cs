@@ -39,7 +39,6 @@ namespace Presentation.Mac.Views.PostLogin
             set
             {
                 _type = value;
-                SetTitle();
                 SetDescription();
                 SetButtonTitle();
             }
@@ -106,51 +105,51 @@ namespace Presentation.Mac.Views.PostLogin
         {
             switch (Type)
             {
-                case EmptyPageType.NoAppsSentry:
+                case EmptyPageType.NoDomainApps:
                     TitleLabel.StringValue = "No apps reporting in";
                     break;
 
-                case EmptyPageType.ResourcesAreUnassignedUser:
+                case EmptyPageType.NoWorkSpaceCustomerUser:
                     TitleLabel.StringValue = "Welcome to FenleLio!";
                     break;
 
-                case EmptyPageType.ResourcesAreUnassignedUserAdmin:
+                case EmptyPageType.NoWorkSpaceCustomerAdmin:
                     TitleLabel.StringValue = "Welcome to FenleLio!";
                     break;
 
                 // These five desktop types share one title. Their descriptions differ in
                 // SetDescription.
-                case EmptyPageType.NoSentryDesktops:
-                case EmptyPageType.NoEnrollmentSentryDesktops:
-                case EmptyPageType.NoBasicDesktops:
-                case EmptyPageType.NoBusinessDesktops:
-                case EmptyPageType.NoSecureConnectDesktops:
+                case EmptyPageType.NoSentryCustomerAdmin:
+                case EmptyPageType.NoSentrySpAdminUser:
+                case EmptyPageType.NoDesktopsPersonalUser:
+                case EmptyPageType.NoDesktopsBusinessUser:
+                case EmptyPageType.NoMyDomainsSpAdminUser:
                     TitleLabel.StringValue = "No computers reporting in";
                     break;
 
-                case EmptyPageType.NoCustomerDomains:
+                case EmptyPageType.NoCustomerDomainsSpAdminUser:
                     TitleLabel.StringValue = "No Customer Domains Added";
                     break;
 
-                case EmptyPageType.NoSentryData:
+                case EmptyPageType.NoDomainDesktopsAndUsers:
                     TitleLabel.StringValue = "No data reporting in";
                     break;
 
                 // Uses the same title as the desktop cases, although this type has its own case.
-                case EmptyPageType.NoSecureConnectData:
+                case EmptyPageType.NoDomainDesktops:
                     TitleLabel.StringValue = "No computers reporting in";
                     break;
 
-                case EmptyPageType.NoAppsResourceAssignments:
-                case EmptyPageType.NoAppsResourceAssignmentsAdmin:
+                case EmptyPageType.NoAppsAssignmentsOnWeb:
+                case EmptyPageType.NoApps:
                     TitleLabel.StringValue = "No apps";
                     break;
 
-                case EmptyPageType.NoDesktopsResourceAssignmentsAdmin:
+                case EmptyPageType.NoComputersAssigned:
                     TitleLabel.StringValue = "No computers assigned";
                     break;
 
-                case EmptyPageType.NoAppsResourceAssignmentsUser:
+                case EmptyPageType.NoAppsAssigned:
                     TitleLabel.StringValue = "No apps assigned";
                     break;
             }
@@ -167,7 +166,7 @@ namespace Presentation.Mac.Views.PostLogin
 
             switch (Type)
             {
-                case EmptyPageType.NoAppsSentry:
+                case EmptyPageType.NoDomainApps:
                     // Every description is centred and uses 16 pt text. Links are bold and
                     // coloured with DesignHelper.Colors.Link.
                     attributedString = sb
@@ -177,7 +176,7 @@ namespace Presentation.Mac.Views.PostLogin
                         .Build();
                     break;
 
-                case EmptyPageType.ResourcesAreUnassignedUser:
+                case EmptyPageType.NoWorkSpaceCustomerUser:
                     attributedString = sb
                         .Add("No workspace resources have been assigned to you." + Environment.NewLine, DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 16))
                         .Add("Please contact your company administrator for assistance", DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 16))
@@ -185,7 +184,7 @@ namespace Presentation.Mac.Views.PostLogin
                         .Build();
                     break;
 
-                case EmptyPageType.ResourcesAreUnassignedUserAdmin:
+                case EmptyPageType.NoWorkSpaceCustomerAdmin:
                     attributedString = sb
                         .Add("No workspace resources have been assigned to you." + Environment.NewLine, DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 16))
                         .Add("Complete assignments on Web.", DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 16))
@@ -195,7 +194,7 @@ namespace Presentation.Mac.Views.PostLogin
 
                 // BASIC and BUSINESS differ only in the bold plan word. Keep the wording of the
                 // two cases in step.
-                case EmptyPageType.NoBasicDesktops:
+                case EmptyPageType.NoDesktopsPersonalUser:
                     attributedString = sb
                         .Add("Your desktops will appear here after you've successfully" + Environment.NewLine, DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 16))
                         .Add("completed all the FenleLio ", DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 16))
@@ -206,7 +205,7 @@ namespace Presentation.Mac.Views.PostLogin
                         .Build();
                     break;
 
-                case EmptyPageType.NoBusinessDesktops:
+                case EmptyPageType.NoDesktopsBusinessUser:
                     attributedString = sb
                         .Add("Your desktops will appear here after you've successfully" + Environment.NewLine, DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 16))
                         .Add("completed all the FenleLio ", DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 16))
@@ -217,7 +216,7 @@ namespace Presentation.Mac.Views.PostLogin
                         .Build();
                     break;
 
-                case EmptyPageType.NoSecureConnectDesktops:
+                case EmptyPageType.NoMyDomainsSpAdminUser:
                     // The text depends on the user's DomainOrigin, read only at the moment Type is
                     // set. A later change to DomainOrigin shows up only when Type is assigned
                     // again.
@@ -234,8 +233,8 @@ namespace Presentation.Mac.Views.PostLogin
                         .Build();
                     break;
 
-                case EmptyPageType.NoSentryDesktops:
-                case EmptyPageType.NoEnrollmentSentryDesktops:
+                case EmptyPageType.NoSentryCustomerAdmin:
+                case EmptyPageType.NoSentrySpAdminUser:
                     attributedString = sb
                         .Add("Complete domain onboarding with ", DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 16))
                         .AddLink("Sentry installation", "https://www.fenlelio.example/docs/installsentry", DesignHelper.Colors.Link, DesignHelper.Font.CTIBMPlexSans(FontType.Bold, 16))
@@ -243,7 +242,7 @@ namespace Presentation.Mac.Views.PostLogin
                         .Build();
                     break;
 
-                case EmptyPageType.NoCustomerDomains:
+                case EmptyPageType.NoCustomerDomainsSpAdminUser:
                     attributedString = sb
                         .Add("Please add ", DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 16))
                         .AddLink("customer domains", "https://www.fenlelio.example/docs/addcustomerdomain", DesignHelper.Colors.Link, DesignHelper.Font.CTIBMPlexSans(FontType.Bold, 16))
@@ -251,7 +250,7 @@ namespace Presentation.Mac.Views.PostLogin
                         .Build();
                     break;
 
-                case EmptyPageType.NoSentryData:
+                case EmptyPageType.NoDomainDesktopsAndUsers:
                     attributedString = sb
                         .Add("Please check Active Directory or ", DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 16))
                         .AddLink("add computers & users", "https://www.fenlelio.example", DesignHelper.Colors.Link, DesignHelper.Font.CTIBMPlexSans(FontType.Bold, 16))
@@ -259,7 +258,7 @@ namespace Presentation.Mac.Views.PostLogin
                         .Build();
                     break;
 
-                case EmptyPageType.NoSecureConnectData:
+                case EmptyPageType.NoDomainDesktops:
                     attributedString = sb
                         .Add("Please check Active Directory or ", DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 16))
                         .AddLink("add computers", "https://www.fenlelio.example", DesignHelper.Colors.Link, DesignHelper.Font.CTIBMPlexSans(FontType.Bold, 16))
@@ -267,7 +266,7 @@ namespace Presentation.Mac.Views.PostLogin
                         .Build();
                     break;
 
-                case EmptyPageType.NoDesktopsResourceAssignmentsAdmin:
+                case EmptyPageType.NoComputersAssigned:
                     attributedString = sb
                         .Add("Change view or ", DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 16))
                         .AddLink("Manage assignments", "https://www.fenlelio.example", DesignHelper.Colors.Link, DesignHelper.Font.CTIBMPlexSans(FontType.Bold, 16))
@@ -275,21 +274,21 @@ namespace Presentation.Mac.Views.PostLogin
                         .Build();
                     break;
 
-                case EmptyPageType.NoAppsResourceAssignments:
+                case EmptyPageType.NoAppsAssignmentsOnWeb:
                     attributedString = sb
                         .Add("Please proceed with Resource Assignments on Web", DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 16))
                         .SetAlignment(NSTextAlignment.Center)
                         .Build();
                     break;
 
-                case EmptyPageType.NoAppsResourceAssignmentsAdmin:
+                case EmptyPageType.NoApps:
                     attributedString = sb
                         .Add("No apps. Please go to Resource Assignments in order to manage applications", DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 16))
                         .SetAlignment(NSTextAlignment.Center)
                         .Build();
                     break;
 
-                case EmptyPageType.NoAppsResourceAssignmentsUser:
+                case EmptyPageType.NoAppsAssigned:
                     attributedString = sb
                         .Add("Please contact your company administrator for assistance", DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 16))
                         .SetAlignment(NSTextAlignment.Center)

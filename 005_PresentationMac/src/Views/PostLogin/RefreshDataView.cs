@@ -5,11 +5,12 @@ using Presentation.Core.ViewModels.PostLogin;
 using Presentation.Mac.Controls;
 using Presentation.Mac.Controls.NewControls.Buttons;
 using Presentation.Mac.Helpers;
+using Presentation.Mac.Helpers.MvvmCross;
 
 namespace Presentation.Mac.Views.PostLogin
 {
     [MvvmCross.Platforms.Mac.Views.MvxFromStoryboard("PostLogin")]
-    [Helpers.MvvmCross.Region("REFRESH_DATA_REGION", SkipNavigation = true)]
+    [Region("REFRESH_DATA_REGION", SkipNavigation = true)]
     [Foundation.Register("RefreshDataView")]
     public class RefreshDataView : MvvmCross.Platforms.Mac.Views.MvxViewController<RefreshDataViewModel>
     {

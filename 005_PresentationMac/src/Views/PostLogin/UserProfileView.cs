@@ -9,6 +9,7 @@ using Presentation.Core.ViewModels.PostLogin;
 using Presentation.Mac.Controls;
 using Presentation.Mac.Controls.NewControls.Buttons;
 using Presentation.Mac.Helpers;
+using Presentation.Mac.Helpers.Converters;
 using Presentation.Mac.Helpers.Extensions;
 using Presentation.Mac.Helpers.MvvmCross;
 using Presentation.Mac.Services;
@@ -137,7 +138,7 @@ namespace Presentation.Mac.Views.PostLogin
 
         private void InitializeBindings()
         {
-            var set = CreateBindingSet<UserProfileView, UserProfileViewModel>();
+            var set = this.CreateBindingSet<UserProfileView, UserProfileViewModel>();
             set.Bind(this).For(view => view.UserProfilePhoto).To(vm => vm.Photo);
             // Settings are hidden exactly when the user is not a personal user.
             set.Bind(this).For(view => view.HideSettings).To(viewModel => viewModel.IsPersonalUser).WithConversion(new InverseBooleanConverter());

@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using Application.Machines.Services;
 using Application.PublishedApps.Services;
 using Application.Shortcut;
+using Domain;
 using Domain.Machine;
 using Domain.PublishedApp;
 using Domain.Shortcut;

@@ -13,9 +13,9 @@ namespace Presentation.Mac.Services.ShortcutServices.Processors
     /// </summary>
     public class ShortcutProcessorContainer
     {
-        private readonly List<IShortcutProcessor> _processors = new List<IShortcutProcessor>();
+        private readonly List<IShortcutChainProcessor> _processors = new List<IShortcutChainProcessor>();
 
-        public ShortcutProcessorContainer AddProcessor(IShortcutProcessor processor)
+        public ShortcutProcessorContainer AddProcessor(IShortcutChainProcessor processor)
         {
             _processors.Add(processor);
             return this;

@@ -31,7 +31,7 @@ namespace Presentation.Mac.Views.PostLogin.CustomerUser
         /// <summary>
         /// Tells the base controller to list published apps rather than machines.
         /// </summary>
-        protected override DataViewType DataViewType => DataViewType.PublishedApp;
+        protected override DataViewType DataViewType => DataViewType.Apps;
 
         protected override FenleLioTextField SearchField => SearchTextField;
 

@@ -27,7 +27,7 @@ namespace Presentation.Mac.Views.PostLogin.CustomerUser
 
         protected override NSTextField TotalLabel => AllComputersLabel;
 
-        protected override DataViewType DataViewType => DataViewType.Machine;
+        protected override DataViewType DataViewType => DataViewType.Machines;
 
         protected override FenleLioTextField SearchField => SearchTextField;
 

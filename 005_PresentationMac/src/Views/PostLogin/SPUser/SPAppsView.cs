@@ -37,7 +37,7 @@ namespace Presentation.Mac.Views.PostLogin.SPUser
 
         protected override NSTextField TotalLabel => MyAppsLabel;
 
-        protected override DataViewType DataViewType => DataViewType.Table;
+        protected override DataViewType DataViewType => DataViewType.Apps;
 
         protected override FenleLioTextField SearchField => SearchTextField;
 

@@ -35,7 +35,7 @@ namespace Presentation.Mac.Views.PostLogin.SPUser
 
 	    protected override FenleLioTextField SearchField => SearchAppsTextField;
 
-	    protected override DataViewType DataViewType => DataViewType.Table;
+	    protected override DataViewType DataViewType => DataViewType.Apps;
 
 	    protected override void InitializeUi()
 	    {
@@ -94,7 +94,7 @@ namespace Presentation.Mac.Views.PostLogin.SPUser
 	    {
 	        base.OnEmptyPageTypeChanged();
 
-	        TotalLabel.Hidden = EmptyPageType != DataViewEmptyPageType.HasData;
+	        TotalLabel.Hidden = EmptyPageType != Presentation.Core.ViewModels.PostLogin.EmptyPageType.None;
 	    }
 
         [Outlet]

@@ -9,7 +9,7 @@ using Presentation.Mac.Helpers.MvvmCross;
 using Presentation.Mac.Views.PostLogin.Helpers.Base;
 using Presentation.Mac.Views.PostLogin.Helpers.TableViews;
 using MvvmCross.Binding.BindingContext;
-using MvvmCross.Platforms.Mac.Views.Attributes;
+using MvvmCross.Platforms.Mac.Views;
 using AppKit;
 using Foundation;
 
@@ -43,7 +43,7 @@ namespace Presentation.Mac.Views.PostLogin.SPUser
 
         protected override FenleLioTextField SearchField => SearchCoumuterTextField;
 
-        protected override DataViewType DataViewType => DataViewType.Pc;
+        protected override DataViewType DataViewType => DataViewType.Machines;
 
         protected override FenleLioTextField FilterField => ComputerFilterTextField;
         protected override NSLayoutConstraint FilterFieldWidthConstraint => ComputerFilterWidthConstraint;

@@ -9,7 +9,7 @@ using Domain.CustomerDomain;
 using AppKit;
 using Foundation;
 using MvvmCross.Binding.BindingContext;
-using MvvmCross.Platforms.Mac.Views.Attributes;
+using MvvmCross.Platforms.Mac.Views;
 
 namespace Presentation.Mac.Views.PostLogin.SPUser
 {
@@ -37,7 +37,7 @@ namespace Presentation.Mac.Views.PostLogin.SPUser
 
         protected override FenleLioTextField SearchField => DomainSearchTextField;
 
-        protected override DataViewType DataViewType => DataViewType.Domain;
+        protected override DataViewType DataViewType => DataViewType.Domains;
 
         #endregion
 

@@ -1,7 +1,6 @@
 using System;
 using AppKit;
 using Application.Context;
-using Application.Context.Interfaces.Main.Navigation.Remote;
 using CoreGraphics;
 using Domain;
 using Domain.Machine;

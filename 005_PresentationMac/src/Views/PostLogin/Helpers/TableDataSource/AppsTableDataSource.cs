@@ -18,13 +18,13 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.TableDataSource
         {
             switch (key)
             {
-                // The Name column sorts by ApplicationTitle.
+                // The Name column sorts by the app name.
                 case "Name":
-                    OnSort?.Invoke(this, new SortParam(Fields.ApplicationTitle, ascending));
+                    OnSort?.Invoke(this, new SortParam(Fields.AppName, ascending));
                     return;
 
                 case "GroupName":
-                    OnSort?.Invoke(this, new SortParam(Fields.GroupName, ascending));
+                    OnSort?.Invoke(this, new SortParam(Fields.ResourceName, ascending));
                     break;
                 default:
                     return;

@@ -13,7 +13,7 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.TableDataSource
         {
             if (key == "Domain")
             {
-                OnSort?.Invoke(this, new SortParam(Fields.CustomerDomainName, ascending));
+                OnSort?.Invoke(this, new SortParam(Fields.DnsName, ascending));
             }
         }
     }

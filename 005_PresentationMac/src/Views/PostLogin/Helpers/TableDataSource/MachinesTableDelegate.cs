@@ -2,7 +2,7 @@ using System;
 using AppKit;
 using Domain.Machine;
 using Foundation;
-using Presentation.Mac.Helpers.DesignHelper;
+using static Presentation.Mac.Helpers.DesignHelper;
 using Presentation.Mac.Views.PostLogin.Helpers.Base;
 using Presentation.Mac.Views.PostLogin.Helpers.Cells;
 using Common.Enums;

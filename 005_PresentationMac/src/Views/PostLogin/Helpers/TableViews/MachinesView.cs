@@ -6,7 +6,6 @@ using Presentation.Core.Helpers;
 using Presentation.Core.Helpers.Extensions;
 using Presentation.Mac.Controls;
 using Presentation.Mac.CustomControls;
-using Presentation.Mac.ExtensionMethods;
 using Presentation.Mac.Helpers;
 using Presentation.Mac.Views.PostLogin.Helpers.Base;
 using Presentation.Mac.Views.PostLogin.Helpers.TableDataSource;

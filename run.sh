@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Starts the server stand-in on 127.0.0.1:5080 and then the program (its appsettings.json points there).
+# Arguments are handed to the program, e.g. a .tgrdp shortcut file to open.
+set -euo pipefail
+cd "$(dirname "$0")"
+dotnet build FenleLio.sln -v q -nologo
+dotnet stubs/Server/bin/Debug/net10.0/Server.dll --port 5080 &
+server=$!
+trap 'kill $server 2>/dev/null' EXIT
+sleep 2
+dotnet 005_PresentationMac/bin/Debug/net10.0/Presentation.Mac.dll "$@"
