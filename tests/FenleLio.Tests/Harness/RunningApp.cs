@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using AppKit;
+using Application.Context;
+using MvvmCross.Platforms.Mac.Core;
+using Presentation.Mac;
+using Presentation.Mac.Helpers.MvvmCross;
+
+namespace FenleLio.Tests.Harness
+{
+    /// <summary>
+    /// The program, started in this process the way its Main starts it (AppDelegate, Setup, App,
+    /// AppStart) against its own server stand-in, with its stored settings in a new folder.
+    /// Windows, views and their view models are looked up on the program's main thread.
+    /// </summary>
+    public sealed class RunningApp : IDisposable
+    {
+        private RunningApp(ServerStandIn server, string home)
+        {
+            Server = server;
+            Home = home;
+        }
+
+        public ServerStandIn Server { get; }
+
+        public string Home { get; }
+
+        public static async Task<RunningApp> StartAsync(params string[] documents)
+        {
+            var home = Directory.CreateTempSubdirectory("fenlelio-").FullName;
+            Environment.SetEnvironmentVariable("HOME", home);
+            Environment.SetEnvironmentVariable("FENLELIO_SECURE_STORAGE", Path.Combine(home, "securestorage.json"));
+            var server = new ServerStandIn();
+            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "appsettings.json"),
+                $"{{ \"BaseUrl\": \"{server.BaseUrl}\", \"Environment\": \"Other\", \"AzureAd\": {{ \"ClientId\": \"5b1c3f7e-2d4a-4c8e-9f61-0a7d2e9b4c13\", \"RedirectUri\": \"http://localhost\" }} }}");
+            ApplicationContext.Instance.Flush();
+
+            await MvxApplicationDelegate.StartOnNewThread<AppDelegate>(documents);
+            return new RunningApp(server, home);
+        }
+
+        /// <summary>
+        /// Runs the function on the program's main thread and returns its result.
+        /// </summary>
+        public static T OnMain<T>(Func<T> function)
+        {
+            var result = default(T);
+            NSApplication.SharedApplication.InvokeOnMainThread(() => result = function());
+            return result;
+        }
+
+        /// <summary>
+        /// The view controller of that type that is on screen: a window's content, a sheet, or the
+        /// view in a shell's region; waits until one is.
+        /// </summary>
+        public T WaitForView<T>(Func<T, bool> condition = null) where T : NSViewController
+        {
+            return WaitFor(() => ShownControllers().OfType<T>().FirstOrDefault(view => condition?.Invoke(view) ?? true), typeof(T).Name);
+        }
+
+        public T WaitFor<T>(Func<T> find, string what) where T : class
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            while (DateTime.UtcNow < deadline)
+            {
+                var found = OnMain(find);
+                if (found != null)
+                    return found;
+                Thread.Sleep(50);
+            }
+            throw new TimeoutException($"Waited for {what}; on screen: {string.Join(", ", OnMain(() => ShownControllers().Select(c => c.GetType().Name).ToList()))}");
+        }
+
+        public void WaitUntil(Func<bool> condition, string what)
+        {
+            WaitFor(() => condition() ? new object() : null, what);
+        }
+
+        public static IEnumerable<NSViewController> ShownControllers()
+        {
+            return NSApplication.SharedApplication.Windows.Where(window => window.IsVisible)
+                .SelectMany(window => Walk(window.ContentViewController));
+        }
+
+        /// <summary>
+        /// Every view of that type inside the shown windows, e.g. a dialog or a toast.
+        /// </summary>
+        public static IEnumerable<T> ShownViews<T>() where T : NSView
+        {
+            return NSApplication.SharedApplication.Windows.Where(window => window.IsVisible)
+                .SelectMany(window => Descendants(window.ContentView)).OfType<T>();
+        }
+
+        private static IEnumerable<NSView> Descendants(NSView view)
+        {
+            if (view == null)
+                yield break;
+            yield return view;
+            foreach (var descendant in view.Subviews.SelectMany(Descendants))
+                yield return descendant;
+        }
+
+        private static IEnumerable<NSViewController> Walk(NSViewController controller)
+        {
+            if (controller == null)
+                yield break;
+            yield return controller;
+            foreach (var presented in controller.PresentedViewControllers.SelectMany(Walk))
+                yield return presented;
+            if (controller is ShellViewController shell)
+                foreach (var region in shell.Regions.Values.Where(region => region.Value.Count > 0))
+                    foreach (var shown in Walk(region.Value.Last()))
+                        yield return shown;
+        }
+
+        public void Dispose()
+        {
+            OnMain(() =>
+            {
+                foreach (var window in NSApplication.SharedApplication.Windows)
+                    window.Close();
+                NSApplication.SharedApplication.Terminate(null);
+                return true;
+            });
+            Server.Dispose();
+            Directory.Delete(Home, true);
+        }
+    }
+}

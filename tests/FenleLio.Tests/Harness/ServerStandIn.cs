@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace FenleLio.Tests.Harness
+{
+    /// <summary>
+    /// The back-end stand-in (stubs/Server), started for one test on a free loopback port. The
+    /// one-time codes it would send are read from its console.
+    /// </summary>
+    public sealed class ServerStandIn : IDisposable
+    {
+        private readonly Process _process;
+        private readonly List<string> _lines = new List<string>();
+
+        public ServerStandIn()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
+            var dll = Path.Combine(RepositoryRoot, "stubs", "Server", "bin", configuration, "net10.0", "Server.dll");
+            _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --port {port}")
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+            })!;
+            _process.OutputDataReceived += (_, e) => { if (e.Data != null) lock (_lines) _lines.Add(e.Data); };
+            _process.ErrorDataReceived += (_, e) => { if (e.Data != null) lock (_lines) _lines.Add(e.Data); };
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+
+            BaseUrl = $"http://127.0.0.1:{port}/";
+            WaitForLine(line => line.StartsWith("Server listening"), 0, "the server to start");
+        }
+
+        public static string RepositoryRoot
+        {
+            get
+            {
+                var directory = new DirectoryInfo(AppContext.BaseDirectory);
+                while (!File.Exists(Path.Combine(directory.FullName, "FenleLio.sln")))
+                    directory = directory.Parent!;
+                return directory.FullName;
+            }
+        }
+
+        public string BaseUrl { get; }
+
+        /// <summary>
+        /// How many lines the server has written so far; a later wait looks only at newer lines.
+        /// </summary>
+        public int Mark()
+        {
+            lock (_lines)
+                return _lines.Count;
+        }
+
+        /// <summary>
+        /// The newest one-time code the server made for the user on that channel (email, sms,
+        /// authenticator, ...) after the mark.
+        /// </summary>
+        public string WaitForCode(string login, string channel, int mark = 0)
+        {
+            return WaitForLine(line => line.StartsWith($"[code] {login} {channel}"), mark, $"a {channel} code for {login}").Split(' ').Last();
+        }
+
+        public string WaitForLine(Func<string, bool> match, int mark, string what)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            while (DateTime.UtcNow < deadline)
+            {
+                lock (_lines)
+                {
+                    var line = _lines.Skip(mark).LastOrDefault(match);
+                    if (line != null)
+                        return line;
+                }
+                Thread.Sleep(50);
+            }
+            lock (_lines)
+                throw new TimeoutException($"Waited for {what}; the server wrote:\n{string.Join("\n", _lines)}");
+        }
+
+        public void Dispose()
+        {
+            _process.Kill();
+            _process.WaitForExit();
+            _process.Dispose();
+        }
+    }
+}
