@@ -92,7 +92,8 @@ namespace CoreAnimation
     public class CATextLayer : CALayer
     {
         public string String { get; set; }
-        public NSAttributedString AttributedString { get; set; }
+        // Starts empty, as a layer whose text Interface Builder would have set.
+        public NSAttributedString AttributedString { get; set; } = new NSAttributedString(string.Empty);
         public nfloat FontSize { get; set; } = 36;
         public CGColor ForegroundColor { get; set; }
         public bool Wrapped { get; set; }

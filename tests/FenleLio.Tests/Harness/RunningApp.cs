@@ -8,6 +8,7 @@ using AppKit;
 using Application.Context;
 using MvvmCross.Platforms.Mac.Core;
 using Presentation.Mac;
+using Presentation.Mac.Controls.NewControls.TextFields;
 using Presentation.Mac.Helpers.MvvmCross;
 
 namespace FenleLio.Tests.Harness
@@ -78,6 +79,38 @@ namespace FenleLio.Tests.Harness
         public void WaitUntil(Func<bool> condition, string what)
         {
             WaitFor(() => condition() ? new object() : null, what);
+        }
+
+        /// <summary>
+        /// A view's outlet (as its designer file declares it, usually private), read on the main
+        /// thread.
+        /// </summary>
+        public static T Outlet<T>(object owner, string name) where T : class
+        {
+            var property = owner.GetType().GetProperty(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+            return OnMain(() => (T)property!.GetValue(owner));
+        }
+
+        /// <summary>
+        /// The user clicks into the view's text field (by outlet name) and types the text.
+        /// </summary>
+        public static void Type(object view, string outlet, string text)
+        {
+            var field = Outlet<NSView>(view, outlet);
+            if (field is CustomTextField customTextField)
+            {
+                UserInput.Click(customTextField);
+                field = OnMain(() => customTextField.TextField);
+            }
+            UserInput.TypeText((NSTextField)field, text);
+        }
+
+        /// <summary>
+        /// The user clicks the view's control (by outlet name).
+        /// </summary>
+        public static void Click(object view, string outlet)
+        {
+            UserInput.Click(Outlet<NSView>(view, outlet));
         }
 
         public static IEnumerable<NSViewController> ShownControllers()

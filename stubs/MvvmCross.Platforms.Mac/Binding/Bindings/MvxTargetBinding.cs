@@ -108,7 +108,9 @@ namespace MvvmCross.Binding.Bindings
 
         public override Type TargetType => _property.PropertyType;
 
-        public override bool ReportsChanges => _subscriptions.Count > 0 || _notifying != null;
+        // A property seen only through INotifyPropertyChanged binds one way unless the binding asks
+        // for two, as MvvmCross's generic property bindings do.
+        public override bool ReportsChanges => _subscriptions.Count > 0;
 
         public override void SetValue(object value)
         {
