@@ -180,7 +180,8 @@ namespace AppKit
         public bool Shown => _window != null;
         public NSView PositioningView { get; private set; }
 
-        internal static NSPopover[] OpenPopovers
+        // The popovers on screen (for runs and tests to look at, as the window list is).
+        public static NSPopover[] OpenPopovers
         {
             get { lock (Open) return Open.ToArray(); }
         }

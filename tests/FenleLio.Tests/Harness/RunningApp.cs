@@ -38,10 +38,35 @@ namespace FenleLio.Tests.Harness
             var server = new ServerStandIn();
             File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "appsettings.json"),
                 $"{{ \"BaseUrl\": \"{server.BaseUrl}\", \"Environment\": \"Other\", \"AzureAd\": {{ \"ClientId\": \"5b1c3f7e-2d4a-4c8e-9f61-0a7d2e9b4c13\", \"RedirectUri\": \"http://localhost\" }} }}");
-            ApplicationContext.Instance.Flush();
+            var app = new RunningApp(server, home);
+            await app.LaunchAsync(documents);
+            return app;
+        }
 
-            await MvxApplicationDelegate.StartOnNewThread<AppDelegate>(documents);
-            return new RunningApp(server, home);
+        /// <summary>
+        /// Quits the program and starts it again, with the same stored settings and server.
+        /// </summary>
+        public Task RestartAsync(params string[] documents)
+        {
+            Quit();
+            return LaunchAsync(documents);
+        }
+
+        private Task LaunchAsync(string[] documents)
+        {
+            ApplicationContext.Instance.Flush();
+            return MvxApplicationDelegate.StartOnNewThread<AppDelegate>(documents);
+        }
+
+        private static void Quit()
+        {
+            OnMain(() =>
+            {
+                foreach (var window in NSApplication.SharedApplication.Windows)
+                    window.Close();
+                NSApplication.SharedApplication.Terminate(null);
+                return true;
+            });
         }
 
         /// <summary>
@@ -113,10 +138,20 @@ namespace FenleLio.Tests.Harness
             UserInput.Click(Outlet<NSView>(view, outlet));
         }
 
+        /// <summary>
+        /// Waits until a shown text (a label, a field, a toast or a dialog) reads the message.
+        /// </summary>
+        public void WaitForText(string message)
+        {
+            WaitUntil(() => ShownViews<NSTextField>().Any(field => field.StringValue == message), $"the text '{message}'");
+        }
+
         public static IEnumerable<NSViewController> ShownControllers()
         {
             return NSApplication.SharedApplication.Windows.Where(window => window.IsVisible)
-                .SelectMany(window => Walk(window.ContentViewController));
+                .Select(window => window.ContentViewController)
+                .Concat(NSPopover.OpenPopovers.Select(popover => popover.ContentViewController))
+                .SelectMany(Walk);
         }
 
         /// <summary>
@@ -152,13 +187,7 @@ namespace FenleLio.Tests.Harness
 
         public void Dispose()
         {
-            OnMain(() =>
-            {
-                foreach (var window in NSApplication.SharedApplication.Windows)
-                    window.Close();
-                NSApplication.SharedApplication.Terminate(null);
-                return true;
-            });
+            Quit();
             Server.Dispose();
             Directory.Delete(Home, true);
         }

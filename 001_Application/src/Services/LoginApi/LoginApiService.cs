@@ -147,8 +147,8 @@ namespace Application.Services.LoginApi
                 return;
 
             var resultContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-            // The body is parsed before the status is inspected, so the dynamic member reads below
-            // depend on it being a JSON object for 403. For 409 it must be a JSON string.
+            // The body is parsed before the status is inspected; its members are read only when it
+            // is a JSON object. For 409 it must be a JSON string.
             dynamic parsedResponse = JsonConvert.DeserializeObject<object>(resultContent);
 
             if (!string.IsNullOrEmpty(resultContent))
@@ -156,7 +156,7 @@ namespace Application.Services.LoginApi
 
             switch (response.StatusCode)
             {
-                case HttpStatusCode.Forbidden:
+                case HttpStatusCode.Forbidden when parsedResponse is Newtonsoft.Json.Linq.JObject:
                     string message = parsedResponse.errorMessage;
                     // seconds is how long the caller must wait before asking for another code.
                     int seconds = Convert.ToInt32(parsedResponse.seconds);
@@ -165,8 +165,8 @@ namespace Application.Services.LoginApi
                     var errorMessage = JsonConvert.DeserializeObject<string>(resultContent);
                     throw new VerificationCodeAttemptsExceededException(errorMessage);
                 default:
-                    // Falls back to the reason phrase when the body has no message property.
-                    string message2 = parsedResponse.message ?? response.ReasonPhrase;
+                    // Falls back to the reason phrase when the body is no object with a message.
+                    string message2 = (parsedResponse as Newtonsoft.Json.Linq.JObject)?["message"]?.ToString() ?? response.ReasonPhrase;
                     throw new ApiResponseException(response.StatusCode, message2);
             }
         }

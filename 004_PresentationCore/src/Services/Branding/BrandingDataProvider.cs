@@ -50,6 +50,10 @@ namespace Presentation.Core.Services.Branding
                             || signInResult.DomainId != brandingDomainId))
                 {
                     var brandingDto = await _brandingApiService.GetBrandingAsync(signInResult.DomainId);
+                    // The service answers null when the branding can't be loaded; the screens then
+                    // show the default look.
+                    if (brandingDto == null)
+                        return new BrandingModel() { IsActive = false };
                     var brandingModel = brandingDto.MapToBrandingModel();
                     SaveBranding(brandingModel, signInResult.DomainId, signInResult.BrandingUpdatedAt ?? DateTime.Now);
                     return brandingDto.MapToBrandingModel();

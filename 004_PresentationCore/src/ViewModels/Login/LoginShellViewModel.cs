@@ -79,10 +79,9 @@ namespace Presentation.Core.ViewModels.Login
         }
 
         /// <summary>
-        /// Hides rather than overrides the base Initialize; callers must invoke it on this type for
-        /// branding to load.
+        /// Loads the branding when the view model is initialized.
         /// </summary>
-        public async Task Initialize()
+        public override async Task Initialize()
         {
             try
             {

@@ -61,10 +61,9 @@ namespace Presentation.Core.ViewModels.Login
 
             await TryInvokeAsync(async () =>
             {
-                // Navigates to the login shell only after PerformSignin completes without
-                // throwing.
-                await _loginManagerService.PerformSignin(Login);
-                await NavigationService.NavigateAndCloseCurrent<LoginShellViewModel>(this);
+                // Navigates to the login shell only after PerformSignin has validated this login.
+                if (await _loginManagerService.PerformSignin(Login))
+                    await NavigationService.NavigateAndCloseCurrent<LoginShellViewModel>(this);
             }, new InvokeAsyncParameter { OnException = OnLoginException });
         }
 

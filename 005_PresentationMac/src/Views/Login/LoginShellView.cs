@@ -102,11 +102,11 @@ namespace Presentation.Mac.Views.Login
             InitializeUi();
             InitializeBindings();
 
-            // ViewModel.Initialize runs off the main thread; the continuation hops back with
-            // InvokeOnMainThread because navigation and view changes must happen on the UI thread.
-            // It runs whether Initialize succeeded or faulted, so the spinner is removed either
-            // way once navigation finishes.
-            Task.Run(async () => await ViewModel.Initialize())
+            // Waits for the view model's initialization off the main thread; the continuation hops
+            // back with InvokeOnMainThread because navigation and view changes must happen on the
+            // UI thread. It runs whether Initialize succeeded or faulted, so the spinner is removed
+            // either way once navigation finishes.
+            Task.Run(async () => await ViewModel.InitializeTask.Task)
                 .ContinueWith(_ =>
                 {
                     InvokeOnMainThread(ProcessNavigation);
