@@ -1,5 +1,5 @@
 // Stands in for the vendor's sign-in/management service: its decryption of the client's hybrid-
-// encrypted data, its password sealing for connector requests, and its Azure AD token check.
+// encrypted data and its password sealing for connector requests.
 using System;
 using System.Security.Cryptography;
 using System.Text;
@@ -89,10 +89,5 @@ YT8IGZNR2cF+gQZOxeLANBuS
                 return null;
             }
         }
-
-        // The login an Azure AD token was issued for, or null. For now a token is the text
-        // "azure:<login>"; the Azure AD stand-in's tokens are checked here once it exists.
-        public static string AzureTokenLogin(string token) =>
-            token != null && token.StartsWith("azure:", StringComparison.Ordinal) ? token["azure:".Length..] : null;
     }
 }

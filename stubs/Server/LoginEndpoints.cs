@@ -61,7 +61,7 @@ namespace Server
             {
                 var body = await Req.Body(ctx);
                 var user = store.UserByLogin(Req.Str(body, "userName"));
-                var tokenLogin = Crypto.AzureTokenLogin(Crypto.OpenHybrid(Req.Get(body, "token")));
+                var tokenLogin = AzureAdEndpoints.TokenLogin(Crypto.OpenHybrid(Req.Get(body, "token")));
                 if (user == null || tokenLogin == null)
                     return Reply.Status(401);
                 if (user.Blocked)

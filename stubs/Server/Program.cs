@@ -1,9 +1,11 @@
 // Stands in for the vendor's sign-in/management service: the HTTP API the client's API services
 // call and the SignalR 2 hub, on the loopback address only. Port: 5080, or SERVER_PORT, or
-// --port N; --urls takes loopback addresses as ASP.NET Core does.
+// --port N; --urls takes loopback addresses as ASP.NET Core does. --https-port N adds an HTTPS
+// address (for the Azure AD authority) served with the certificate loopback-cert.sh makes.
 using System;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -15,20 +17,23 @@ namespace Server
     public static class Program
     {
         public const int DefaultPort = 5080;
+        const string CertificateFolder = "/usr/local/share/fenlelio-loopback";
 
         public static int Main(string[] args)
         {
             var port = int.TryParse(Environment.GetEnvironmentVariable("SERVER_PORT"), out var envPort) ? envPort : DefaultPort;
-            var portAt = Array.IndexOf(args, "--port");
-            if (portAt >= 0 && (portAt + 1 >= args.Length || !int.TryParse(args[portAt + 1], out port)))
+            var httpsPort = 0;
+            var rest = args;
+            if (!TakePort(ref rest, "--port", ref port) || !TakePort(ref rest, "--https-port", ref httpsPort))
             {
-                Console.Error.WriteLine("usage: Server [--port N] [--urls http://127.0.0.1:N]");
+                Console.Error.WriteLine("usage: Server [--port N] [--https-port N] [--urls http://127.0.0.1:N]");
                 return 2;
             }
-            var rest = portAt < 0 ? args : args.Where((_, i) => i != portAt && i != portAt + 1).ToArray();
 
             var builder = WebApplication.CreateBuilder(rest);
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
+            builder.WebHost.ConfigureKestrel(kestrel => kestrel.ConfigureHttpsDefaults(https => https.ServerCertificate =
+                X509Certificate2.CreateFromPemFile(Path.Combine(CertificateFolder, "cert.pem"), Path.Combine(CertificateFolder, "key.pem"))));
             var urls = builder.Configuration["urls"];
             if (rest.Any(a => a.StartsWith("--urls", StringComparison.Ordinal)) && urls != null)
             {
@@ -40,7 +45,7 @@ namespace Server
             }
             else
             {
-                urls = $"http://127.0.0.1:{port}";
+                urls = $"http://127.0.0.1:{port}" + (httpsPort > 0 ? $";https://127.0.0.1:{httpsPort}" : "");
                 builder.WebHost.UseUrls(urls);
             }
 
@@ -70,12 +75,25 @@ namespace Server
 
             LoginEndpoints.Map(app, store);
             MfaEndpoints.Map(app, store);
+            AzureAdEndpoints.Map(app, store);
             ResourceEndpoints.Map(app, store);
             hub.Map(app);
 
             app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine($"Server listening on {urls}"));
             app.Run();
             return 0;
+        }
+
+        // Takes "name N" out of the arguments; false when N is missing or not a number.
+        static bool TakePort(ref string[] args, string name, ref int port)
+        {
+            var at = Array.IndexOf(args, name);
+            if (at < 0)
+                return true;
+            if (at + 1 >= args.Length || !int.TryParse(args[at + 1], out port))
+                return false;
+            args = args.Where((_, i) => i != at && i != at + 1).ToArray();
+            return true;
         }
 
         static bool IsLoopback(string url)

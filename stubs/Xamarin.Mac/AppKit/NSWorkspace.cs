@@ -10,7 +10,9 @@ namespace AppKit
 {
     public class NSWorkspace : NSObject
     {
-        private static readonly HttpClient Browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true });
+        // Redirects are followed here, as a browser follows them, also from https to http (which
+        // HttpClient's own redirects refuse), e.g. to an app's loopback address.
+        private static readonly HttpClient Browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
 
         public static NSWorkspace SharedWorkspace { get; } = new NSWorkspace();
 
@@ -44,8 +46,15 @@ namespace AppKit
                 {
                     try
                     {
-                        using var response = await Browser.GetAsync(uri);
-                        Console.Out.WriteLine($"[browser] loaded: {response.RequestMessage?.RequestUri} ({(int)response.StatusCode})");
+                        var response = await Browser.GetAsync(uri);
+                        for (var hops = 0; hops < 20 && (int)response.StatusCode is >= 300 and < 400 && response.Headers.Location != null; hops++)
+                        {
+                            var next = new Uri(response.RequestMessage!.RequestUri!, response.Headers.Location);
+                            response.Dispose();
+                            response = await Browser.GetAsync(next);
+                        }
+                        using (response)
+                            Console.Out.WriteLine($"[browser] loaded: {response.RequestMessage?.RequestUri} ({(int)response.StatusCode})");
                     }
                     catch (Exception e)
                     {

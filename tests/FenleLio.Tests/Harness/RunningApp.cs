@@ -37,7 +37,7 @@ namespace FenleLio.Tests.Harness
             Environment.SetEnvironmentVariable("FENLELIO_SECURE_STORAGE", Path.Combine(home, "securestorage.json"));
             var server = new ServerStandIn();
             File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "appsettings.json"),
-                $"{{ \"BaseUrl\": \"{server.BaseUrl}\", \"Environment\": \"Other\", \"AzureAd\": {{ \"ClientId\": \"5b1c3f7e-2d4a-4c8e-9f61-0a7d2e9b4c13\", \"RedirectUri\": \"http://localhost\" }} }}");
+                $"{{ \"BaseUrl\": \"{server.BaseUrl}\", \"Environment\": \"Other\", \"AzureAd\": {{ \"ClientId\": \"5b1c3f7e-2d4a-4c8e-9f61-0a7d2e9b4c13\", \"RedirectUri\": \"http://localhost\", \"Authority\": \"{server.AzureAdAuthority}\" }} }}");
             ApplicationContext.Instance.Flush();
 
             await MvxApplicationDelegate.StartOnNewThread<AppDelegate>(documents);

@@ -20,14 +20,12 @@ namespace FenleLio.Tests.Harness
 
         public ServerStandIn()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = FreePort();
+            var httpsPort = FreePort();
 
             var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
             var dll = Path.Combine(RepositoryRoot, "stubs", "Server", "bin", configuration, "net10.0", "Server.dll");
-            _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --port {port}")
+            _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --port {port} --https-port {httpsPort}")
             {
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
@@ -39,6 +37,7 @@ namespace FenleLio.Tests.Harness
             _process.BeginErrorReadLine();
 
             BaseUrl = $"http://127.0.0.1:{port}/";
+            AzureAdAuthority = $"https://127.0.0.1:{httpsPort}/organizations";
             WaitForLine(line => line.StartsWith("Server listening"), 0, "the server to start");
         }
 
@@ -54,6 +53,20 @@ namespace FenleLio.Tests.Harness
         }
 
         public string BaseUrl { get; }
+
+        /// <summary>
+        /// The Azure AD authority the server stands in for (its HTTPS address).
+        /// </summary>
+        public string AzureAdAuthority { get; }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
 
         /// <summary>
         /// How many lines the server has written so far; a later wait looks only at newer lines.

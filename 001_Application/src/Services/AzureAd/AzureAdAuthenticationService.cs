@@ -35,6 +35,8 @@ namespace Application.Services.AzureAd
         private IPublicClientApplication Client => _client ??= PublicClientApplicationBuilder
             .Create(AppSettings.AzureAd.ClientId)
             .WithAuthority(Authority)
+            // The authority's own endpoints are used as they are, whatever its host.
+            .WithInstanceDiscovery(false)
             .WithRedirectUri(AppSettings.AzureAd.RedirectUri)
             .Build();
 
