@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Threading.Tasks;
 using FenleLio.Tests.Harness;
 using Presentation.Mac.Views.Login;
@@ -8,19 +9,43 @@ namespace FenleLio.Tests
 {
     public class AzureAdTests
     {
+        private const string AzureUser = "azure@fabrikam.test";
+
         [Fact]
         public async Task AzureAdUser_SignsInThroughTheBrowser()
         {
             using var app = await RunningApp.StartAsync();
-            var modal = app.WaitForView<ModalLoginView>();
-            RunningApp.Type(modal, "EmailTextField", "azure@fabrikam.test");
-            RunningApp.Click(modal, "LoginButton");
 
+            SignIn(app);
+
+            app.Server.WaitForLine(line => line == $"[azuread] signin {AzureUser}", 0, "the authority's sign-in");
+            app.Server.WaitForLine(line => line == $"[signin] {AzureUser}", 0, "the server's sign-in with the token");
+        }
+
+        [Fact]
+        public async Task SignOut_SignsOutOfAzureAdToo()
+        {
+            using var app = await RunningApp.StartAsync();
+            SignIn(app);
+            var mark = app.Server.Mark();
+
+            var profile = app.WaitForView<UserProfileView>();
+            RunningApp.Click(profile, "UserMenuButton");
+            var menu = RunningApp.OnMain(() => typeof(UserProfileView).GetField("_userMenuView", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(profile));
+            RunningApp.Click(menu, "SignOutButton");
+
+            app.WaitForView<ModalLoginView>();
+            app.Server.WaitForLine(line => line == $"[azuread] signout {AzureUser}", mark, "the authority's sign-out");
+        }
+
+        private static void SignIn(RunningApp app)
+        {
+            var modal = app.WaitForView<ModalLoginView>();
+            RunningApp.Type(modal, "EmailTextField", AzureUser);
+            RunningApp.Click(modal, "LoginButton");
             var azure = app.WaitForView<AzureAdLoginView>();
             RunningApp.Click(azure, "LoginButton");
-
             app.WaitForView<PostLoginShellView>();
-            app.Server.WaitForLine(line => line == "[signin] azure@fabrikam.test", 0, "the server's sign-in");
         }
     }
 }
