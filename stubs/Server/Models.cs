@@ -66,6 +66,7 @@ namespace Server
         public int TrustedDeviceExpirationDays { get; set; }
         public bool ShortcutMfaRequired { get; set; }
         public bool AzureStaySignedIn { get; set; }
+        public bool LeftDirectory { get; set; }
         public bool EulaAccepted { get; set; }
         public int PersonalMachineLimit { get; set; }
         public string MfaToken { get; set; }

@@ -1,6 +1,8 @@
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using FenleLio.Tests.Harness;
+using Presentation.Mac.Controls.Dialogs;
 using Presentation.Mac.Views.Login;
 using Presentation.Mac.Views.PostLogin;
 using Xunit;
@@ -38,13 +40,33 @@ namespace FenleLio.Tests
             app.Server.WaitForLine(line => line == $"[azuread] signout {AzureUser}", mark, "the authority's sign-out");
         }
 
-        private static void SignIn(RunningApp app)
+        [Fact]
+        public async Task SignInLeftInTheBrowser_GoingBackCancelsItWithoutAnAlert()
+        {
+            using var app = await RunningApp.StartAsync();
+            var azure = StartSignIn(app, "left@fabrikam.test");
+            app.Server.WaitForLine(line => line == "[azuread] sign-in page left@fabrikam.test", 0, "the authority's sign-in page");
+
+            RunningApp.Click(azure, "BackImageButton");
+
+            app.WaitForView<ModalLoginView>();
+            app.WaitUntil(() => !azure.ViewModel.IsBusy, "the sign-in to end");
+            Assert.Empty(RunningApp.OnMain(() => RunningApp.ShownViews<FenleLioDialog>().ToList()));
+        }
+
+        private static AzureAdLoginView StartSignIn(RunningApp app, string login)
         {
             var modal = app.WaitForView<ModalLoginView>();
-            RunningApp.Type(modal, "EmailTextField", AzureUser);
+            RunningApp.Type(modal, "EmailTextField", login);
             RunningApp.Click(modal, "LoginButton");
             var azure = app.WaitForView<AzureAdLoginView>();
             RunningApp.Click(azure, "LoginButton");
+            return azure;
+        }
+
+        private static void SignIn(RunningApp app)
+        {
+            StartSignIn(app, AzureUser);
             app.WaitForView<PostLoginShellView>();
         }
     }

@@ -200,7 +200,7 @@ namespace AppKit
         protected NSButton(IntPtr handle) : base(handle) { Cell = new NSButtonCell(); }
 
         [Export("initWithCoder:")]
-        public NSButton(NSCoder coder) : base(coder) { Cell = new NSButtonCell(); }
+        public NSButton(NSCoder coder) : base(coder) { Cell = new NSButtonCell(); Image = NSImage.NibPlaceholder(); }
 
         public new NSButtonCell Cell
         {
