@@ -1,10 +1,18 @@
+using System;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Application.Models;
+using Application.Shortcut;
+using Domain.Shortcut;
 using FenleLio.Tests.Harness;
+using MvvmCross;
+using Presentation.Core.Mvvm;
+using Presentation.Core.ViewModels.Shortcut;
 using Presentation.Mac.Controls.Dialogs;
 using Presentation.Mac.Views.Login;
 using Presentation.Mac.Views.PostLogin;
+using Presentation.Mac.Views.Shortcut;
 using Xunit;
 
 namespace FenleLio.Tests
@@ -52,6 +60,22 @@ namespace FenleLio.Tests
             app.WaitForView<ModalLoginView>();
             app.WaitUntil(() => !azure.ViewModel.IsBusy, "the sign-in to end");
             Assert.Empty(RunningApp.OnMain(() => RunningApp.ShownViews<FenleLioDialog>().ToList()));
+        }
+
+        [Fact]
+        public async Task ShortcutAzureLoginScreen_SignsInThroughTheBrowser()
+        {
+            using var app = await RunningApp.StartAsync();
+            app.WaitForView<ModalLoginView>();
+            // Opened as the shortcut's loading screen opens it for an Azure user who is not signed in.
+            var context = new ExtendedShortcutProcessorContext("Desktop.tgrdp") { ShortcutData = new ShortcutData { Username = AzureUser }, BrandingInfo = new BrandingModel() };
+            var closed = RunningApp.OnMain(() => Mvx.IoCProvider.Resolve<INavigationService>()
+                .Navigate<AzureLoginShortcutViewModel, ExtendedShortcutProcessorContext, ShortcutViewModelResult>(context));
+
+            RunningApp.Click(app.WaitForView<AzureLoginShortcutView>(), "AzureLoginButton");
+
+            Assert.True((await closed.WaitAsync(TimeSpan.FromSeconds(30))).Context.IsLoginPassed);
+            app.Server.WaitForLine(line => line == $"[signin] {AzureUser}", 0, "the server's sign-in with the token");
         }
 
         private static AzureAdLoginView StartSignIn(RunningApp app, string login)
