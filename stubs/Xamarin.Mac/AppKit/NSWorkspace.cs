@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Mac: NSWorkspace. Opening an http(s) address acts as the user's browser (a GET that follows
 // redirects, in the background, as the browser loads the page while the app goes on); any other address is written
-// to the log, standing in for the application that would open it.
+// to the log, standing in for the application that would open it. The system's going to sleep is posted to the
+// workspace's notification center (UserInput.SystemSleep).
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -13,6 +14,14 @@ namespace AppKit
         private static readonly HttpClient Browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true });
 
         public static NSWorkspace SharedWorkspace { get; } = new NSWorkspace();
+
+        public static NSString WillSleepNotification { get; } = new NSString("NSWorkspaceWillSleepNotification");
+
+        /// <summary>
+        /// The workspace's own notification center (not the default one), where the system's
+        /// sleep and wake notices are posted.
+        /// </summary>
+        public NSNotificationCenter NotificationCenter { get; } = new NSNotificationCenter();
 
         /// <summary>
         /// The application that opens the address: this stand-in's browser for http(s), its log
