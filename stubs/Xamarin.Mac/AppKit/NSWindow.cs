@@ -186,10 +186,26 @@ namespace AppKit
             if (wasVisible) NSApplication.SharedApplication.WindowClosed();
         }
 
+        // A miniaturized window is off the screen (its views disappear) until it is deminiaturized.
         public void Miniaturize(NSObject sender)
         {
+            if (!IsVisible) return;
             Delegate?.WillMiniaturize(new NSNotification("NSWindowWillMiniaturizeNotification", this));
+            if (IsKeyWindow) ResignKey();
             IsMiniaturized = true;
+            IsVisible = false;
+            ScreenLog.Write("miniaturized", this);
+            if (ContentView != null) ViewAppearance.Update(ContentView);
+        }
+
+        public void Deminiaturize(NSObject sender)
+        {
+            if (!IsMiniaturized || _closed) return;
+            IsMiniaturized = false;
+            IsVisible = true;
+            ScreenLog.Write("deminiaturized", this);
+            if (ContentView != null) ViewAppearance.Update(ContentView);
+            MakeKeyWindow();
         }
 
         public NSButton StandardWindowButton(NSWindowButton button)

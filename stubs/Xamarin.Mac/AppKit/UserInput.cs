@@ -88,6 +88,19 @@ namespace AppKit
             window.PerformClose(null);
         });
 
+        // The minimise button in the window's title bar, and the window's icon in the Dock that brings it back.
+        public static void MiniaturizeWindow(NSWindow window) => MainLoop.SendInput(() =>
+        {
+            if (!window.IsVisible) throw new InvalidOperationException("The window is not on the screen.");
+            window.Miniaturize(null);
+        });
+
+        public static void DeminiaturizeWindow(NSWindow window) => MainLoop.SendInput(() => window.Deminiaturize(null));
+
+        // The Mac goes to sleep (the lid is closed, or Sleep is chosen): the workspace posts its will-sleep notice.
+        public static void SystemSleep() => MainLoop.SendInput(() =>
+            NSWorkspace.SharedWorkspace.NotificationCenter.PostNotificationName(NSWorkspace.WillSleepNotification, NSWorkspace.SharedWorkspace));
+
         // A document opened with the application while it runs (a double-click in Finder).
         public static void OpenFile(string path) => MainLoop.SendInput(() => NSApplication.SharedApplication.OpenFiles(new[] { Path.GetFullPath(path) }));
 
