@@ -9,7 +9,8 @@ namespace Common.Validation.DataErrorValidation
 {
     /// <summary>
     /// A bound form value with its rules. Validate checks every rule and keeps the first failing
-    /// rule's message as Error; WithError sets an error from outside (a server answer).
+    /// rule's message as Error; WithError sets an error from outside (a server answer); Clear
+    /// empties both.
     /// </summary>
     public class ValidatableObject<T> : IValidatableObject<T>
     {
@@ -60,8 +61,12 @@ namespace Common.Validation.DataErrorValidation
             SetError(errorMessage ?? string.Empty);
         }
 
+        /// <summary>
+        /// Empties the value and its error.
+        /// </summary>
         public void Clear()
         {
+            Value = default;
             SetError(null);
         }
 
