@@ -268,6 +268,7 @@ namespace Presentation.Mac.Controls
             }
 
             OnActivated();
+            SendAction(Action, Target);
         }
 
         protected virtual void OnActivated()

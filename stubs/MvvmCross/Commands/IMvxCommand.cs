@@ -11,7 +11,7 @@ namespace MvvmCross.Commands
         bool CanExecute();
     }
 
-    public interface IMvxCommand<in T> : ICommand
+    public interface IMvxCommand<T> : ICommand
     {
         void RaiseCanExecuteChanged();
         void Execute(T parameter);
@@ -24,7 +24,7 @@ namespace MvvmCross.Commands
         void Cancel();
     }
 
-    public interface IMvxAsyncCommand<in T> : IMvxCommand<T>
+    public interface IMvxAsyncCommand<T> : IMvxCommand<T>
     {
         Task ExecuteAsync(T parameter);
         void Cancel();

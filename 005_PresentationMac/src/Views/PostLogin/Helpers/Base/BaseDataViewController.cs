@@ -35,7 +35,7 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.Base
         ICommand _emptyPageButtonCommand;
         ICommand _emptyPageLinkCommand;
         IMvxAsyncCommand<T> _selectionChangedCommand;
-        IMvxAsyncCommand<T> _connectCommand;
+        IMvxAsyncCommand<IRemoteResource> _connectCommand;
         IMvxCommand<IRemoteResource> _createShortcutCommand;
 
         /// <summary>
@@ -188,7 +188,7 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.Base
             }
         }
 
-        public IMvxAsyncCommand<T> ConnectCommand
+        public IMvxAsyncCommand<IRemoteResource> ConnectCommand
         {
             get => _connectCommand;
             set

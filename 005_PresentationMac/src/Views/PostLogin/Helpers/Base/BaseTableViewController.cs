@@ -71,7 +71,7 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.Base
             }
         }
 
-        public IMvxAsyncCommand<T> ConnectCommand
+        public IMvxAsyncCommand<IRemoteResource> ConnectCommand
         {
             get => TableViewDelegate.ConnectCommand;
             set => TableViewDelegate.ConnectCommand = value;

@@ -28,7 +28,7 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.Base
         /// </summary>
         public static ConnectCell ActivatedButton { get; protected set; }
 
-        public IMvxAsyncCommand<T> ConnectCommand { get; set; }
+        public IMvxAsyncCommand<IRemoteResource> ConnectCommand { get; set; }
 
         public IMvxAsyncCommand<T> SelectionChangedCommand { get; set; }
 

@@ -32,8 +32,16 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.Cells
         {
         }
 
+        [Outlet]
+        FenleLioButton ConnectButton { get; set; }
+
         void ReleaseDesignerOutlets()
         {
+            if (ConnectButton != null)
+            {
+                ConnectButton.Dispose();
+                ConnectButton = null;
+            }
         }
     }
 }
