@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Mac: context menus. Items are kept in order with their Activated handlers.
+// Stand-in for Xamarin.Mac: context menus. Items are kept in order with their Activated handlers; choosing one (UserInput) raises it.
 using System;
 using System.Collections.Generic;
 using Foundation;
@@ -28,6 +28,8 @@ namespace AppKit
         }
 
         public event EventHandler Activated;
+
+        internal void Activate() => Activated?.Invoke(this, EventArgs.Empty);
 
         public string Title { get; set; }
         public NSImage Image { get; set; }

@@ -72,6 +72,17 @@ namespace AppKit
             table.UserClickedRow(row);
         });
 
+        // A right-click on a row of a table and a choice, by its title, in the context menu that opens.
+        public static void ChooseRowMenuItem(NSTableView table, nint row, string title) => MainLoop.SendInput(() =>
+        {
+            PrepareInput(table);
+            if (row < 0 || row >= table.RowCount) throw new ArgumentOutOfRangeException(nameof(row), $"The table has {table.RowCount} rows.");
+            var item = table.Menu?.Items.FirstOrDefault(i => i.Title == title) ?? throw new InvalidOperationException($"The table has no menu item '{title}'.");
+            table.ClickedRow = row;
+            try { item.Activate(); }
+            finally { table.ClickedRow = -1; }
+        });
+
         // A button of the alert now on screen (NSAlert.RunModal), by its title.
         public static void ChooseAlertButton(string title) => MainLoop.SendInput(() =>
         {

@@ -37,7 +37,7 @@ namespace Presentation.Mac.Services.ShortcutServices
         /// The same key encrypts in CreateShortcutData and decrypts in ReadShortcutAsync, so
         /// changing it makes every existing shortcut unreadable.
         /// </summary>
-        private const string ENCRYPTION_KEY = "YOUR_SHORTCUT_ENCRYPTION_KEY";
+        private const string ENCRYPTION_KEY = "TgRdpShortcutKey";
 
         public ShortcutFileManagementService(ITrustedDeviceApiService trustedDeviceApiService,
             ITrustedDeviceService trustedDeviceService, IEncryption encryptionService,
