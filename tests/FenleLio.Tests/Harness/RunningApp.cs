@@ -33,15 +33,33 @@ namespace FenleLio.Tests.Harness
         public static async Task<RunningApp> StartAsync(params string[] documents)
         {
             var home = Directory.CreateTempSubdirectory("fenlelio-").FullName;
+            Directory.CreateDirectory(Path.Combine(home, "Desktop"));
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("FENLELIO_SECURE_STORAGE", Path.Combine(home, "securestorage.json"));
             var server = new ServerStandIn();
             File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "appsettings.json"),
                 $"{{ \"BaseUrl\": \"{server.BaseUrl}\", \"Environment\": \"Other\", \"AzureAd\": {{ \"ClientId\": \"5b1c3f7e-2d4a-4c8e-9f61-0a7d2e9b4c13\", \"RedirectUri\": \"http://localhost\" }} }}");
-            ApplicationContext.Instance.Flush();
+            var app = new RunningApp(server, home);
+            await app.LaunchAsync(documents);
+            return app;
+        }
 
+        /// <summary>
+        /// The program quits and is started again, with the same server and stored settings (e.g.
+        /// with a shortcut file it made).
+        /// </summary>
+        public async Task RestartAsync(params string[] documents)
+        {
+            Quit();
+            await LaunchAsync(documents);
+        }
+
+        private async Task LaunchAsync(string[] documents)
+        {
+            // What one run of the program keeps in static fields starts anew, as in a new process.
+            ApplicationContext.Instance.Flush();
+            typeof(Presentation.Mac.Services.ShortcutServices.ShortcutHandler).GetField("_pathToRunningFile", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.SetValue(null, null);
             await MvxApplicationDelegate.StartOnNewThread<AppDelegate>(documents);
-            return new RunningApp(server, home);
         }
 
         /// <summary>
@@ -150,7 +168,7 @@ namespace FenleLio.Tests.Harness
                         yield return shown;
         }
 
-        public void Dispose()
+        private static void Quit()
         {
             OnMain(() =>
             {
@@ -159,6 +177,11 @@ namespace FenleLio.Tests.Harness
                 NSApplication.SharedApplication.Terminate(null);
                 return true;
             });
+        }
+
+        public void Dispose()
+        {
+            Quit();
             Server.Dispose();
             Directory.Delete(Home, true);
         }

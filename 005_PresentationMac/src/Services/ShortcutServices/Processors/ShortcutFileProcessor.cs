@@ -37,7 +37,7 @@ namespace Presentation.Mac.Services.ShortcutServices.Processors
             
             // A mismatch with stored credentials deletes them by username so they cannot be reused
             // with another shortcut.
-            if (_trustedDeviceService.IsCurrentIdOrCompatible(context.ShortcutData.DeviceId) == false)
+            if (_trustedDeviceService.IsCurrentIdOrCompatible(context.ShortcutData?.DeviceId) == false)
             {
                 if (context.Credentials is not null)
                 {
