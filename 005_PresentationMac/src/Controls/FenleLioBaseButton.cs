@@ -13,7 +13,8 @@ namespace Presentation.Mac.Controls
 {
     /// <summary>
     /// Layer-backed button that draws a title and optional left and right icons in Core Animation
-    /// layers. It runs an MvvmCross command on click and mirrors CanExecute in Enabled.
+    /// layers. On click it runs an MvvmCross command and sends its action (Activated), and it
+    /// mirrors CanExecute in Enabled.
     /// </summary>
     public abstract class FenleLioBaseButton : NSControl, ICALayerDelegate, INotifyPropertyChanged
     {
