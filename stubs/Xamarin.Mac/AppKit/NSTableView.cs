@@ -1,7 +1,8 @@
 // Stand-in for Xamarin.Mac: view-based NSTableView. ReloadData asks the data source for the row count and the
 // delegate for each row view and cell (all rows count as visible); selection changes reach the delegate's
 // SelectionDidChange. MakeView reuses views given back by an earlier reload, else makes the class registered under
-// the identifier, else (for a cell) a plain NSTableCellView.
+// the identifier, else (for a cell) the one cell class whose name ends with the identifier (a prototype named for its
+// role, e.g. "StatusCell" of a class "MachineStatusCell"), else a plain NSTableCellView.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -154,7 +155,8 @@ namespace AppKit
             var type = NibLoader.FindType(identifier);
             if (type != null && typeof(NSView).IsAssignableFrom(type))
                 return NibLoader.MakeView(type, identifier);
-            return _askingForRowView ? null : NibLoader.MakeView(typeof(NSTableCellView), identifier);
+            if (_askingForRowView) return null;
+            return NibLoader.MakeView(NibLoader.FindTypeEndingWith<NSTableCellView>(identifier) ?? typeof(NSTableCellView), identifier);
         }
 
         public NSTableRowView GetRowView(nint row, bool makeIfNecessary)

@@ -33,6 +33,25 @@ namespace AppKit
             });
         }
 
+        // The one concrete subclass of T whose name ends with the suffix, if exactly one does.
+        public static Type FindTypeEndingWith<T>(string suffix)
+        {
+            if (string.IsNullOrEmpty(suffix)) return null;
+            return EndingWith.GetOrAdd((typeof(T), suffix), _ => FindTypesEndingWith<T>(suffix));
+        }
+
+        private static readonly ConcurrentDictionary<(Type, string), Type> EndingWith = new ConcurrentDictionary<(Type, string), Type>();
+
+        private static Type FindTypesEndingWith<T>(string suffix)
+        {
+            var types = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => !a.IsDynamic)
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
+                .Where(t => typeof(T).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && t.Name.EndsWith(suffix, StringComparison.Ordinal))
+                .Take(2).ToList();
+            return types.Count == 1 ? types[0] : null;
+        }
+
         public static NSObject Create(Type type)
         {
             const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;

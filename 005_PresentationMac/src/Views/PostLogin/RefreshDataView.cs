@@ -130,6 +130,9 @@ namespace Presentation.Mac.Views.PostLogin
             // switch it.
             this.RefreshButtonDefaultDesign();
 
+            // The storyboard gives the info button its image; a button made without one gets it
+            // here, as every tint starts from it.
+            this.InfoButton.Image ??= NewImages.Info;
             this.InfoButton.MainColor = NSColor.White;
             this.InfoButton.HoverColor = NSColor.White;
             this.InfoButton.HoverImage = NewImages.InfoFilled;

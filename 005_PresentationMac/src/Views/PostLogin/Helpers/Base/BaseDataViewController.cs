@@ -103,7 +103,11 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.Base
             }
         }
 
-        public bool IsBusy => _isBusy;
+        public bool IsBusy
+        {
+            get => _isBusy;
+            set => _isBusy = value;
+        }
 
         public int TotalCount
         {

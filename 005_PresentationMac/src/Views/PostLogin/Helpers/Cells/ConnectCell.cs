@@ -30,6 +30,9 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.Cells
 
         void Initialize()
         {
+            // The storyboard's cell prototype holds the button; a cell made without it gets one.
+            if (Button == null)
+                AddSubview(new FenleLioButton(IntPtr.Zero));
         }
 
         void ReleaseDesignerOutlets()

@@ -41,6 +41,12 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.TableViews
             // Columns is filled only after the outlets are loaded here, so it is null before
             // ViewDidLoad.
             Columns = new NSTableColumn[] { NameColumn, GroupNameColumn, ConnectColumn };
+            // Without the storyboard the columns come untitled; the delegate picks each cell by
+            // its column's title, and the sort by the column's key.
+            NameColumn.Title = "Name";
+            NameColumn.SortDescriptorPrototype = new NSSortDescriptor("Name", true);
+            GroupNameColumn.Title = "Group Name";
+            GroupNameColumn.SortDescriptorPrototype = new NSSortDescriptor("GroupName", true);
 
             // Starts with the name column showing an ascending sort.
             ShowSorting(NameColumn, true);

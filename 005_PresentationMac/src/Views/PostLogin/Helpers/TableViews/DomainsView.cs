@@ -35,6 +35,13 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.TableViews
 
             // Columns is null until ViewDidLoad has run.
             Columns = new NSTableColumn[] { DomainColumn, ComputersColumn, ApplicationsColumn, UsersColumn };
+            // Without the storyboard the columns come untitled; the delegate picks each cell by
+            // its column's title, and the sort by the column's key.
+            DomainColumn.Title = "Domain";
+            DomainColumn.SortDescriptorPrototype = new NSSortDescriptor("Domain", true);
+            ComputersColumn.Title = "Computers";
+            ApplicationsColumn.Title = "Applications";
+            UsersColumn.Title = "Users";
 
             ShowSorting(DomainColumn, true);
         }

@@ -51,6 +51,12 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.TableViews
             FilterView.Hidden = true;
             // Columns is null until ViewDidLoad runs.
             Columns = new NSTableColumn[] { ComputerTypeColumn, StatusColumn, IPColumn, ConnectColumn };
+            // Without the storyboard the columns come untitled; the delegate picks each cell by
+            // its column's title, and the sort by the column's key.
+            ComputerTypeColumn.Title = "Computer Type";
+            ComputerTypeColumn.SortDescriptorPrototype = new NSSortDescriptor("Computer Type", true);
+            StatusColumn.Title = "Status";
+            IPColumn.Title = "IP";
 
             FilterByLabel.TextColor = DesignHelper.Colors.Inactive;
             DesignHelper.SetBorderedTextField(FilterTextField);
