@@ -187,6 +187,8 @@ namespace Presentation.Core.ViewModels.PostLogin
 
             // Reset first so domain tabs show only on the SP path.
             HasDomains = false;
+            // The paginator listens before any list loads, so it hears the first load's pages.
+            await NavigationService.Navigate<TablePaginatorViewModel>();
             if (isPersonal)
             {
                 await NavigationService.Navigate<PersonalUser.PersonalMachinesViewModel>();

@@ -121,6 +121,9 @@ namespace Presentation.Mac.Views.Login
 
         void InitializeUi()
         {
+            // The storyboard gives the background its default image, which a branding colour tints;
+            // a view made without one gets it here.
+            BackgroundImage.Image ??= DesignHelper.Images.BackgroundLogo;
             // The box needs a backing layer before its background, corner and shadow can be set.
             LoginBox.WantsLayer = true;
             LoginBox.Layer.BackgroundColor = DesignHelper.Colors.White.CGColor;

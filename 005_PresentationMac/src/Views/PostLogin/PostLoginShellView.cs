@@ -184,10 +184,14 @@ namespace Presentation.Mac.Views.PostLogin
             Regions.TryAdd("USER_PROFILE_REGION", new MutableKeyValuePair<NSView, List<MvxViewController>>(UserProfileContainerView, new List<MvxViewController>()));
             Regions.TryAdd("REFRESH_DATA_REGION", new MutableKeyValuePair<NSView, List<MvxViewController>>(RefreshDataContainerView, new List<MvxViewController>()));
             Regions.TryAdd("TIMEOUT_REGION", new MutableKeyValuePair<NSView, List<MvxViewController>>(TimeoutContainerView, new List<MvxViewController>()));
+            Regions.TryAdd("MAIN_BOTTOM_REGION", new MutableKeyValuePair<NSView, List<MvxViewController>>(BottomContainerView, new List<MvxViewController>()));
         }
 
         private void InitializeUi()
         {
+            // The storyboard gives the background its default image, which a branding colour tints;
+            // a view made without one gets it here.
+            BackgroundImage.Image ??= DesignHelper.Images.BackgroundLogo;
             MainContainerView.WantsLayer = true;
             MainContainerView.Layer.CornerRadius = 8;
             MainContainerView.Layer.MaskedCorners = CACornerMask.MinXMinYCorner | CACornerMask.MaxXMinYCorner | CACornerMask.MaxXMaxYCorner;

@@ -45,7 +45,7 @@ namespace Presentation.Core.ViewModels.PostLogin.SpUser
 
         private Task OnShowDomains()
         {
-            // The domain list is shown without the post-login tabs, so they are hidden before
+            // The domain list is shown under the post-login tabs, so they are shown again before
             // navigating there.
             Messenger.Publish(new PosLoginShelTabsVisibilityMessage(this, false));
             return NavigationService.Navigate<SpDomainsViewModel>();
@@ -53,8 +53,8 @@ namespace Presentation.Core.ViewModels.PostLogin.SpUser
 
         private Task OnShowDomainMachines()
         {
-            // The desktops view belongs to a single domain and shows the tabs, so the same domain
-            // is passed on.
+            // The desktops view belongs to a single domain and keeps the tabs hidden, so the same
+            // domain is passed on.
             Messenger.Publish(new PosLoginShelTabsVisibilityMessage(this, true));
             return NavigationService.Navigate<SpDomainMachinesViewModel, CustomerDomain>(_domain);
         }

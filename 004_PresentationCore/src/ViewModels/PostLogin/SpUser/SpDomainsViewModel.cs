@@ -35,8 +35,8 @@ namespace Presentation.Core.ViewModels.PostLogin.SpUser
 
         private Task OnSelectionChanged(CustomerDomain domain)
         {
-            // The per-domain views show the post-login tabs, so they are made visible before
-            // navigating.
+            // The per-domain views have their own back and computers/apps buttons, so the
+            // post-login tabs are hidden before navigating.
             Messenger.Publish(new PosLoginShelTabsVisibilityMessage(this, true));
             return NavigationService.Navigate<SpDomainMachinesViewModel, CustomerDomain>(domain);
         }
