@@ -48,8 +48,7 @@ namespace Application.Helpers
 
         public static bool IsPersonalUser(this Roles role)
         {
-            // True for a personal role or zero, since HasFlag(0) is always true.
-            return Roles.PersonalRoles.HasFlag(role);
+            return (role & Roles.PersonalRoles) != 0;
         }
 
         public static bool IsRegisteredAdmin(this Roles role)

@@ -72,6 +72,18 @@ namespace AppKit
             table.UserClickedRow(row);
         });
 
+        // A click on a column's header: a column with a sort prototype sorts the table by it, and a second click on the
+        // column sorted by it reverses the order; a column without one does nothing.
+        public static void ClickColumnHeader(NSTableColumn column) => MainLoop.SendInput(() =>
+        {
+            var table = column.TableView;
+            PrepareInput(table);
+            var prototype = column.SortDescriptorPrototype;
+            if (prototype == null) return;
+            var current = table.SortDescriptors.FirstOrDefault();
+            table.SortDescriptors = new[] { current?.Key == prototype.Key ? new NSSortDescriptor(prototype.Key, !current.Ascending) : prototype };
+        });
+
         // A button of the alert now on screen (NSAlert.RunModal), by its title.
         public static void ChooseAlertButton(string title) => MainLoop.SendInput(() =>
         {

@@ -8,6 +8,7 @@ using AppKit;
 using Application.Context;
 using MvvmCross.Platforms.Mac.Core;
 using Presentation.Mac;
+using Presentation.Mac.Controls;
 using Presentation.Mac.Controls.NewControls.TextFields;
 using Presentation.Mac.Helpers.MvvmCross;
 
@@ -102,6 +103,8 @@ namespace FenleLio.Tests.Harness
                 UserInput.Click(customTextField);
                 field = OnMain(() => customTextField.TextField);
             }
+            if (field is FenleLioTextField fenleLioTextField)
+                field = OnMain(() => fenleLioTextField.TextField);
             UserInput.TypeText((NSTextField)field, text);
         }
 

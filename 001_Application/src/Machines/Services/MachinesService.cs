@@ -73,9 +73,7 @@ namespace Application.Machines.Services
                         return new PaginationResult<Machine>();
                     }
 
-                    // True when role is CustomerUser, CustomerAdmin, their combination, or zero,
-                    // because HasFlag tests whether role's bits are a subset.
-                    if ((Roles.CustomerUser | Roles.CustomerAdmin).HasFlag(role))
+                    if ((role & Roles.CustomerRoles) != 0)
                     {
                         var userRoleResponse = await _machinesApiService.LoadUserRoleMachinesAsync(searchAttributes, cancellationToken);
                         machinesData = userRoleResponse.Result;

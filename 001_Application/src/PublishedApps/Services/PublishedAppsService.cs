@@ -39,7 +39,10 @@ namespace Application.PublishedApps.Services
             // mapped, so anything it sets wins over the property copy.
             MapperConfiguration mapperConfiguration = new MapperConfiguration(cfg =>
             {
+                // The DTO's [IgnoreMap] on Icon does not reach this map (AutoMapper reads it on
+                // destination members only), so the icon is left to the after-map action here.
                 cfg.CreateMap<Models.PublishedAppDto, CustomerPublishedApp>()
+                    .ForMember(app => app.Icon, options => options.Ignore())
                     .AfterMap<PublishedAppMappingAction>();
             });
 

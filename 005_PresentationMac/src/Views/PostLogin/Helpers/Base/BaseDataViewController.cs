@@ -315,8 +315,9 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.Base
             
             if (SearchField != null)
             {
-                // Bound only when a subclass supplies a search field.
-                set.Bind(SearchField).For(x => x.Text).To(vm => vm.Search);
+                // Bound only when a subclass supplies a search field; two-way, as what the user
+                // types is the search.
+                set.Bind(SearchField).For(x => x.Text).To(vm => vm.Search).TwoWay();
             }
         }
         
