@@ -200,7 +200,7 @@ namespace AppKit
         protected NSButton(IntPtr handle) : base(handle) { Cell = new NSButtonCell(); }
 
         [Export("initWithCoder:")]
-        public NSButton(NSCoder coder) : base(coder) { Cell = new NSButtonCell(); }
+        public NSButton(NSCoder coder) : base(coder) { Cell = new NSButtonCell(); Image = NSImage.NibPlaceholder(); }
 
         public new NSButtonCell Cell
         {
@@ -247,7 +247,7 @@ namespace AppKit
         protected NSImageView(IntPtr handle) : base(handle) { }
 
         [Export("initWithCoder:")]
-        public NSImageView(NSCoder coder) : base(coder) { }
+        public NSImageView(NSCoder coder) : base(coder) { Image = NSImage.NibPlaceholder(); }
 
         public NSImage Image { get; set; }
         public NSImageScale ImageScaling { get; set; }

@@ -104,6 +104,9 @@ namespace AppKit
         public NSData Data { get; }
 
         // The same instance for the same name, as AppKit's named-image cache gives.
+        // The art a nib would have given a decoded image view or button: a blank placeholder.
+        public static NSImage NibPlaceholder() => new NSImage(new CGSize(16, 16));
+
         public static NSImage ImageNamed(string name) => name == null ? null : Named.GetOrAdd(name, n => new NSImage { Name = n });
         public static NSImage ImageNamed(NSImageName name) => ImageNamed("NS" + name);
 

@@ -123,7 +123,7 @@ namespace Presentation.Mac.Views.Login
             set.Bind(CodeView).For(v => v.EndEditingCommand).To(vm => vm.EndEditingCommand);
             // Binds through MfaCode, so the entered digits and the validation error shown under
             // them come from the same view model object.
-            set.Bind(CodeView).For(v => v.Value).To(vm => vm.MfaCode.Value);
+            set.Bind(CodeView).For(v => v.Value).To(vm => vm.MfaCode.Value).TwoWay();
             set.Bind(CodeView).For(v => v.ErrorMessage).To(vm => vm.MfaCode.Error);
             set.Bind(CodeView).For(v => v.IsBusy).To(vm => vm.IsBusy);
 
