@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Mac: NSWorkspace. Opening an http(s) address acts as the user's browser (a GET that follows
 // redirects, in the background, as the browser loads the page while the app goes on); any other address is written
-// to the log, standing in for the application that would open it.
+// to the log, standing in for the application that would open it. The system's going to sleep is posted to the
+// workspace's notification center (UserInput.SystemSleep).
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -10,9 +11,19 @@ namespace AppKit
 {
     public class NSWorkspace : NSObject
     {
-        private static readonly HttpClient Browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true });
+        // Redirects are followed here, as a browser follows them, also from https to http (which
+        // HttpClient's own redirects refuse), e.g. to an app's loopback address.
+        private static readonly HttpClient Browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
 
         public static NSWorkspace SharedWorkspace { get; } = new NSWorkspace();
+
+        public static NSString WillSleepNotification { get; } = new NSString("NSWorkspaceWillSleepNotification");
+
+        /// <summary>
+        /// The workspace's own notification center (not the default one), where the system's
+        /// sleep and wake notices are posted.
+        /// </summary>
+        public NSNotificationCenter NotificationCenter { get; } = new NSNotificationCenter();
 
         /// <summary>
         /// The application that opens the address: this stand-in's browser for http(s), its log
@@ -44,8 +55,15 @@ namespace AppKit
                 {
                     try
                     {
-                        using var response = await Browser.GetAsync(uri);
-                        Console.Out.WriteLine($"[browser] loaded: {response.RequestMessage?.RequestUri} ({(int)response.StatusCode})");
+                        var response = await Browser.GetAsync(uri);
+                        for (var hops = 0; hops < 20 && (int)response.StatusCode is >= 300 and < 400 && response.Headers.Location != null; hops++)
+                        {
+                            var next = new Uri(response.RequestMessage!.RequestUri!, response.Headers.Location);
+                            response.Dispose();
+                            response = await Browser.GetAsync(next);
+                        }
+                        using (response)
+                            Console.Out.WriteLine($"[browser] loaded: {response.RequestMessage?.RequestUri} ({(int)response.StatusCode})");
                     }
                     catch (Exception e)
                     {
