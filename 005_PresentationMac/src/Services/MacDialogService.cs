@@ -80,18 +80,20 @@ namespace Presentation.Mac.Services
                     throw new ArgumentOutOfRangeException(nameof(toastType), toastType, null);
             }
             
-            var toastView = new CustomToastView(message)
+            DisplayToast(() => new CustomToastView(message)
 		            .SetCornerRadius(4)
 		            .SetPadding(new NSEdgeInsets(14, 24, 14, 24))
-		            .SetColor(toastColor);
-
-            DisplayToast(toastView, hideTime);
+		            .SetColor(toastColor), hideTime);
         }
 
-        private void DisplayToast(NSView toastView, int hideTime)
+        private void DisplayToast(Func<NSView> makeToastView, int hideTime)
         {
             DispatchQueue.MainQueue.DispatchAsync(() =>
             {
+                // The toast is sized to the active window, so it is made once a window that has
+                // just appeared is registered.
+                var toastView = makeToastView();
+
                 // when there is a modal window on top of parent window, then we add toast to modal, instead of parent window
                 var presentedModal = ActiveWindow.ContentViewController.PresentedViewControllers.LastOrDefault();
                 if (presentedModal != null)
