@@ -107,13 +107,15 @@ namespace Server
 
         public static string NewToken() => Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
 
-        // Makes a random six-digit code and "delivers" it by writing it to the console.
+        // Makes a random code and "delivers" it by writing it to the console: six digits, four for a
+        // text that sets up or resets a phone, MFA or password (the client's screens for those have four cells).
         public PendingCode IssueCode(UserRec user, CodePurpose purpose, string channel, int? countryCode = null, string phone = null)
         {
+            var fourDigits = purpose is CodePurpose.PhoneMfa or CodePurpose.PhoneReset or CodePurpose.MfaResetSms or CodePurpose.PasswordSms;
             var code = new PendingCode
             {
                 Hash = NewToken(),
-                Code = RandomNumberGenerator.GetInt32(0, 1_000_000).ToString("D6"),
+                Code = fourDigits ? RandomNumberGenerator.GetInt32(0, 10_000).ToString("D4") : RandomNumberGenerator.GetInt32(0, 1_000_000).ToString("D6"),
                 UserId = user.Id,
                 Purpose = purpose,
                 CountryCode = countryCode,

@@ -152,7 +152,12 @@ namespace Presentation.Mac.Helpers.MvvmCross
             return res;
         }
 
-        public void SaveToCloseStack(IMvxViewModel viewModel) => _viewModels.Push(viewModel);
+        // Screens register each time they appear; one that appears again is already on the stack.
+        public void SaveToCloseStack(IMvxViewModel viewModel)
+        {
+            if (!_viewModels.Contains(viewModel))
+                _viewModels.Push(viewModel);
+        }
 
         public void ClearCloseStack() => _viewModels.Clear();
 

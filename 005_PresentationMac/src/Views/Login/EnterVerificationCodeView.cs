@@ -330,7 +330,7 @@ namespace Presentation.Mac.Views.Login
             bindingSet.Bind(VerificationCodeView).For(view => view.EnterCommand).To(vm => vm.EnterCommand);
 
             bindingSet.Bind(VerificationCodeView).For(view => view.Value)
-                      .To(vm => vm.VerificationCode.Value);
+                      .To(vm => vm.VerificationCode.Value).TwoWay();
 
             bindingSet.Bind(VerificationCodeView).For(view => view.ErrorMessage).To(vm => vm.VerificationCode.Error);
 

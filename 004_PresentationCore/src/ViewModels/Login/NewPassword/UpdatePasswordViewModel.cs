@@ -22,7 +22,7 @@ namespace Presentation.Core.ViewModels.Login.NewPassword
     /// since the submit and success paths read the navigation parameter it stores.
     /// </summary>
     public class UpdatePasswordViewModel
-        : BaseNewPasswordViewModel<UpdatePasswordNavParam>, IRegion
+        : BaseNewPasswordViewModel<UpdatePasswordNavParam>, IRegion, ICloseStackViewModel
     {
         private static readonly string PasswordsDontMatch = "Password and Confirm Password do not match";
         private static readonly string SuccessfullyUpdate = "Your password was successfully updated";

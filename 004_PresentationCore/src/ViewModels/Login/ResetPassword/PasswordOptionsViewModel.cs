@@ -74,7 +74,7 @@ namespace Presentation.Core.ViewModels.Login.ResetPassword
         {
             switch (_selectedMfaType)
             {
-                case MfaType.Text:
+                case MfaType.Code:
                     // The authenticator path needs no hash or mask; it uses a 6-cell input and no
                     // earlier step.
                     var navParameterText = new EnterVerificationCodeNavModel(null, string.Empty,
@@ -83,7 +83,7 @@ namespace Presentation.Core.ViewModels.Login.ResetPassword
                     await NavigationService.Navigate<ResetPasswordWithMfaViewModel, EnterVerificationCodeNavModel>(
                         navParameterText);
                     break;
-                case MfaType.Question:
+                case MfaType.Text:
                     // The texted-code path first asks for the last four phone digits, shown
                     // against the masked phone, before any SMS is sent.
                     var navParameter = new EnterVerificationCodeNavModel(null, string.Empty,

@@ -15,7 +15,7 @@ namespace Presentation.Core.ViewModels.Login.ResetPassword
     /// Checks the texted reset code against the hash from the last-four-digits step; it saves
     /// itself to the close stack so resend failures can unwind the flow.
     /// </summary>
-    public class ResetPasswordWithSmsViewModel : BaseVerificationCodeViewModel
+    public class ResetPasswordWithSmsViewModel : BaseVerificationCodeViewModel, ICloseStackViewModel
     {
         private readonly IDialogService _dialogService;
         private readonly IPasswordManagementApiService _passwordManagementApiService;
