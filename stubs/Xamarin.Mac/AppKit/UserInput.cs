@@ -72,6 +72,17 @@ namespace AppKit
             table.UserClickedRow(row);
         });
 
+        // A right-click on a row of a table and a choice, by its title, in the context menu that opens.
+        public static void ChooseRowMenuItem(NSTableView table, nint row, string title) => MainLoop.SendInput(() =>
+        {
+            PrepareInput(table);
+            if (row < 0 || row >= table.RowCount) throw new ArgumentOutOfRangeException(nameof(row), $"The table has {table.RowCount} rows.");
+            var item = table.Menu?.Items.FirstOrDefault(i => i.Title == title) ?? throw new InvalidOperationException($"The table has no menu item '{title}'.");
+            table.ClickedRow = row;
+            try { item.Activate(); }
+            finally { table.ClickedRow = -1; }
+        });
+
         // A button of the alert now on screen (NSAlert.RunModal), by its title.
         public static void ChooseAlertButton(string title) => MainLoop.SendInput(() =>
         {
@@ -87,6 +98,19 @@ namespace AppKit
             if (!window.IsVisible) throw new InvalidOperationException("The window is not on the screen.");
             window.PerformClose(null);
         });
+
+        // The minimise button in the window's title bar, and the window's icon in the Dock that brings it back.
+        public static void MiniaturizeWindow(NSWindow window) => MainLoop.SendInput(() =>
+        {
+            if (!window.IsVisible) throw new InvalidOperationException("The window is not on the screen.");
+            window.Miniaturize(null);
+        });
+
+        public static void DeminiaturizeWindow(NSWindow window) => MainLoop.SendInput(() => window.Deminiaturize(null));
+
+        // The Mac goes to sleep (the lid is closed, or Sleep is chosen): the workspace posts its will-sleep notice.
+        public static void SystemSleep() => MainLoop.SendInput(() =>
+            NSWorkspace.SharedWorkspace.NotificationCenter.PostNotificationName(NSWorkspace.WillSleepNotification, NSWorkspace.SharedWorkspace));
 
         // A document opened with the application while it runs (a double-click in Finder).
         public static void OpenFile(string path) => MainLoop.SendInput(() => NSApplication.SharedApplication.OpenFiles(new[] { Path.GetFullPath(path) }));

@@ -33,40 +33,33 @@ namespace FenleLio.Tests.Harness
         public static async Task<RunningApp> StartAsync(params string[] documents)
         {
             var home = Directory.CreateTempSubdirectory("fenlelio-").FullName;
+            Directory.CreateDirectory(Path.Combine(home, "Desktop"));
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("FENLELIO_SECURE_STORAGE", Path.Combine(home, "securestorage.json"));
             var server = new ServerStandIn();
             File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "appsettings.json"),
-                $"{{ \"BaseUrl\": \"{server.BaseUrl}\", \"Environment\": \"Other\", \"AzureAd\": {{ \"ClientId\": \"5b1c3f7e-2d4a-4c8e-9f61-0a7d2e9b4c13\", \"RedirectUri\": \"http://localhost\" }} }}");
+                $"{{ \"BaseUrl\": \"{server.BaseUrl}\", \"Environment\": \"Other\", \"AzureAd\": {{ \"ClientId\": \"5b1c3f7e-2d4a-4c8e-9f61-0a7d2e9b4c13\", \"RedirectUri\": \"http://localhost\", \"Authority\": \"{server.AzureAdAuthority}\" }} }}");
             var app = new RunningApp(server, home);
             await app.LaunchAsync(documents);
             return app;
         }
 
         /// <summary>
-        /// Quits the program and starts it again, with the same stored settings and server.
+        /// The program quits and is started again, with the same server and stored settings (e.g.
+        /// with a shortcut file it made).
         /// </summary>
-        public Task RestartAsync(params string[] documents)
+        public async Task RestartAsync(params string[] documents)
         {
             Quit();
-            return LaunchAsync(documents);
+            await LaunchAsync(documents);
         }
 
-        private Task LaunchAsync(string[] documents)
+        private async Task LaunchAsync(string[] documents)
         {
+            // What one run of the program keeps in static fields starts anew, as in a new process.
             ApplicationContext.Instance.Flush();
-            return MvxApplicationDelegate.StartOnNewThread<AppDelegate>(documents);
-        }
-
-        private static void Quit()
-        {
-            OnMain(() =>
-            {
-                foreach (var window in NSApplication.SharedApplication.Windows)
-                    window.Close();
-                NSApplication.SharedApplication.Terminate(null);
-                return true;
-            });
+            typeof(Presentation.Mac.Services.ShortcutServices.ShortcutHandler).GetField("_pathToRunningFile", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.SetValue(null, null);
+            await MvxApplicationDelegate.StartOnNewThread<AppDelegate>(documents);
         }
 
         /// <summary>
@@ -183,6 +176,17 @@ namespace FenleLio.Tests.Harness
                 foreach (var region in shell.Regions.Values.Where(region => region.Value.Count > 0))
                     foreach (var shown in Walk(region.Value.Last()))
                         yield return shown;
+        }
+
+        private static void Quit()
+        {
+            OnMain(() =>
+            {
+                foreach (var window in NSApplication.SharedApplication.Windows)
+                    window.Close();
+                NSApplication.SharedApplication.Terminate(null);
+                return true;
+            });
         }
 
         public void Dispose()
