@@ -36,11 +36,12 @@ namespace Presentation.Core.ViewModels.Settings
 
         /// <summary>
         /// Every property change, including ones only for the UI such as HasZeroTrust, publishes
-        /// the whole configuration as changed.
+        /// the whole configuration as changed; without a configuration nothing is published.
         /// </summary>
         public override Task RaisePropertyChanged([CallerMemberName] string whichProperty = "")
         {
-            Messenger.Publish(new SettingChangedMessage(Configuration));
+            if (Configuration != null)
+                Messenger.Publish(new SettingChangedMessage(Configuration));
             return base.RaisePropertyChanged(whichProperty);
         }
     }

@@ -392,10 +392,8 @@ namespace Presentation.Core.ViewModels.Settings
                     ? _rdpConfigurationApiService.UpdateUserRdpConfigurationAsync(configuration)
                     : _rdpConfigurationApiService.UpdateDomainsRdpConfigurationAsync(configuration, new[] { domain.DomainId });
                 await task;
-                // Also cleared by the callers; the toast here means OnSaveSetting shows "Settings
-                // saved" twice.
+                // Also cleared by the callers, which show the "Settings saved" toast.
                 WasChanged = false;
-                _dialogService.ShowToast("Settings saved", ToastTypeEnum.Success);
             }
             catch (Exception ex)
             {

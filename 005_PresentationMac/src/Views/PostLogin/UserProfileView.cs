@@ -9,7 +9,6 @@ using Presentation.Core.ViewModels.PostLogin;
 using Presentation.Mac.Controls;
 using Presentation.Mac.Controls.NewControls.Buttons;
 using Presentation.Mac.Helpers;
-using Presentation.Mac.Helpers.Converters;
 using Presentation.Mac.Helpers.Extensions;
 using Presentation.Mac.Helpers.MvvmCross;
 using Presentation.Mac.Services;
@@ -140,8 +139,8 @@ namespace Presentation.Mac.Views.PostLogin
         {
             var set = this.CreateBindingSet<UserProfileView, UserProfileViewModel>();
             set.Bind(this).For(view => view.UserProfilePhoto).To(vm => vm.Photo);
-            // Settings are hidden exactly when the user is not a personal user.
-            set.Bind(this).For(view => view.HideSettings).To(viewModel => viewModel.IsPersonalUser).WithConversion(new InverseBooleanConverter());
+            // Settings are hidden exactly when the user is a personal user.
+            set.Bind(this).For(view => view.HideSettings).To(viewModel => viewModel.IsPersonalUser);
             set.Bind(this).For(t => t.ShouldUseInvertedColors).To(v => v.ShouldUseInvertedColors);
             set.Bind(_userMenuView).For(view => view.Title).To(vm => vm.Title);
             set.Bind(_userMenuView).For(view => view.UserName).To(vm => vm.UserName);

@@ -134,11 +134,13 @@ namespace Presentation.Mac.Views.Settings
             // TwoWay so user toggles flow back to the view model.
             set.Bind(AudioPlaybackTextField)
                .For(view => view.SelectedIndex)
-               .To(vm => vm.SharedAudioIndex);
+               .To(vm => vm.SharedAudioIndex)
+               .TwoWay();
 
             set.Bind(VideoCaptureEncodingQualityTextField)
                .For(view => view.SelectedIndex)
-               .To(vm => vm.RedirectedVideoCompressionIndex);
+               .To(vm => vm.RedirectedVideoCompressionIndex)
+               .TwoWay();
 
             set.Bind(MicrophoneRedirectionSwitchView)
                .For(view => view.IsChecked)

@@ -140,7 +140,8 @@ namespace Presentation.Mac.Views.Settings
 				.WithConversion<FenleLioComboBoxPopupViewConversion>();
 			set.Bind(ScreenModeTextField)
 				.For(view => view.SelectedIndex)
-				.To(viewModel => viewModel.SelectedScreenModeIndex);
+				.To(viewModel => viewModel.SelectedScreenModeIndex)
+				.TwoWay();
 
 			// ScreenResulutionTextField
 			set.Bind(ScreenResulutionTextField)
@@ -149,7 +150,8 @@ namespace Presentation.Mac.Views.Settings
 				.WithConversion<FenleLioComboBoxPopupViewConversion>();
 			set.Bind(ScreenResulutionTextField)
 				.For(view => view.SelectedIndex)
-				.To(viewModel => viewModel.SelectedScreenResolutionIndex);
+				.To(viewModel => viewModel.SelectedScreenResolutionIndex)
+				.TwoWay();
 			// The popup and the custom resolution button use the same flag, so both are enabled or
 			// disabled together.
 			set.Bind(ScreenResulutionTextField)
@@ -164,7 +166,8 @@ namespace Presentation.Mac.Views.Settings
 				.WithConversion<FenleLioComboBoxPopupViewConversion>();
 			set.Bind(VideoQualityTextField)
 				.For(view => view.SelectedIndex)
-				.To(viewModel => viewModel.SelectedVideoQualityIndex);
+				.To(viewModel => viewModel.SelectedVideoQualityIndex)
+				.TwoWay();
 
 			// KeyboardRedirectionTextField
 			set.Bind(KeyboardRedirectionTextField)
@@ -173,7 +176,8 @@ namespace Presentation.Mac.Views.Settings
 				.WithConversion<FenleLioComboBoxPopupViewConversion>();
 			set.Bind(KeyboardRedirectionTextField)
 				.For(view => view.SelectedIndex)
-				.To(viewModel => viewModel.SelectedKeyboardRedirectionIndex);
+				.To(viewModel => viewModel.SelectedKeyboardRedirectionIndex)
+				.TwoWay();
 
 			#region Buttons
 
@@ -194,7 +198,8 @@ namespace Presentation.Mac.Views.Settings
 			// With no For(), the binding targets the field's default binding property, which is
 			// its text, two-way with the model's Value.
 			set.Bind(CustomResulutionHeightTextField)
-				.To(viewModel => viewModel.CustomScreenHeight.Value);
+				.To(viewModel => viewModel.CustomScreenHeight.Value)
+				.TwoWay();
 			set.Bind(CustomResulutionHeightTextField)
 				.For(view => view.IsValid)
 				.To(viewModel => viewModel.CustomScreenHeight.IsValid)
@@ -205,7 +210,8 @@ namespace Presentation.Mac.Views.Settings
 				.OneWay();
 
 			set.Bind(CustomResulutionWidthTextField)
-				.To(viewModel => viewModel.CustomScreenWidth.Value);
+				.To(viewModel => viewModel.CustomScreenWidth.Value)
+				.TwoWay();
 			set.Bind(CustomResulutionWidthTextField)
 				.For(view => view.IsValid)
 				.To(viewModel => viewModel.CustomScreenWidth.IsValid)

@@ -142,6 +142,10 @@ namespace Presentation.Mac.Views.Settings
             TabIndicatorView.Layer.ShadowOffset = new CGSize(10, 0);
             TabIndicatorView.Layer.ShadowRadius = 10;
             TabIndicatorView.Layer.BackgroundColor = NSColor.White.CGColor;
+            // The storyboard's indicator line, the only subview of TabIndicatorView; made here when
+            // the view was loaded without it.
+            if (TabIndicatorView.Subviews.Length == 0)
+                TabIndicatorView.AddSubview(new NSView(TabIndicatorView.Bounds));
             TabIndicatorView.Subviews[0].WantsLayer = true;
             TabIndicatorView.Subviews[0].Layer.BackgroundColor = DesignHelper.Colors.Primary.CGColor;
 
@@ -232,7 +236,8 @@ namespace Presentation.Mac.Views.Settings
 
             set.Bind(DomainsTextField)
                 .For(v => (object)v.SelectedIndex)
-                .To(vm => vm.SelectedDomainIndex);
+                .To(vm => vm.SelectedDomainIndex)
+                .TwoWay();
 
             set.Bind(ResetToDefaultButton)
                 .For(v => v.Command)

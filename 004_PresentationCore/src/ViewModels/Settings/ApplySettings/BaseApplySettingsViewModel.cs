@@ -57,7 +57,7 @@ namespace Presentation.Core.ViewModels.Settings.ApplySettings
         }
 
         public MvxInteraction<int> InitDefaultDomainInteraction { get; } = new MvxInteraction<int>();
-        public IMvxAsyncCommand<bool> CancelCommand { get; }
+        public IMvxAsyncCommand CancelCommand { get; }
         public IMvxAsyncCommand SaveCommand { get; }
 
         public BaseApplySettingsViewModel(IViewModelContext viewModelContext, IRdpConfigurationApiService rdpConfigurationApiService) : base(viewModelContext)
@@ -66,7 +66,7 @@ namespace Presentation.Core.ViewModels.Settings.ApplySettings
             RdpConfigurationApiService = rdpConfigurationApiService;
 
             SaveCommand = new MvxAsyncCommand(OnSave, CanSave);
-            CancelCommand = new MvxAsyncCommand<bool>(OnCancel);
+            CancelCommand = new MvxAsyncCommand(() => OnCancel(false));
 
         }
 

@@ -1,0 +1,202 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using AppKit;
+using FenleLio.Tests.Harness;
+using Presentation.Mac.Controls;
+using Presentation.Mac.Controls.Dialogs;
+using Presentation.Mac.Views.Login;
+using Presentation.Mac.Views.PostLogin;
+using Presentation.Mac.Views.Settings;
+using Presentation.Mac.Views.Settings.ApplySettings;
+using Xunit;
+
+namespace FenleLio.Tests
+{
+    /// <summary>
+    /// The RDP settings sheet opened from the user-profile menu, against the server stand-in.
+    /// </summary>
+    public class SettingsTests
+    {
+        [Fact]
+        public async Task User_EditsSavesResetsAndClosesOwnSettings()
+        {
+            using var app = await RunningApp.StartAsync();
+            SignIn(app, "user@contoso.test", "email");
+            var shell = OpenSettings(app);
+            var general = app.WaitForView<SettingsGeneralView>();
+            Assert.Equal("Full screen", Text(general, "ScreenModeTextField"));
+            Assert.True(RunningApp.Outlet<NSView>(shell, "DomainsTextField").Hidden);
+
+            // Save follows the value: changed and changed back is no change.
+            Choose(general, "ScreenModeTextField", 1);
+            Assert.True(Enabled(shell, "SaveButton"));
+            Choose(general, "ScreenModeTextField", 0);
+            Assert.False(Enabled(shell, "SaveButton"));
+
+            Choose(general, "ScreenModeTextField", 1);
+            var mark = app.Server.Mark();
+            RunningApp.Click(shell, "SaveButton");
+            app.Server.WaitForLine(line => line == "[rdp] user@contoso.test saved own settings", mark, "the save");
+            app.WaitUntil(() => !Enabled(shell, "SaveButton"), "Save disabled after saving");
+            Assert.Single(Popovers<EmptyViewController>(), toast => toast.View is CustomToastView);
+
+            // Reset asks first, then the server's settings come back.
+            RunningApp.Click(shell, "ResetToDefaultButton");
+            mark = app.Server.Mark();
+            RunningApp.Click(Dialog(app), "ConfirmButton");
+            app.Server.WaitForLine(line => line.StartsWith("[rdp] user@contoso.test reset"), mark, "the reset");
+            general = app.WaitForView<SettingsGeneralView>(view => view.ViewModel.SelectedScreenModeIndex == 0);
+            Assert.Equal("Full screen", Text(general, "ScreenModeTextField"));
+
+            // Close with changes asks to discard: Cancel stays, Discard closes.
+            Choose(general, "ScreenModeTextField", 2);
+            RunningApp.Click(shell, "CloseButton");
+            RunningApp.Click(Dialog(app), "DiscardButton");
+            Assert.Same(shell, app.WaitForView<SettingsShellView>());
+            RunningApp.Click(shell, "CloseButton");
+            RunningApp.Click(Dialog(app), "ConfirmButton");
+            app.WaitUntil(() => !RunningApp.ShownControllers().OfType<SettingsShellView>().Any(), "the sheet to close");
+        }
+
+        [Fact]
+        public async Task General_CustomResolutionIsAppliedOrCancelled()
+        {
+            using var app = await RunningApp.StartAsync();
+            SignIn(app, "user@contoso.test", "email");
+            var shell = OpenSettings(app);
+            var general = app.WaitForView<SettingsGeneralView>();
+            Choose(general, "ScreenModeTextField", 1);
+
+            RunningApp.Click(general, "CustomScreenResolutionButton");
+            Assert.False(Enabled(general, "CustomResulutionApplyButton"));
+            TypeInto(general, "CustomResulutionWidthTextField", "2560");
+            TypeInto(general, "CustomResulutionHeightTextField", "1440");
+            RunningApp.Click(general, "CustomResulutionApplyButton");
+            RunningApp.Click(Dialog(app), "ConfirmButton");
+            Assert.Equal("1440 x 2560 (custom)", Text(general, "ScreenResulutionTextField"));
+            Assert.True(RunningApp.Outlet<NSView>(general, "CustomResulutionWidthTextField").Hidden);
+
+            RunningApp.Click(general, "CustomScreenResolutionButton");
+            TypeInto(general, "CustomResulutionWidthTextField", "800");
+            RunningApp.Click(general, "CustomResulutionCancelButton");
+            Assert.False(RunningApp.Outlet<NSView>(general, "ScreenResulutionTextField").Hidden);
+            Assert.Equal(string.Empty, Text(general, "CustomResulutionWidthTextField"));
+
+            var mark = app.Server.Mark();
+            RunningApp.Click(shell, "SaveButton");
+            app.Server.WaitForLine(line => line.StartsWith("[rdp] user@contoso.test saved"), mark, "the save");
+            var saved = RunningApp.OnMain(() => general.ViewModel.SelectedScreenResolutionIndex);
+            Assert.Equal(4, saved);
+        }
+
+        [Fact]
+        public async Task Admin_AppliesDomainSettings_CancelReturnsWithTheEdits()
+        {
+            using var app = await RunningApp.StartAsync();
+            SignIn(app, "admin@contoso.test", "sms");
+            var shell = OpenSettings(app);
+            Assert.Equal("Window", Text(app.WaitForView<SettingsGeneralView>(), "ScreenModeTextField"));
+            Choose(shell, "DomainsTextField", 1);
+            var general = app.WaitForView<SettingsGeneralView>(view => view.ViewModel.SelectedScreenModeIndex == 0);
+            Choose(general, "ScreenModeTextField", 1);
+
+            SaveAs(shell);
+            RunningApp.Click(app.WaitForView<ApplySettingsView>(), "CancelButton");
+            shell = app.WaitForView<SettingsShellView>();
+            app.WaitUntil(() => Text(shell, "DomainsTextField") == "contoso.test" && Enabled(shell, "SaveAsButton"), "the sheet with its edits");
+            Assert.Equal("Window", Text(app.WaitForView<SettingsGeneralView>(), "ScreenModeTextField"));
+
+            SaveAs(shell);
+            var apply = app.WaitForView<ApplySettingsView>();
+            Assert.Equal("contoso.test", Text(apply, "SelectDomainTextField"));
+            var mark = app.Server.Mark();
+            RunningApp.Click(apply, "ConfirmButton");
+            app.Server.WaitForLine(line => line == "[rdp] admin@contoso.test saved settings of 1 domain(s)", mark, "the save");
+            shell = app.WaitForView<SettingsShellView>();
+            Assert.Equal("My Settings", Text(shell, "DomainsTextField"));
+        }
+
+        [Fact]
+        public async Task TechAdmin_AppliesSettingsToAChosenDomain()
+        {
+            using var app = await RunningApp.StartAsync();
+            var modal = app.WaitForView<ModalLoginView>();
+            RunningApp.Type(modal, "EmailTextField", "techuser@northwind.test");
+            RunningApp.Click(modal, "LoginButton");
+            var login = app.WaitForView<LoginWithoutMfaView>();
+            RunningApp.Type(login, "PasswordTextField", "Passw0rd!");
+            RunningApp.Click(login, "LoginButton");
+            var shell = OpenSettings(app);
+            app.WaitForView<SettingsGeneralView>();
+            Choose(shell, "DomainsTextField", 1);
+            var general = app.WaitForView<SettingsGeneralView>(view => view.ViewModel.SelectedScreenModeIndex == 0);
+            Choose(general, "VideoQualityTextField", 0);
+
+            SaveAs(shell);
+            var apply = app.WaitForView<ApplySettingsForTechAdminView>();
+            var mark = app.Server.Mark();
+            RunningApp.Click(apply, "ConfirmButton");
+            app.Server.WaitForLine(line => line == "[rdp] techuser@northwind.test saved settings of 1 domain(s)", mark, "the save");
+            app.WaitForView<SettingsShellView>();
+        }
+
+        private static void SignIn(RunningApp app, string email, string channel)
+        {
+            var modal = app.WaitForView<ModalLoginView>();
+            RunningApp.Type(modal, "EmailTextField", email);
+            RunningApp.Click(modal, "LoginButton");
+            var login = app.WaitForView<LoginView>();
+            var mark = app.Server.Mark();
+            RunningApp.Type(login, "PasswordTextField", "Passw0rd!");
+            RunningApp.Click(login, "CodeTextField");
+            RunningApp.Type(login, "CodeTextField", app.Server.WaitForCode(email, channel, mark));
+            RunningApp.Click(login, "LoginButton");
+        }
+
+        private static SettingsShellView OpenSettings(RunningApp app)
+        {
+            RunningApp.Click(app.WaitForView<UserProfileView>(), "UserMenuButton");
+            RunningApp.Click(Popovers<UserProfileMenuView>().Single(), "SettingsButton");
+            return app.WaitForView<SettingsShellView>();
+        }
+
+        private static void SaveAs(SettingsShellView shell)
+        {
+            RunningApp.Click(shell, "SaveAsButton");
+            RunningApp.Click(Popovers<SettingSaveMenuView>().Single(), "SaveAsButton");
+        }
+
+        /// <summary>
+        /// The user opens the combo box and clicks the row.
+        /// </summary>
+        private static void Choose(object view, string outlet, int row)
+        {
+            var field = RunningApp.Outlet<FenleLioTextField>(view, outlet);
+            UserInput.Click(field);
+            UserInput.ChooseRow(RunningApp.Outlet<NSTableView>(RunningApp.OnMain(() => field.ComboBoxPopupView), "TableView"), row);
+        }
+
+        private static void TypeInto(object view, string outlet, string text)
+        {
+            var field = RunningApp.Outlet<FenleLioTextField>(view, outlet);
+            UserInput.Click(field);
+            UserInput.TypeText(RunningApp.OnMain(() => field.TextField), text);
+        }
+
+        private static string Text(object view, string outlet) => RunningApp.OnMain(() => RunningApp.Outlet<FenleLioTextField>(view, outlet).Text);
+
+        private static bool Enabled(object view, string outlet) => RunningApp.OnMain(() => RunningApp.Outlet<NSControl>(view, outlet).Enabled);
+
+        private static FenleLioDialog Dialog(RunningApp app) => app.WaitFor(() => RunningApp.ShownViews<FenleLioDialog>().LastOrDefault(), "a dialog");
+
+        /// <summary>
+        /// The content of the popovers on screen (menus, toasts over a sheet), which live outside
+        /// the application's window list.
+        /// </summary>
+        private static List<T> Popovers<T>() where T : NSViewController => RunningApp.OnMain(() =>
+            ((IEnumerable<NSPopover>)typeof(NSPopover).GetProperty("OpenPopovers", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!)
+            .Select(popover => popover.ContentViewController).OfType<T>().ToList());
+    }
+}
