@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using AppKit;
 using FenleLio.Tests.Harness;
@@ -35,12 +33,32 @@ namespace FenleLio.Tests
             Choose(general, "ScreenModeTextField", 0);
             Assert.False(Enabled(shell, "SaveButton"));
 
+            // One change on each tab, saved together.
             Choose(general, "ScreenModeTextField", 1);
+            RunningApp.Click(shell, "DisplayButton");
+            RunningApp.Click(app.WaitForView<SettingsDisplayView>(), "DisableThemesSwitchView");
+            RunningApp.Click(shell, "DeviceRedirectionButton");
+            RunningApp.Click(app.WaitForView<SettingsDeviceRedirectionView>(), "RedirectCamerasSwitchView");
+            RunningApp.Click(shell, "AudioAndVideoButton");
+            Choose(app.WaitForView<SettingsAudioAndVideoView>(), "AudioPlaybackTextField", 2);
             var mark = app.Server.Mark();
             RunningApp.Click(shell, "SaveButton");
             app.Server.WaitForLine(line => line == "[rdp] user@contoso.test saved own settings", mark, "the save");
             app.WaitUntil(() => !Enabled(shell, "SaveButton"), "Save disabled after saving");
-            Assert.Single(Popovers<EmptyViewController>(), toast => toast.View is CustomToastView);
+            app.WaitUntil(() => Toasts() > 0, "the saved toast");
+            Assert.Equal(1, Toasts());
+
+            // Closed without changes at once; opened again, it shows what the server stored.
+            RunningApp.Click(shell, "CloseButton");
+            app.WaitUntil(() => !RunningApp.ShownControllers().OfType<SettingsShellView>().Any(), "the sheet to close");
+            shell = OpenSettings(app);
+            Assert.Equal("Window", Text(app.WaitForView<SettingsGeneralView>(view => view.ViewModel.SelectedScreenModeIndex == 1), "ScreenModeTextField"));
+            RunningApp.Click(shell, "DisplayButton");
+            Assert.True(Checked(app.WaitForView<SettingsDisplayView>(), "DisableThemesSwitchView"));
+            RunningApp.Click(shell, "DeviceRedirectionButton");
+            Assert.True(Checked(app.WaitForView<SettingsDeviceRedirectionView>(), "RedirectCamerasSwitchView"));
+            RunningApp.Click(shell, "AudioAndVideoButton");
+            Assert.Equal("Do not play", Text(app.WaitForView<SettingsAudioAndVideoView>(), "AudioPlaybackTextField"));
 
             // Reset asks first, then the server's settings come back.
             RunningApp.Click(shell, "ResetToDefaultButton");
@@ -49,6 +67,7 @@ namespace FenleLio.Tests
             app.Server.WaitForLine(line => line.StartsWith("[rdp] user@contoso.test reset"), mark, "the reset");
             general = app.WaitForView<SettingsGeneralView>(view => view.ViewModel.SelectedScreenModeIndex == 0);
             Assert.Equal("Full screen", Text(general, "ScreenModeTextField"));
+            Assert.Equal(nameof(Presentation.Core.ViewModels.Settings.SettingsGeneralViewModel), RunningApp.OnMain(() => shell.ViewModel.ActiveTab.Name));
 
             // Close with changes asks to discard: Cancel stays, Discard closes.
             Choose(general, "ScreenModeTextField", 2);
@@ -102,13 +121,13 @@ namespace FenleLio.Tests
             var general = app.WaitForView<SettingsGeneralView>(view => view.ViewModel.SelectedScreenModeIndex == 0);
             Choose(general, "ScreenModeTextField", 1);
 
-            SaveAs(shell);
+            SaveAs(app, shell);
             RunningApp.Click(app.WaitForView<ApplySettingsView>(), "CancelButton");
             shell = app.WaitForView<SettingsShellView>();
             app.WaitUntil(() => Text(shell, "DomainsTextField") == "contoso.test" && Enabled(shell, "SaveAsButton"), "the sheet with its edits");
             Assert.Equal("Window", Text(app.WaitForView<SettingsGeneralView>(), "ScreenModeTextField"));
 
-            SaveAs(shell);
+            SaveAs(app, shell);
             var apply = app.WaitForView<ApplySettingsView>();
             Assert.Equal("contoso.test", Text(apply, "SelectDomainTextField"));
             var mark = app.Server.Mark();
@@ -134,7 +153,7 @@ namespace FenleLio.Tests
             var general = app.WaitForView<SettingsGeneralView>(view => view.ViewModel.SelectedScreenModeIndex == 0);
             Choose(general, "VideoQualityTextField", 0);
 
-            SaveAs(shell);
+            SaveAs(app, shell);
             var apply = app.WaitForView<ApplySettingsForTechAdminView>();
             var mark = app.Server.Mark();
             RunningApp.Click(apply, "ConfirmButton");
@@ -158,14 +177,14 @@ namespace FenleLio.Tests
         private static SettingsShellView OpenSettings(RunningApp app)
         {
             RunningApp.Click(app.WaitForView<UserProfileView>(), "UserMenuButton");
-            RunningApp.Click(Popovers<UserProfileMenuView>().Single(), "SettingsButton");
+            RunningApp.Click(app.WaitForView<UserProfileMenuView>(), "SettingsButton");
             return app.WaitForView<SettingsShellView>();
         }
 
-        private static void SaveAs(SettingsShellView shell)
+        private static void SaveAs(RunningApp app, SettingsShellView shell)
         {
             RunningApp.Click(shell, "SaveAsButton");
-            RunningApp.Click(Popovers<SettingSaveMenuView>().Single(), "SaveAsButton");
+            RunningApp.Click(app.WaitForView<SettingSaveMenuView>(), "SaveAsButton");
         }
 
         /// <summary>
@@ -187,16 +206,16 @@ namespace FenleLio.Tests
 
         private static string Text(object view, string outlet) => RunningApp.OnMain(() => RunningApp.Outlet<FenleLioTextField>(view, outlet).Text);
 
+        private static bool Checked(object view, string outlet) => RunningApp.OnMain(() => RunningApp.Outlet<SwitchView>(view, outlet).IsChecked);
+
         private static bool Enabled(object view, string outlet) => RunningApp.OnMain(() => RunningApp.Outlet<NSControl>(view, outlet).Enabled);
 
-        private static FenleLioDialog Dialog(RunningApp app) => app.WaitFor(() => RunningApp.ShownViews<FenleLioDialog>().LastOrDefault(), "a dialog");
-
         /// <summary>
-        /// The content of the popovers on screen (menus, toasts over a sheet), which live outside
-        /// the application's window list.
+        /// Toasts over this run's sheet (a popover shown by an earlier run may still be listed).
         /// </summary>
-        private static List<T> Popovers<T>() where T : NSViewController => RunningApp.OnMain(() =>
-            ((IEnumerable<NSPopover>)typeof(NSPopover).GetProperty("OpenPopovers", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!)
-            .Select(popover => popover.ContentViewController).OfType<T>().ToList());
+        private static int Toasts() => RunningApp.OnMain(() => NSPopover.OpenPopovers.Count(popover =>
+            popover.ContentViewController?.View is CustomToastView && popover.PositioningView?.Window?.IsVisible == true));
+
+        private static FenleLioDialog Dialog(RunningApp app) => app.WaitFor(() => RunningApp.ShownViews<FenleLioDialog>().LastOrDefault(), "a dialog");
     }
 }

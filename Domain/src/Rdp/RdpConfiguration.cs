@@ -53,8 +53,6 @@ namespace Domain.Rdp
             {
                 ScreenMode = ScreenMode.Fullscreen,
                 Dimension = Dimension.Size1920x1080,
-                DesktopWidth = 1920,
-                DesktopHeight = 1080,
                 Quality = Quality.High,
                 KeyboardHook = KeyboardHook.FullScreenOnly,
                 SharedAudio = SharedAudio.PlayOnThisComputer,

@@ -2,13 +2,18 @@ using System.ComponentModel;
 
 namespace Domain.Rdp
 {
+    /// <summary>
+    /// How a session is shown; the screen resolution applies only to a window.
+    /// </summary>
     public enum ScreenMode
     {
         [Description("Full screen")]
         Fullscreen = 1,
         [Description("Window")]
-        Workspace = 2,
+        Window = 2,
+        [Description("Fit to workspace")]
+        Workspace = 3,
         [Description("Full screen on all displays")]
-        FullScreenWorkspace = 3,
+        FullScreenWorkspace = 4,
     }
 }

@@ -149,7 +149,9 @@ namespace MvvmCross.Binding.Bindings
                 var value = _target.GetValue();
                 if (_description.Converter != null)
                     value = _description.Converter.ConvertBack(value, source.ValueType ?? typeof(object), _description.ConverterParameter, CultureInfo.CurrentUICulture);
-                if (value != MvxBindingConstant.UnsetValue)
+                // A view reporting the value the view model already holds (set from code, e.g. in answer
+                // to the view model) is not sent back, as an event-based view binding would not be.
+                if (value != MvxBindingConstant.UnsetValue && !(source.TryGetValue(out var current) && Equals(current, value)))
                     source.TrySetValue(value);
             }
             catch (Exception e)
