@@ -86,7 +86,11 @@ namespace FenleLio.Tests
             SignIn(app, "user@contoso.test", "email");
             var shell = OpenSettings(app);
             var general = app.WaitForView<SettingsGeneralView>();
+            // The resolution is for a window, not for a session fitted to the workspace.
+            Choose(general, "ScreenModeTextField", 2);
+            Assert.False(Enabled(general, "CustomScreenResolutionButton"));
             Choose(general, "ScreenModeTextField", 1);
+            Assert.True(Enabled(general, "ScreenResulutionTextField"));
 
             RunningApp.Click(general, "CustomScreenResolutionButton");
             Assert.False(Enabled(general, "CustomResulutionApplyButton"));
@@ -106,8 +110,7 @@ namespace FenleLio.Tests
             var mark = app.Server.Mark();
             RunningApp.Click(shell, "SaveButton");
             app.Server.WaitForLine(line => line.StartsWith("[rdp] user@contoso.test saved"), mark, "the save");
-            var saved = RunningApp.OnMain(() => general.ViewModel.SelectedScreenResolutionIndex);
-            Assert.Equal(4, saved);
+            Assert.Equal((int)Domain.Rdp.Dimension.Custom - 1, RunningApp.OnMain(() => general.ViewModel.SelectedScreenResolutionIndex));
         }
 
         [Fact]
@@ -135,6 +138,18 @@ namespace FenleLio.Tests
             app.Server.WaitForLine(line => line == "[rdp] admin@contoso.test saved settings of 1 domain(s)", mark, "the save");
             shell = app.WaitForView<SettingsShellView>();
             Assert.Equal("My Settings", Text(shell, "DomainsTextField"));
+
+            // An admin confirms a reset on the apply sheet; the own settings then follow the domain's.
+            RunningApp.Click(shell, "ResetToDefaultButton");
+            apply = app.WaitForView<ApplySettingsView>();
+            Assert.Equal("Reset All Settings to Default", RunningApp.OnMain(() => RunningApp.Outlet<NSTextField>(apply, "TitleLabel").StringValue));
+            mark = app.Server.Mark();
+            RunningApp.Click(apply, "ConfirmButton");
+            app.Server.WaitForLine(line => line == "[rdp] admin@contoso.test reset settings of 1 id(s)", mark, "the reset");
+            shell = app.WaitForView<SettingsShellView>();
+            app.WaitForView<SettingsGeneralView>();
+            RunningApp.Click(shell, "DisplayButton");
+            Assert.False(Checked(app.WaitForView<SettingsDisplayView>(), "DynamicSessionResolutionSwitchView"));
         }
 
         [Fact]
@@ -210,11 +225,7 @@ namespace FenleLio.Tests
 
         private static bool Enabled(object view, string outlet) => RunningApp.OnMain(() => RunningApp.Outlet<NSControl>(view, outlet).Enabled);
 
-        /// <summary>
-        /// Toasts over this run's sheet (a popover shown by an earlier run may still be listed).
-        /// </summary>
-        private static int Toasts() => RunningApp.OnMain(() => NSPopover.OpenPopovers.Count(popover =>
-            popover.ContentViewController?.View is CustomToastView && popover.PositioningView?.Window?.IsVisible == true));
+        private static int Toasts() => RunningApp.OnMain(() => NSPopover.OpenPopovers.Count(popover => popover.ContentViewController?.View is CustomToastView));
 
         private static FenleLioDialog Dialog(RunningApp app) => app.WaitFor(() => RunningApp.ShownViews<FenleLioDialog>().LastOrDefault(), "a dialog");
     }

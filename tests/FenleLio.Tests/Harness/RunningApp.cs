@@ -62,6 +62,8 @@ namespace FenleLio.Tests.Harness
         {
             OnMain(() =>
             {
+                foreach (var popover in NSPopover.OpenPopovers)
+                    popover.Close();
                 foreach (var window in NSApplication.SharedApplication.Windows)
                     window.Close();
                 NSApplication.SharedApplication.Terminate(null);
