@@ -110,10 +110,10 @@ namespace FenleLio.Tests
             login = app.WaitForView<LoginWithoutMfaView>();
             RunningApp.Type(login, "PasswordTextField", Password);
             RunningApp.Click(login, "LoginButton");
-            var update = app.WaitForView<UpdatePasswordView>();
+            var update = app.WaitForView<SetNewPasswordView>();
             RunningApp.Type(update, "NewPasswordTextField", "N3wPassw0rd!");
             RunningApp.Type(update, "ConfirmPasswordTextField", "N3wPassw0rd!");
-            RunningApp.Click(update, "UpdateButton");
+            RunningApp.Click(update, "SetPasswordButton");
             app.WaitForView<PostLoginShellView>();
 
             await app.RestartAsync();

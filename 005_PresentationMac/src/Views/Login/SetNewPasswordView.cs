@@ -1,17 +1,19 @@
 using System;
 using MvvmCross.Binding.BindingContext;
 using Presentation.Core.ViewModels.Login.NewPassword;
+using Presentation.Core.ViewModels.Parameters;
 using Presentation.Mac.Helpers.Converters;
 using Presentation.Mac.Helpers.MvvmCross;
 
 namespace Presentation.Mac.Views.Login
 {
     /// <summary>
-    /// Asks for the new password once the user's identity is confirmed in the reset flow.
+    /// Asks for the new password: in the reset flow once the user's identity is confirmed, and
+    /// when the current password has expired (both view models share their base).
     /// </summary>
     [MvvmCross.Platforms.Mac.Views.MvxFromStoryboardAttribute("Login")]
     [Region("LOGIN_REGION")]
-    public partial class SetNewPasswordView : MvvmCross.Platforms.Mac.Views.MvxViewController<SetNewPasswordViewModel>
+    public partial class SetNewPasswordView : MvvmCross.Platforms.Mac.Views.MvxViewController<BaseNewPasswordViewModel<UpdatePasswordNavParam>>
     {
         public SetNewPasswordView(IntPtr handle) : base(handle)
         {
@@ -37,7 +39,7 @@ namespace Presentation.Mac.Views.Login
 
         void InitializeBindings()
         {
-            var set = this.CreateBindingSet<SetNewPasswordView, SetNewPasswordViewModel>();
+            var set = this.CreateBindingSet<SetNewPasswordView, BaseNewPasswordViewModel<UpdatePasswordNavParam>>();
 
             set.Bind(BackImageButton).For(view => view.ClickCommand).To(vm => vm.BackCommand);
 
