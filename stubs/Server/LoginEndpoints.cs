@@ -48,7 +48,7 @@ namespace Server
                 var check = CheckCredentials(store, user, form["password"], form["mfapin"], "BadPassword", "BadMfa");
                 if (check != null)
                     return Reply.Json(check);
-                if (user.PasswordExpired)
+                if (user.PasswordOutdated)
                 {
                     session.PasswordChangePending = true;
                     return Reply.Text(409, "Your password has expired. Please choose a new password.");
@@ -136,7 +136,7 @@ namespace Server
                 if (check != null)
                     return Reply.Json(check);
                 var session = store.BindSession(ctx, user);
-                if (user.PasswordExpired)
+                if (user.PasswordOutdated)
                 {
                     session.PasswordChangePending = true;
                     return Reply.Text(409, "Your password has expired. Please choose a new password.");

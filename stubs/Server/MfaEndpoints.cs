@@ -280,6 +280,7 @@ namespace Server
         {
             user.Password = password;
             user.PasswordExpired = false;
+            user.PasswordSetAt = DateTime.UtcNow;
             user.ResetAuthorized = false;
             user.WrongInputs = 0;
             user.ResetAttempts = 0;

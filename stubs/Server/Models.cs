@@ -60,6 +60,8 @@ namespace Server
         public bool ShouldSetupPhoneForPasswordReset { get; set; }
         public bool RememberMe { get; set; }
         public bool PasswordExpired { get; set; }
+        // Seconds a password lasts from when it is set (the start, or a change); 0: no limit.
+        public int PasswordMaxAgeSeconds { get; set; }
         public bool Blocked { get; set; }
         public int TimeoutDuration { get; set; }
         public bool CanHaveTrustedDevice { get; set; }
@@ -73,6 +75,7 @@ namespace Server
         public string Photo { get; set; }
         public JsonObject RdpConfiguration { get; set; }
 
+        public DateTime PasswordSetAt { get; set; } = DateTime.UtcNow;
         public string TrustedDeviceId { get; set; }
         public DateTime TrustedDeviceSetAt { get; set; }
         public int WrongInputs { get; set; }
@@ -82,6 +85,9 @@ namespace Server
         public bool ResetAuthorized { get; set; }
 
         public bool MfaSetUp => Mfa != MfaKind.None;
+
+        public bool PasswordOutdated => PasswordExpired
+            || (PasswordMaxAgeSeconds > 0 && DateTime.UtcNow - PasswordSetAt > TimeSpan.FromSeconds(PasswordMaxAgeSeconds));
     }
 
     public static class MfaKind

@@ -10,14 +10,20 @@ using Application.Rdp;
 using Application.Services.AzureAd;
 using Application.Shortcut;
 using Application.User;
+using Common.Exceptions;
 using Domain.Machine;
 using FenleLio.Tests.Harness;
 using MvvmCross;
+using Presentation.Core.Helpers;
 using Presentation.Core.Services;
+using Presentation.Mac.Controls;
 using Presentation.Mac.Controls.Dialogs;
 using Presentation.Mac.Views.Login;
+using Presentation.Mac.Views.PostLogin;
+using Presentation.Mac.Views.PostLogin.CustomerUser;
 using Presentation.Mac.Views.PostLogin.Helpers.Cells;
 using Presentation.Mac.Views.PostLogin.PersonalUser;
+using Presentation.Mac.Views.PostLogin.SPUser;
 using Presentation.Mac.Views.Shortcut;
 using Xunit;
 
@@ -30,6 +36,8 @@ namespace FenleLio.Tests
     /// </summary>
     public class ConnectAndShortcutTests : IDisposable
     {
+        private const string Password = "Passw0rd!";
+        private const string Admin = "admin@contoso.test";
         private readonly ProgramOutput _output = new ProgramOutput();
 
         public void Dispose() => _output.Dispose();
@@ -81,7 +89,7 @@ namespace FenleLio.Tests
         {
             using var app = await RunningApp.StartAsync();
             var (_, table) = SignIn(app);
-            var shortcuts = CreateShortcuts(app, table, 0, 1);
+            var shortcuts = CreateShortcuts(app, table, 0, 1, 2);
             var storage = Path.Combine(app.Home, "securestorage.json");
             File.Move(storage, storage + ".first");
 
@@ -93,17 +101,116 @@ namespace FenleLio.Tests
             await app.RestartAsync();
             (_, table) = SignIn(app);
             var mark = app.Server.Mark();
-            UserInput.ChooseRowMenuItem(table, 2, "Create shortcut");
+            UserInput.ChooseRowMenuItem(table, 0, "Create shortcut");
             RunningApp.Click(WaitForDialog(app), "ConfirmButton");
             app.Server.WaitForLine(line => line.StartsWith("[device] personal@fenlelio.test"), mark, "the new trusted device");
 
             // Back on the first device its other shortcut is refused by the server and deleted,
-            // and the program goes on to its own sign-in.
+            // and the program goes on to its own sign-in; so too after an expired password is typed.
             File.Copy(storage + ".first", storage, true);
             await app.RestartAsync(shortcuts[1]);
             app.WaitForView<ModalLoginView>();
             Assert.False(File.Exists(shortcuts[1]));
             Assert.DoesNotContain(RunningApp.OnMain(() => RunningApp.ShownControllers().ToList()), c => c is LoadingShortcutView);
+            File.Copy(storage + ".first", storage, true);
+            await OpenWithOldCredentials(app, "personal@fenlelio.test", shortcuts[2]);
+            var password = app.WaitForView<EnterPasswordShortcutView>();
+            RunningApp.Type(password, "PasswordTextField", Password);
+            RunningApp.Click(password, "UpdateButton");
+            app.WaitForView<ModalLoginView>();
+        }
+
+        // expired@contoso.test: no MFA, credentials last 30 days, a new password 10 s.
+        [Fact]
+        public async Task ShortcutWithOldCredentials_AsksForThePassword_AnExpiredOneIsChanged_FiveWrongEndIt()
+        {
+            using var app = await RunningApp.StartAsync();
+            var login = EnterLogin<LoginWithoutMfaView>(app, "expired@contoso.test");
+            RunningApp.Type(login, "PasswordTextField", Password);
+            RunningApp.Click(login, "LoginButton");
+            ChangePassword(app.WaitForView<UpdatePasswordView>(), "New", "N3wPassw0rd!", "UpdateButton");
+            var shortcut = CreateShortcut(app, 1, "CON-WS01");
+            var expiry = DateTime.UtcNow.AddSeconds(10);
+
+            await OpenWithOldCredentials(app, "expired@contoso.test", shortcut);
+            var password = app.WaitForView<EnterPasswordShortcutView>();
+            RunningApp.Type(password, "PasswordTextField", "N3wPassw0rd!");
+            RunningApp.Click(password, "UpdateButton");
+            _output.WaitForLine(app, "open: rdp://127.0.2.11");
+
+            app.WaitUntil(() => DateTime.UtcNow > expiry, "the password to expire");
+            await app.RestartAsync(shortcut);
+            ChangePassword(app.WaitForView<UpdatePasswordShortcutView>(), "", "N3werPassw0rd!", "SetNewPasswordButton");
+            _output.WaitForLine(app, "open: rdp://127.0.2.11", 2);
+
+            await OpenWithOldCredentials(app, "expired@contoso.test", shortcut);
+            password = app.WaitForView<EnterPasswordShortcutView>();
+            for (var attempt = 1; attempt <= 5; attempt++)
+            {
+                app.WaitUntil(() => !password.ViewModel.IsBusy, "the check");
+                RunningApp.Type(password, "PasswordTextField", "wrong" + attempt);
+                RunningApp.Click(password, "UpdateButton");
+            }
+            app.WaitForView<MaxAttemptsShortcutView>();
+        }
+
+        // admin@contoso.test: codes by text (one each 10 s), on shortcuts too; credentials last 30 days.
+        [Fact]
+        public async Task ShortcutWithMfa_AsksForTheCode_OrWithOldCredentialsForPasswordAndCode()
+        {
+            using var app = await RunningApp.StartAsync();
+            SignInWithCode(app, Admin, "sms");
+            var next = DateTime.UtcNow.AddSeconds(10.2);
+            var shortcut = CreateShortcut(app, 1, "CON-POOL");
+
+            // A code asked for too soon ends in the alert to wait.
+            await app.RestartAsync(shortcut);
+            RunningApp.Click(app.WaitForView<EnterMfaShortcutView>(), "MfaTextField");
+            app.WaitForText("Rapid click");
+
+            app.WaitUntil(() => DateTime.UtcNow > next, "the next code");
+            await app.RestartAsync(shortcut);
+            TypeTextedCode(app, app.WaitForView<EnterMfaShortcutView>());
+            next = DateTime.UtcNow.AddSeconds(10.2);
+            _output.WaitForLine(app, "open: rdp://127.0.2.13");
+
+            await OpenWithOldCredentials(app, Admin, shortcut);
+            var both = app.WaitForView<EnterPasswordWithMfaShortcutView>();
+            RunningApp.Type(both, "PasswordTextField", Password);
+            app.WaitUntil(() => DateTime.UtcNow > next, "the next code");
+            TypeTextedCode(app, both);
+            RunningApp.Click(both, "UpdateButton");
+            _output.WaitForLine(app, "open: rdp://127.0.2.13", 2);
+        }
+
+        // Codes: user@ by e-mail, spadmin@ pushed. litware has no licences; FAB-VM02 is offline.
+        [Fact]
+        public async Task ConnectOnAnAppRow_OpensTheApp_AndRefusedConnectsShowTheirMessages()
+        {
+            using var app = await RunningApp.StartAsync();
+            SignInWithCode(app, "user@contoso.test", "email");
+            RunningApp.Click(app.WaitForView<CustomerMachinesView>(v => v.ViewModel.DataSource?.Count == 3), "GeneralMyAppsButton");
+            Connect(app, 2, 0);
+            _output.WaitForLine(app, "&app=Calculator");
+
+            await app.RestartAsync();
+            SignInWithCode(app, "spadmin@northwind.test", null);
+            app.WaitForView<SPMachinesView>(v => v.ViewModel.AllMachinesCount > 0);
+            RunningApp.Click(app.WaitForView<PostLoginShellView>(), "CustomerDomainsButton");
+            UserInput.ChooseRow(Table(app, 3), 2);
+            // An admin's list starts on pooled computers.
+            var machines = app.WaitForView<SPDomainMachinesView>(v => v.ViewModel.AllMachinesCount == 1 && !v.ViewModel.IsBusy);
+            var kind = RunningApp.Outlet<FenleLioTextField>(machines, "ComputerFilterTextField");
+            UserInput.Click(kind);
+            UserInput.ChooseRow(RunningApp.Outlet<NSTableView>(RunningApp.OnMain(() => kind.ComboBoxPopupView), "InnerTableView"), (int)Kind.All);
+            app.WaitUntil(() => machines.ViewModel.DataSource?.Count == 1, "litware's computer");
+            Connect(app, 1, 0);
+            app.WaitForText(new NotEnoghLicencesException().Message);
+
+            await app.RestartAsync();
+            RunningApp.Click(EnterLogin<AzureAdLoginView>(app, "azure@fabrikam.test"), "LoginButton");
+            Connect(app, 2, 1);
+            app.WaitForText(new MachineIsOfflineException().Message);
         }
 
         [Fact]
@@ -139,16 +246,74 @@ namespace FenleLio.Tests
             Assert.False(File.Exists(shortcut));
         }
 
-        private static (PersonalMachinesView, NSTableView) SignIn(RunningApp app)
+        private static T EnterLogin<T>(RunningApp app, string login) where T : NSViewController
         {
             var modal = app.WaitForView<ModalLoginView>();
-            RunningApp.Type(modal, "EmailTextField", "personal@fenlelio.test");
+            RunningApp.Type(modal, "EmailTextField", login);
             RunningApp.Click(modal, "LoginButton");
-            var login = app.WaitForView<LoginWithoutMfaView>();
-            RunningApp.Type(login, "PasswordTextField", "Passw0rd!");
+            return app.WaitForView<T>();
+        }
+
+        private static (PersonalMachinesView, NSTableView) SignIn(RunningApp app)
+        {
+            var login = EnterLogin<LoginWithoutMfaView>(app, "personal@fenlelio.test");
+            RunningApp.Type(login, "PasswordTextField", Password);
             RunningApp.Click(login, "LoginButton");
-            var view = app.WaitForView<PersonalMachinesView>(v => v.ViewModel.DataSource?.Count == 3);
-            return (view, app.WaitFor(() => RunningApp.ShownViews<NSTableView>().FirstOrDefault(t => t.RowCount == 3), "the machines table"));
+            return (app.WaitForView<PersonalMachinesView>(v => v.ViewModel.DataSource?.Count == 3), Table(app, 3));
+        }
+
+        // Without a channel the code is pushed and signs in by itself.
+        private static void SignInWithCode(RunningApp app, string login, string channel)
+        {
+            var view = EnterLogin<LoginView>(app, login);
+            RunningApp.Type(view, "PasswordTextField", Password);
+            RunningApp.Type(view, "CodeTextField", "");
+            if (channel == null)
+                return;
+            RunningApp.Type(view, "CodeTextField", app.Server.WaitForCode(login, channel));
+            RunningApp.Click(view, "LoginButton");
+        }
+
+        private static NSTableView Table(RunningApp app, int rows) =>
+            app.WaitFor(() => RunningApp.ShownViews<NSTableView>().FirstOrDefault(t => t.RowCount == rows), "a table");
+
+        private static void Connect(RunningApp app, int rows, int row)
+        {
+            var table = Table(app, rows);
+            UserInput.ChooseRow(table, row);
+            UserInput.Click(RunningApp.OnMain(() => table.GetRowView(row, false).Subviews.OfType<ConnectCell>().Single().Button));
+        }
+
+        private static string CreateShortcut(RunningApp app, int rows, string name)
+        {
+            var path = Path.Combine(app.Home, "Desktop", name + ".tgrdp");
+            UserInput.ChooseRowMenuItem(Table(app, rows), 0, "Create shortcut");
+            app.WaitUntil(() => File.Exists(path), path);
+            return path;
+        }
+
+        private static void ChangePassword(NSViewController view, string prefix, string password, string button)
+        {
+            RunningApp.Type(view, prefix + "PasswordTextField", password);
+            RunningApp.Type(view, "ConfirmPasswordTextField", password);
+            RunningApp.Click(view, button);
+        }
+
+        private static void TypeTextedCode(RunningApp app, NSViewController view)
+        {
+            var mark = app.Server.Mark();
+            RunningApp.Click(view, "MfaTextField");
+            RunningApp.Type(view, "MfaTextField", app.Server.WaitForCode(Admin, "sms", mark));
+        }
+
+        // The program starts with the shortcut, its saved credentials made 31 days ago.
+        private static async Task OpenWithOldCredentials(RunningApp app, string login, string shortcut)
+        {
+            var store = Mvx.IoCProvider.Resolve<IShortcutCredentialsService>();
+            store.TryReadCredentials(out var credentials, login);
+            credentials.CreatedAt = credentials.CreatedAt.AddDays(-31);
+            store.TrySaveCredentials(credentials);
+            await app.RestartAsync(shortcut);
         }
 
         private static string[] CreateShortcuts(RunningApp app, NSTableView table, params int[] rows)
@@ -201,9 +366,10 @@ namespace FenleLio.Tests
                 _console.Write(value);
             }
 
-            public void WaitForLine(RunningApp app, string start)
+            // Waits until that many lines hold the text.
+            public void WaitForLine(RunningApp app, string text, int count = 1)
             {
-                app.WaitUntil(() => { lock (_text) return _text.ToString().Split('\n').Any(line => line.StartsWith(start)); }, start);
+                app.WaitUntil(() => { lock (_text) return _text.ToString().Split('\n').Count(line => line.Contains(text)) >= count; }, text);
             }
 
             protected override void Dispose(bool disposing)

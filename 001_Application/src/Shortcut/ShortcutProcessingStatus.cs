@@ -17,7 +17,6 @@ namespace Application.Shortcut
         Undefined = Failed,
         UnableToConnectToAD = Failed,
         FileNotFound = Failed,
-        TrustedDeviceFailure = Failed,
 
         Canceled = 2,
         Stop = Canceled,
@@ -38,6 +37,8 @@ namespace Application.Shortcut
 
         RapidClickDelayNeeded = 6,
         RapidClicks = RapidClickDelayNeeded,
+        SecurityLimitReached = RapidClickDelayNeeded,
+        MfaRequestLimitExceeded = RapidClickDelayNeeded,
 
         NotInternetConnection = 7,
         NoInernetConnection = NotInternetConnection,
@@ -57,12 +58,11 @@ namespace Application.Shortcut
 
         UpdateApplication = 14,
         Retry = UpdateApplication,
+        TrustedDeviceFailure = UpdateApplication,
         Disconnected = 15,
         LoginFailure = 16,
         UserAuthentificationFailed = 17,
-        SecurityLimitReached = 18,
         UserCredentialsInvalid = 21,
         ServerOverload = 22,
-        MfaRequestLimitExceeded = 23,
     }
 }

@@ -59,6 +59,7 @@ namespace FenleLio.Tests.Harness
         {
             // What one run of the program keeps in static fields starts anew, as in a new process.
             ApplicationContext.Instance.Flush();
+            ApplicationContext.Instance.ConnectingRemoteResource = null;
             typeof(Presentation.Mac.Services.ShortcutServices.ShortcutHandler).GetField("_pathToRunningFile", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.SetValue(null, null);
             await MvxApplicationDelegate.StartOnNewThread<AppDelegate>(documents);
         }

@@ -78,14 +78,14 @@ namespace Presentation.Core.ViewModels.Shortcut
                 {
                     // An API error response is read as the shortcut being run on the wrong device.
                     // The stored credentials and the shortcut file are removed before closing as
-                    // Failed, so the shortcut cannot be retried.
+                    // TrustedDeviceFailure, as the MFA screen does, so the shortcut cannot be retried.
                     case AuthenticationResult.APIErrorResponse:
                         Log.LogError(TrustedDeviceErrorMessage);
                         // This deletes by the username already saved in the context, which is the
                         // one the stored credentials were written under.
                         _shortcutCredentialsService.TryDeleteCredentials(_context.Credentials.Username);
                         _shortcutService.DeleteShortcut(_context.FilePath);
-                        await NavigationService.Close(this, new ShortcutViewModelResult(ShortcutProcessingStatus.Failed));
+                        await NavigationService.Close(this, new ShortcutViewModelResult(ShortcutProcessingStatus.TrustedDeviceFailure));
                         return;
                     case AuthenticationResult.SuccessAuthentication:
                         break;

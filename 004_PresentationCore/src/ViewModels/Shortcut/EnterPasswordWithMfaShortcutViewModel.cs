@@ -156,12 +156,12 @@ namespace Presentation.Core.ViewModels.Shortcut
                 switch (authResult)
                 {
                     // Same wrong-device handling as the password-only screen: delete the stored
-                    // credentials and the shortcut, then close as Failed.
+                    // credentials and the shortcut, then close as TrustedDeviceFailure.
                     case AuthenticationResult.APIErrorResponse:
                         Log.LogError(TrustedDeviceErrorMessage);
                         _shortcutCredentialsService.TryDeleteCredentials(_context.Credentials.Username);
                         _shortcutService.DeleteShortcut(_context.FilePath);
-                        await NavigationService.Close(this, new ShortcutViewModelResult(ShortcutProcessingStatus.Failed));
+                        await NavigationService.Close(this, new ShortcutViewModelResult(ShortcutProcessingStatus.TrustedDeviceFailure));
                         return;
                     case AuthenticationResult.SuccessAuthentication:
                         break;

@@ -92,7 +92,8 @@ namespace Presentation.Mac.Views.Shortcut
 
             set.Bind(PasswordTextField)
                 .For(v => v.Text)
-                .To(vm => vm.Password.Value);
+                .To(vm => vm.Password.Value)
+                .TwoWay();
 
             // The password field is read-only while the update is busy, so the value can't change
             // mid-request.

@@ -136,9 +136,9 @@ namespace Presentation.Mac.Views.Shortcut
 
             set.Bind(SetNewPasswordButton).For(view => view.Command).To(vm => vm.SetNewPasswordCommand);
             set.Bind(SetNewPasswordButton).For(view => view.IsBusy).To(vm => vm.IsBusy).OneWay();     
-            set.Bind(PasswordTextField).For(view => view.Text).To(vm => vm.NewPassword.Value); 
+            set.Bind(PasswordTextField).For(view => view.Text).To(vm => vm.NewPassword.Value).TwoWay();
             set.Bind(PasswordTextField).For(view => view.IsErrorState).To(vm => vm.NewPassword.HasErrors).OneWay();
-            set.Bind(ConfirmPasswordTextField).For(view => view.Text).To(vm => vm.ConfirmNewPassword.Value);
+            set.Bind(ConfirmPasswordTextField).For(view => view.Text).To(vm => vm.ConfirmNewPassword.Value).TwoWay();
             // Error state follows NewPassword.HasErrors, not ConfirmNewPassword, while the message
             // below comes from ConfirmNewPassword.Error, so both fields turn red together on a
             // new-password error.

@@ -96,9 +96,10 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.Base
 
             if (FilterField != null)
             {
-                // The options come first, so the selected index is applied to a filled popup.
+                // The options come first, so the selected index is applied to a filled popup; the
+                // index is two-way, as the option the user picks is the filter.
                 set.Bind(this).For(v => v.FilterOptions).To(vm => vm.FilterOptions);
-                set.Bind(FilterField).For(v => v.SelectedIndex).To(vm => vm.SelectedIndex);
+                set.Bind(FilterField).For(v => v.SelectedIndex).To(vm => vm.SelectedIndex).TwoWay();
             }
         }
 
