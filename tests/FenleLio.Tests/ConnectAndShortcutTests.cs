@@ -128,7 +128,7 @@ namespace FenleLio.Tests
             var login = EnterLogin<LoginWithoutMfaView>(app, "expired@contoso.test");
             RunningApp.Type(login, "PasswordTextField", Password);
             RunningApp.Click(login, "LoginButton");
-            ChangePassword(app.WaitForView<UpdatePasswordView>(), "New", "N3wPassw0rd!", "UpdateButton");
+            ChangePassword(app.WaitForView<SetNewPasswordView>(), "New", "N3wPassw0rd!", "SetPasswordButton");
             var shortcut = CreateShortcut(app, 1, "CON-WS01");
             var expiry = DateTime.UtcNow.AddSeconds(10);
 
