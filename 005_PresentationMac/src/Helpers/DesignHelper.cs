@@ -87,15 +87,7 @@ namespace Presentation.Mac.Helpers
         /// </summary>
         public static void SetPrimary2ButtonStyle(this FenleLioButton button)
         {
-            SetColors(button, Colors.Primary, Colors.PrimaryGhost, Colors.Primary);
-            button.HoveredBackgroundColor = Colors.PrimaryGhost;
-            button.HoveredForegroundColor = button.HoveredBorderColor = Colors.PrimaryHover;
-            button.PressedBackgroundColor = Colors.PrimaryGhost;
-            button.PressedForegroundColor = button.PressedBorderColor = Colors.PrimaryPressed;
-            button.DisabledBackgroundColor = NSColor.Clear;
-            button.DisabledForegroundColor = button.DisabledBorderColor = Colors.DisabledText;
-            button.BorderWidth = 1;
-            button.BorderCorner = 4;
+            SetOutlinedStyle(button, Colors.PrimaryGhost, NSColor.Clear);
         }
 
         /// <summary>
@@ -103,12 +95,20 @@ namespace Presentation.Mac.Helpers
         /// </summary>
         public static void SetSecondaryButtonStyle(this FenleLioButton button)
         {
-            SetColors(button, Colors.Primary, Colors.White, Colors.Primary);
+            SetOutlinedStyle(button, Colors.White, Colors.White);
+        }
+
+        /// <summary>
+        /// Blue text and border on the given fill, a light fill when hovered or pressed.
+        /// </summary>
+        private static void SetOutlinedStyle(FenleLioButton button, NSColor background, NSColor disabledBackground)
+        {
+            SetColors(button, Colors.Primary, background, Colors.Primary);
             button.HoveredBackgroundColor = Colors.PrimaryGhost;
             button.HoveredForegroundColor = button.HoveredBorderColor = Colors.PrimaryHover;
             button.PressedBackgroundColor = Colors.PrimaryGhost;
             button.PressedForegroundColor = button.PressedBorderColor = Colors.PrimaryPressed;
-            button.DisabledBackgroundColor = Colors.White;
+            button.DisabledBackgroundColor = disabledBackground;
             button.DisabledForegroundColor = button.DisabledBorderColor = Colors.DisabledText;
             button.BorderWidth = 1;
             button.BorderCorner = 4;
