@@ -12,6 +12,7 @@ namespace Server
     {
         // Users without a domain (personal users) belong to the service itself.
         const string PersonalOrigin = "FenleLio";
+        const string AttemptsExceeded = "The maximum number of unsuccessful attempts was exceeded. Reset your password or contact your administrator.";
 
         // MfaType, as the client's enum reads it by name.
         public static string MfaTypeName(string kind) => kind switch
@@ -61,7 +62,7 @@ namespace Server
             {
                 var body = await Req.Body(ctx);
                 var user = store.UserByLogin(Req.Str(body, "userName"));
-                var tokenLogin = AzureAdEndpoints.TokenLogin(Crypto.OpenHybrid(Req.Get(body, "token")));
+                var tokenLogin = AzureAdEndpoints.TokenLogin(store, Crypto.OpenHybrid(Req.Get(body, "token")));
                 if (user == null || tokenLogin == null)
                     return Reply.Status(401);
                 if (user.Blocked)
@@ -185,22 +186,23 @@ namespace Server
         static object CheckCredentials(Store store, UserRec user, string password, string mfaPin, string badPassword, string badMfa, bool mfaRequired = true)
         {
             if (user.WrongInputs >= Store.MaxWrongInputs)
-                return Failure("The maximum number of unsuccessful attempts was exceeded. Reset your password or contact your administrator.", null, true);
+                return Failure(AttemptsExceeded, null, true);
             if (store.IsAzure(user))
                 return Failure("This account signs in with Azure AD.", badPassword);
             if (store.DirectoryUnreachable(user))
                 return Failure("Unable to connect to Active Directory. Please try again later.", null);
             if (user.Password != password)
-            {
-                user.WrongInputs++;
-                return Failure("The password is incorrect.", badPassword, user.WrongInputs >= Store.MaxWrongInputs);
-            }
+                return WrongInput(user, "The password is incorrect.", badPassword);
             if (mfaRequired && user.MfaEnabled && user.MfaSetUp && !store.TakeCode(user, CodePurpose.SignIn, mfaPin))
-            {
-                user.WrongInputs++;
-                return Failure("The one-time code is incorrect or has expired.", badMfa, user.WrongInputs >= Store.MaxWrongInputs);
-            }
+                return WrongInput(user, "The one-time code is incorrect or has expired.", badMfa);
             return null;
+        }
+
+        // A wrong password or code; the one that reaches the limit answers with the lock-out.
+        static object WrongInput(UserRec user, string error, string errorType)
+        {
+            user.WrongInputs++;
+            return user.WrongInputs >= Store.MaxWrongInputs ? Failure(AttemptsExceeded, null, true) : Failure(error, errorType);
         }
 
         public static void SignIn(Session session, UserRec user)
@@ -228,7 +230,7 @@ namespace Server
                 ["DomainId"] = user.DomainId ?? Guid.Empty,
                 ["UserId"] = user.Id,
                 ["EmailMask"] = Store.MaskEmail(user.Login),
-                ["IsAdPasswordResetAvailable"] = user.ResetByEmail || user.ResetPhone != null || (user.ResetByMfa && user.MfaSetUp),
+                ["IsAdPasswordResetAvailable"] = user.ResetAvailable || user.ResetByEmail || user.ResetPhone != null || (user.ResetByMfa && user.MfaSetUp),
                 ["IsMfaEnabled"] = user.MfaEnabled,
                 ["IsMfaPinSetup"] = user.MfaSetUp,
                 ["IsPhoneSetup"] = user.Phone != null,

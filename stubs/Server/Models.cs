@@ -1,5 +1,5 @@
-// Stands in for the vendor's sign-in/management service: the records of its seed (seed.json) and
-// the state it keeps while it runs (sessions, one-time codes).
+// Stands in for the vendor's sign-in/management service: the records of its seed (seed.json, or the
+// state file) and the state it keeps while it runs (sessions, one-time codes).
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -14,7 +14,12 @@ namespace Server
         public List<MachineRec> Machines { get; set; } = new();
         public List<AppRec> Apps { get; set; } = new();
         public Dictionary<string, CountryRec> Countries { get; set; } = new();
+        public Dictionary<string, AzureGrant> AzureAccessTokens { get; set; } = new();
+        public Dictionary<string, AzureGrant> AzureRefreshTokens { get; set; } = new();
     }
+
+    // What the Azure AD stand-in granted: an authorization code, an access or a refresh token.
+    public record AzureGrant(string Login, string ClientId, string RedirectUri, string Challenge, string Scope, DateTime Expires);
 
     public class DomainRec
     {
@@ -56,6 +61,8 @@ namespace Server
         public string ResetPhone { get; set; }
         public bool ResetByEmail { get; set; }
         public bool ResetByMfa { get; set; }
+        // The domain offers password reset, even to a user with no reset option.
+        public bool ResetAvailable { get; set; }
         public bool ResetMfaAvailable { get; set; }
         public bool ShouldSetupPhoneForPasswordReset { get; set; }
         public bool RememberMe { get; set; }

@@ -2,6 +2,8 @@
 // call and the SignalR 2 hub, on the loopback address only. Port: 5080, or SERVER_PORT, or
 // --port N; --urls takes loopback addresses as ASP.NET Core does. --https-port N adds an HTTPS
 // address (for the Azure AD authority) served with the certificate loopback-cert.sh makes.
+// --state FILE: starts from FILE when it exists (else from seed.json) and writes the data back to
+// it after each request that changed it, so a restarted server answers as the stopped one did.
 using System;
 using System.IO;
 using System.Linq;
@@ -23,10 +25,11 @@ namespace Server
         {
             var port = int.TryParse(Environment.GetEnvironmentVariable("SERVER_PORT"), out var envPort) ? envPort : DefaultPort;
             var httpsPort = 0;
+            string statePath = null;
             var rest = args;
-            if (!TakePort(ref rest, "--port", ref port) || !TakePort(ref rest, "--https-port", ref httpsPort))
+            if (!TakePort(ref rest, "--port", ref port) || !TakePort(ref rest, "--https-port", ref httpsPort) || !TakeArg(ref rest, "--state", ref statePath))
             {
-                Console.Error.WriteLine("usage: Server [--port N] [--https-port N] [--urls http://127.0.0.1:N]");
+                Console.Error.WriteLine("usage: Server [--port N] [--https-port N] [--urls http://127.0.0.1:N] [--state FILE]");
                 return 2;
             }
 
@@ -49,15 +52,16 @@ namespace Server
                 builder.WebHost.UseUrls(urls);
             }
 
-            var store = new Store(Path.Combine(AppContext.BaseDirectory, "seed.json"));
+            var store = new Store(Path.Combine(AppContext.BaseDirectory, "seed.json"), statePath);
             var hub = new SignalRHub(store);
             store.Hub = hub;
 
             var app = builder.Build();
-            // One API request at a time works on the store; the hub's long requests are not held.
+            // One request at a time works on the store, and what it changed is saved; the hub's long
+            // requests are not held.
             app.Use(async (ctx, next) =>
             {
-                if (!ctx.Request.Path.StartsWithSegments("/api"))
+                if (ctx.Request.Path.StartsWithSegments("/signalr"))
                 {
                     await next();
                     return;
@@ -66,6 +70,7 @@ namespace Server
                 try
                 {
                     await next();
+                    store.Save();
                 }
                 finally
                 {
@@ -87,11 +92,19 @@ namespace Server
         // Takes "name N" out of the arguments; false when N is missing or not a number.
         static bool TakePort(ref string[] args, string name, ref int port)
         {
+            string value = null;
+            return TakeArg(ref args, name, ref value) && (value == null || int.TryParse(value, out port));
+        }
+
+        // Takes "name VALUE" out of the arguments; false when VALUE is missing.
+        static bool TakeArg(ref string[] args, string name, ref string value)
+        {
             var at = Array.IndexOf(args, name);
             if (at < 0)
                 return true;
-            if (at + 1 >= args.Length || !int.TryParse(args[at + 1], out port))
+            if (at + 1 >= args.Length)
                 return false;
+            value = args[at + 1];
             args = args.Where((_, i) => i != at && i != at + 1).ToArray();
             return true;
         }

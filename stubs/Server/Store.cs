@@ -1,5 +1,5 @@
-// Stands in for the vendor's sign-in/management service: its data (loaded from seed.json) and the
-// state kept while it runs: sessions, one-time codes, counters, settings.
+// Stands in for the vendor's sign-in/management service: its data (loaded from seed.json, or from
+// the state file the last run wrote) and the state kept while it runs: sessions, one-time codes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,17 +24,36 @@ namespace Server
         readonly List<PendingCode> _codes = new();
         readonly Dictionary<string, DateTime> _lastConnect = new();
         readonly Dictionary<Guid, HashSet<Guid>> _licensedUsers = new();
+        readonly string _statePath;
+        string _saved;
 
         public SeedData Data { get; }
         public SemaphoreSlim Gate { get; } = new(1, 1);
         public SignalRHub Hub { get; set; }
 
-        public Store(string seedPath)
+        // With a state path the data comes from that file when it exists, and Save writes it back.
+        public Store(string seedPath, string statePath = null)
         {
+            _statePath = statePath;
             var options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true, ReadCommentHandling = JsonCommentHandling.Skip };
-            Data = JsonSerializer.Deserialize<SeedData>(File.ReadAllText(seedPath), options);
+            Data = JsonSerializer.Deserialize<SeedData>(File.ReadAllText(File.Exists(statePath) ? statePath : seedPath), options);
             foreach (var user in Data.Users.Where(u => string.IsNullOrEmpty(u.MfaToken)))
                 user.MfaToken = Convert.ToBase64String(RandomNumberGenerator.GetBytes(10)).TrimEnd('=').Replace('+', 'A').Replace('/', 'B').ToUpperInvariant();
+            Save();
+        }
+
+        // Writes the data to the state file when it has changed since the last write.
+        public void Save()
+        {
+            if (_statePath == null)
+                return;
+            var json = JsonSerializer.Serialize(Data, new JsonSerializerOptions { WriteIndented = true });
+            if (json == _saved)
+                return;
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(_statePath)));
+            File.WriteAllText(_statePath + ".tmp", json);
+            File.Move(_statePath + ".tmp", _statePath, true);
+            _saved = json;
         }
 
         public UserRec UserByLogin(string login) =>

@@ -28,6 +28,8 @@ namespace FenleLio.Tests
             public void RemoveUserCredentials() { }
             public void SetInstallationId(string id) { }
             public string GetInstallationId() => null;
+            public void SetAzureAdTokenCache(byte[] cache) { }
+            public byte[] GetAzureAdTokenCache() => null;
         }
 
         private class NoConnector : IRdpConnectorAdapter

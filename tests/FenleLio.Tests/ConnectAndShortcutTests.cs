@@ -65,7 +65,7 @@ namespace FenleLio.Tests
         [Fact]
         public async Task ShortcutFromARowMenu_WhenTheProgramStartsWithIt_OpensThatMachineAndTheLoadingWindowCloses()
         {
-            using var app = await RunningApp.StartAsync();
+            using var app = await RunningApp.StartAsync(true);
             var (view, table) = SignIn(app);
             var machine = RunningApp.OnMain(() => view.ViewModel.DataSource[1]);
             var shortcut = Path.Combine(app.Home, "Desktop", machine.Name + ".tgrdp");
@@ -77,6 +77,8 @@ namespace FenleLio.Tests
             RunningApp.Click(WaitForDialog(app), "ConfirmButton");
             app.WaitUntil(() => File.Exists(shortcut), "the shortcut on the desktop");
 
+            // The next start is another day: the back-end has been restarted too.
+            app.Server.Restart();
             await app.RestartAsync(shortcut);
 
             app.WaitForView<LoadingShortcutView>();
@@ -170,9 +172,14 @@ namespace FenleLio.Tests
 
             app.WaitUntil(() => DateTime.UtcNow > next, "the next code");
             await app.RestartAsync(shortcut);
+            var mark = app.Server.Mark();
             TypeTextedCode(app, app.WaitForView<EnterMfaShortcutView>());
             next = DateTime.UtcNow.AddSeconds(10.2);
             _output.WaitForLine(app, "open: rdp://127.0.2.13");
+            // After the code screen processing resumes once: one sign-in, one launch.
+            app.WaitUntil(() => !RunningApp.ShownControllers().Any(), "the loading window to close");
+            Assert.Equal(1, app.Server.Count(line => line == $"[signin] {Admin}", mark));
+            Assert.Equal(1, _output.Count("open: rdp://127.0.2.13"));
 
             await OpenWithOldCredentials(app, Admin, shortcut);
             var both = app.WaitForView<EnterPasswordWithMfaShortcutView>();
@@ -181,6 +188,19 @@ namespace FenleLio.Tests
             TypeTextedCode(app, both);
             RunningApp.Click(both, "UpdateButton");
             _output.WaitForLine(app, "open: rdp://127.0.2.13", 2);
+        }
+
+        // At the next start (the back-end restarted too) the Azure AD user is signed in silently.
+        [Fact]
+        public async Task AzureAdUsersShortcut_AtTheNextStart_SignsInSilentlyAndOpensTheMachine()
+        {
+            using var app = await RunningApp.StartAsync(true);
+            RunningApp.Click(EnterLogin<AzureAdLoginView>(app, "azure@fabrikam.test"), "LoginButton");
+            var shortcut = CreateShortcut(app, 2, "FAB-VM01");
+
+            app.Server.Restart();
+            await app.RestartAsync(shortcut);
+            _output.WaitForLine(app, "open: rdp://127.0.4.31");
         }
 
         // Codes: user@ by e-mail, spadmin@ pushed. litware has no licences; FAB-VM02 is offline.
@@ -369,7 +389,13 @@ namespace FenleLio.Tests
             // Waits until that many lines hold the text.
             public void WaitForLine(RunningApp app, string text, int count = 1)
             {
-                app.WaitUntil(() => { lock (_text) return _text.ToString().Split('\n').Count(line => line.Contains(text)) >= count; }, text);
+                app.WaitUntil(() => Count(text) >= count, text);
+            }
+
+            public int Count(string text)
+            {
+                lock (_text)
+                    return _text.ToString().Split('\n').Count(line => line.Contains(text));
             }
 
             protected override void Dispose(bool disposing)

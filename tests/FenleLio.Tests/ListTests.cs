@@ -54,6 +54,18 @@ namespace FenleLio.Tests
             RunningApp.Click(refresh, "RefreshButton");
             app.WaitUntil(() => RunningApp.ShownViews<NSTextField>().Any(label => label.StringValue == "System data is updated"), "the refresh toast");
             Assert.StartsWith("Last synced: " + DateTime.Now.ToString("MM-dd-yy"), RunningApp.Outlet<NSTextField>(refresh, "MessageLabel").StringValue);
+
+            // A search typed just before the page goes away runs without an error.
+            var errors = new System.IO.StringWriter();
+            var console = Console.Error;
+            Console.SetError(errors);
+            RunningApp.Type(page, "ComputerSearchTextField", "desk");
+            RunningApp.Click(app.WaitForView<UserProfileView>(), "UserMenuButton");
+            RunningApp.Click(app.WaitForView<UserProfileMenuView>(), "SignOutButton");
+            app.WaitForView<ModalLoginView>();
+            System.Threading.Thread.Sleep(1000);
+            Console.SetError(console);
+            Assert.DoesNotContain("exception", errors.ToString());
         }
 
         [Fact]
@@ -109,10 +121,10 @@ namespace FenleLio.Tests
             RunningApp.Click(shell, "CustomerDomainsButton");
             var domains = app.WaitForView<SPDomainsView>();
             // Applications | Computers | Domain | Users; the inactive domain is left out.
-            WaitRows(app, domains, "contoso.test [icon] | 5 [icon] | 3 [icon] | 8 [icon]", "fabrikam.test [icon] | 2 [icon] | 1 [icon] | 2 [icon]", "litware.test [icon] | 1 [icon] | 0 [icon] | 0 [icon]");
+            WaitRows(app, domains, "contoso.test [icon] | 5 [icon] | 3 [icon] | 9 [icon]", "fabrikam.test [icon] | 2 [icon] | 1 [icon] | 2 [icon]", "litware.test [icon] | 1 [icon] | 0 [icon] | 0 [icon]");
             Assert.False(TabsHidden(shell));
             UserInput.ClickColumnHeader(Column(domains, "Domain"));
-            WaitRows(app, domains, "litware.test [icon] | 1 [icon] | 0 [icon] | 0 [icon]", "fabrikam.test [icon] | 2 [icon] | 1 [icon] | 2 [icon]", "contoso.test [icon] | 5 [icon] | 3 [icon] | 8 [icon]");
+            WaitRows(app, domains, "litware.test [icon] | 1 [icon] | 0 [icon] | 0 [icon]", "fabrikam.test [icon] | 2 [icon] | 1 [icon] | 2 [icon]", "contoso.test [icon] | 5 [icon] | 3 [icon] | 9 [icon]");
 
             UserInput.ChooseRow(Table(domains), 2);
             var domainMachines = app.WaitForView<SPDomainMachinesView>();
@@ -132,7 +144,7 @@ namespace FenleLio.Tests
             Assert.False(TabsHidden(shell));
 
             // A domain without app publishing has the empty apps page.
-            WaitRows(app, domains, "contoso.test [icon] | 5 [icon] | 3 [icon] | 8 [icon]", "fabrikam.test [icon] | 2 [icon] | 1 [icon] | 2 [icon]", "litware.test [icon] | 1 [icon] | 0 [icon] | 0 [icon]");
+            WaitRows(app, domains, "contoso.test [icon] | 5 [icon] | 3 [icon] | 9 [icon]", "fabrikam.test [icon] | 2 [icon] | 1 [icon] | 2 [icon]", "litware.test [icon] | 1 [icon] | 0 [icon] | 0 [icon]");
             UserInput.ChooseRow(Table(domains), 2);
             RunningApp.Click(app.WaitForView<SPDomainMachinesView>(view => view.ViewModel.DomainName == "litware.test"), "AppsTabButton");
             var emptyApps = app.WaitForView<SPDomainAppsView>(view => view.ViewModel.DomainName == "litware.test");

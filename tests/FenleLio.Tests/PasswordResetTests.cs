@@ -146,6 +146,19 @@ namespace FenleLio.Tests
         }
 
         [Fact]
+        public async Task NoResetOption_ThePageToAskTheAdministratorLeadsBackToSignIn()
+        {
+            using var app = await RunningApp.StartAsync();
+            var modal = app.WaitForView<ModalLoginView>();
+            RunningApp.Type(modal, "EmailTextField", "noreset@contoso.test");
+            RunningApp.Click(modal, "LoginButton");
+            RunningApp.Click(app.WaitForView<LoginWithoutMfaView>(), "ResetPasswordButton");
+            app.WaitForText("To reset password, please contact your company administrator for assistance");
+            RunningApp.Click(app.WaitForView<InformationView>(), "BackToLoginButton");
+            app.WaitForView<ModalLoginView>();
+        }
+
+        [Fact]
         public async Task ByEmail_AndAfterTooManyWrongDigits_AnInformationPageLeadsBackToSignIn()
         {
             using var app = await RunningApp.StartAsync();

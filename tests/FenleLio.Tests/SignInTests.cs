@@ -60,8 +60,8 @@ namespace FenleLio.Tests
             await app.RestartAsync();
             login = app.WaitForView<LoginWithoutMfaView>();
             Assert.Empty(RunningApp.OnMain(() => RunningApp.ShownControllers().OfType<ModalLoginView>().ToList()));
-            Assert.True(RunningApp.OnMain(() => login.ViewModel.RememberMe && login.ViewModel.Login == "personal@fenlelio.test"));
-            RunningApp.Type(login, "PasswordTextField", Password);
+            Assert.True(RunningApp.OnMain(() => login.ViewModel.RememberMe && login.ViewModel.Login == "personal@fenlelio.test"
+                && login.ViewModel.Password.Value == Password));
             RunningApp.Click(login, "LoginButton");
             app.WaitForView<PostLoginShellView>();
 
@@ -129,6 +129,7 @@ namespace FenleLio.Tests
                 RunningApp.Click(login, "LoginButton");
             }
             app.WaitForView<ModalLoginView>();
+            app.WaitForText("The maximum number of unsuccessful attempts was exceeded. Reset your password or contact your administrator.");
         }
     }
 }

@@ -171,10 +171,9 @@ namespace Presentation.Core.ViewModels
         {
             base.ViewDisappeared();
             
-            // The disposed source is not set to null. Anything using its Token after the view
-            // disappears touches a disposed source until ViewAppeared replaces it.
+            // The source is cancelled, not disposed: a load still running reads a cancelled token
+            // and ends as cancelled, until ViewAppeared replaces the source.
             CancellationTokenSource?.Cancel(false);
-            CancellationTokenSource?.Dispose();
         }
     }
     

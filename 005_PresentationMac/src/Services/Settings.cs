@@ -47,6 +47,13 @@ namespace Presentation.Mac.Services
 	        set => WriteValue(value, ShortcutCredentialsKey);
         }
 
+        public static string AzureAdTokenCacheKey => "AzureAdTokenCache";
+        public byte[] AzureAdTokenCache
+        {
+	        get => ReadValue<byte[]>(AzureAdTokenCacheKey);
+	        set => WriteValue(value, AzureAdTokenCacheKey);
+        }
+
         public Settings(IEncryption encryption)
         {
 	        _encryption = encryption;
@@ -103,6 +110,10 @@ namespace Presentation.Mac.Services
 		public void SetInstallationId(string id) => InstallationId = id;
 
 		public string GetInstallationId() => InstallationId;
+
+		public void SetAzureAdTokenCache(byte[] cache) => AzureAdTokenCache = cache;
+
+		public byte[] GetAzureAdTokenCache() => AzureAdTokenCache;
 
 		public void RemoveValue(string name)
 		{

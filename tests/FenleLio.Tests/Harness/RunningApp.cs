@@ -31,13 +31,18 @@ namespace FenleLio.Tests.Harness
 
         public string Home { get; }
 
-        public static async Task<RunningApp> StartAsync(params string[] documents)
+        public static Task<RunningApp> StartAsync(params string[] documents) => StartAsync(false, documents);
+
+        /// <summary>
+        /// With a kept server state, the server can be restarted and answers as before.
+        /// </summary>
+        public static async Task<RunningApp> StartAsync(bool keepServerState, params string[] documents)
         {
             var home = Directory.CreateTempSubdirectory("fenlelio-").FullName;
             Directory.CreateDirectory(Path.Combine(home, "Desktop"));
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("FENLELIO_SECURE_STORAGE", Path.Combine(home, "securestorage.json"));
-            var server = new ServerStandIn();
+            var server = new ServerStandIn(keepServerState ? Path.Combine(home, "server-state.json") : null);
             File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "appsettings.json"),
                 $"{{ \"BaseUrl\": \"{server.BaseUrl}\", \"Environment\": \"Other\", \"AzureAd\": {{ \"ClientId\": \"5b1c3f7e-2d4a-4c8e-9f61-0a7d2e9b4c13\", \"RedirectUri\": \"http://localhost\", \"Authority\": \"{server.AzureAdAuthority}\" }} }}");
             var app = new RunningApp(server, home);

@@ -10,22 +10,33 @@ using System.Threading;
 namespace FenleLio.Tests.Harness
 {
     /// <summary>
-    /// The back-end stand-in (stubs/Server), started for one test on a free loopback port. The
-    /// one-time codes it would send are read from its console.
+    /// The back-end stand-in (stubs/Server), started for one test on a free loopback port, with a
+    /// state file when it is to be restarted. The one-time codes it would send are read from its
+    /// console.
     /// </summary>
     public sealed class ServerStandIn : IDisposable
     {
-        private readonly Process _process;
+        private readonly string _arguments;
+        private Process _process;
         private readonly List<string> _lines = new List<string>();
 
-        public ServerStandIn()
+        public ServerStandIn(string stateFile = null)
         {
             var port = FreePort();
             var httpsPort = FreePort();
 
             var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
             var dll = Path.Combine(RepositoryRoot, "stubs", "Server", "bin", configuration, "net10.0", "Server.dll");
-            _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --port {port} --https-port {httpsPort}")
+            _arguments = $"\"{dll}\" --port {port} --https-port {httpsPort}" + (stateFile == null ? "" : $" --state \"{stateFile}\"");
+            BaseUrl = $"http://127.0.0.1:{port}/";
+            AzureAdAuthority = $"https://127.0.0.1:{httpsPort}/organizations";
+            Start();
+        }
+
+        private void Start()
+        {
+            var mark = Mark();
+            _process = Process.Start(new ProcessStartInfo("dotnet", _arguments)
             {
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
@@ -35,10 +46,16 @@ namespace FenleLio.Tests.Harness
             _process.ErrorDataReceived += (_, e) => { if (e.Data != null) lock (_lines) _lines.Add(e.Data); };
             _process.BeginOutputReadLine();
             _process.BeginErrorReadLine();
+            WaitForLine(line => line.StartsWith("Server listening"), mark, "the server to start");
+        }
 
-            BaseUrl = $"http://127.0.0.1:{port}/";
-            AzureAdAuthority = $"https://127.0.0.1:{httpsPort}/organizations";
-            WaitForLine(line => line.StartsWith("Server listening"), 0, "the server to start");
+        /// <summary>
+        /// The server is stopped and started again on the same addresses.
+        /// </summary>
+        public void Restart()
+        {
+            Dispose();
+            Start();
         }
 
         public static string RepositoryRoot
@@ -84,6 +101,12 @@ namespace FenleLio.Tests.Harness
         public string WaitForCode(string login, string channel, int mark = 0)
         {
             return WaitForLine(line => line.StartsWith($"[code] {login} {channel}"), mark, $"a {channel} code for {login}").Split(' ').Last();
+        }
+
+        public int Count(Func<string, bool> match, int mark)
+        {
+            lock (_lines)
+                return _lines.Skip(mark).Count(match);
         }
 
         public string WaitForLine(Func<string, bool> match, int mark, string what)

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Application.Helpers;
+using Application.Services.Credentials;
 using Application.User;
 using Microsoft.Identity.Client;
 
@@ -10,7 +11,8 @@ namespace Application.Services.AzureAd
 {
     /// <summary>
     /// Signs the user in to Azure AD in the system browser, or silently from the cached account,
-    /// and then to the server with the token, hybrid-encrypted.
+    /// and then to the server with the token, hybrid-encrypted. MSAL's user token cache is kept in
+    /// secure storage, so a signed-in user is signed in silently at the next start.
     /// </summary>
     public class AzureAdAuthenticationService : IAzureAdAuthenticationService
     {
@@ -18,12 +20,14 @@ namespace Application.Services.AzureAd
 
         private readonly IUserService _userService;
         private readonly IPlatformService _platformService;
+        private readonly ICredentialsManager _credentialsManager;
         private IPublicClientApplication _client;
 
-        public AzureAdAuthenticationService(IUserService userService, IPlatformService platformService)
+        public AzureAdAuthenticationService(IUserService userService, IPlatformService platformService, ICredentialsManager credentialsManager)
         {
             _userService = userService;
             _platformService = platformService;
+            _credentialsManager = credentialsManager;
         }
 
         /// <summary>
@@ -32,13 +36,25 @@ namespace Application.Services.AzureAd
         /// </summary>
         private static string Authority => AppSettings.AzureAd?.Authority ?? AppConstants.AzureAdSignOutUrl.Replace(SignOutPath, string.Empty);
 
-        private IPublicClientApplication Client => _client ??= PublicClientApplicationBuilder
-            .Create(AppSettings.AzureAd.ClientId)
-            .WithAuthority(Authority)
-            // The authority's own endpoints are used as they are, whatever its host.
-            .WithInstanceDiscovery(false)
-            .WithRedirectUri(AppSettings.AzureAd.RedirectUri)
-            .Build();
+        private IPublicClientApplication Client => _client ??= CreateClient();
+
+        private IPublicClientApplication CreateClient()
+        {
+            var client = PublicClientApplicationBuilder
+                .Create(AppSettings.AzureAd.ClientId)
+                .WithAuthority(Authority)
+                // The authority's own endpoints are used as they are, whatever its host.
+                .WithInstanceDiscovery(false)
+                .WithRedirectUri(AppSettings.AzureAd.RedirectUri)
+                .Build();
+            client.UserTokenCache.SetBeforeAccess(args => args.TokenCache.DeserializeMsalV3(_credentialsManager.GetAzureAdTokenCache()));
+            client.UserTokenCache.SetAfterAccess(args =>
+            {
+                if (args.HasStateChanged)
+                    _credentialsManager.SetAzureAdTokenCache(args.TokenCache.SerializeMsalV3());
+            });
+            return client;
+        }
 
         public async Task AuthenticateAsync(string username, CancellationToken cancellationToken = default)
         {

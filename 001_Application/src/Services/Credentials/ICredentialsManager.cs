@@ -3,7 +3,8 @@ using Domain;
 namespace Application.Services.Credentials
 {
     /// <summary>
-    /// Stores the signed-in user's credentials and the installation identifier.
+    /// Stores the signed-in user's credentials, the installation identifier and the Azure AD token
+    /// cache.
     /// </summary>
     public interface ICredentialsManager
     {
@@ -23,5 +24,9 @@ namespace Application.Services.Credentials
         void SetInstallationId(string id);
 
         string GetInstallationId();
+
+        void SetAzureAdTokenCache(byte[] cache);
+
+        byte[] GetAzureAdTokenCache();
     }
 }

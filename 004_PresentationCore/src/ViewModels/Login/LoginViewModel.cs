@@ -542,7 +542,7 @@ namespace Presentation.Core.ViewModels.Login
 
         private Task BackNavigationAfterInformationView()
         {
-            return NavigationService.Close(this);
+            return NavigationService.NavigateAndCloseCurrent<ModalLoginViewModel>(this);
         }
 
         public override async void Prepare(LoginParameter parameter)

@@ -218,13 +218,13 @@ namespace Presentation.Core.ViewModels.Login
                 navigateModel.IsRegisteredAdmin = RolesHelper.IsRegisteredAdmin(ApplicationContext.Instance.UserRole);
 
                 // No reset permissions means the user cannot reset by themselves; an information
-                // page is shown, and leaving it also closes this screen.
+                // page is shown, and leaving it also closes this screen for sign-in.
                 if (navigateModel.Permissions.Count < 1)
                 {
                     await NavigationService.Navigate<InformationViewModel, InformationNavModel>(
                         new InformationNavModel(ResetPasswordInfo, ResetPasswordInfoDescription)
                         {
-                            DoWhenGoBack = async () => { await NavigationService.Close(this); }
+                            DoWhenGoBack = () => NavigationService.NavigateAndCloseCurrent<ModalLoginViewModel>(this)
                         });
                     return;
                 }
@@ -270,12 +270,13 @@ namespace Presentation.Core.ViewModels.Login
 
             _loginParameter = loginParameter;
 
-            // A remembered username is used only when the remember-me feature is enabled;
+            // Remembered credentials are used only when the remember-me feature is enabled;
             // otherwise the email from the parameter is shown and RememberMe keeps its current
             // value.
             if (_loginParameter.Credentials != null && NeedsRememberMe)
             {
                 Login = _loginParameter.Credentials.Username;
+                Password.Value = _loginParameter.Credentials.Password;
                 RememberMe = true;
             }
             else

@@ -23,6 +23,7 @@ namespace Presentation.Core.ViewModels.Shortcut
         private readonly AppStart _appStart;
         private ExtendedShortcutProcessorContext _context;
         private string _pathToRunningFile;
+        private bool _isProcessing;
 
         private static readonly string AccIsBlockedTitle = "Your account is blocked from login";
         private static readonly string AccIsBlockedDescription = "Please contact your administrator for assistance";
@@ -88,6 +89,9 @@ namespace Presentation.Core.ViewModels.Shortcut
                     return;
                 }
 
+                // Hiding the window cancelled the source; the resumed step gets a new one, which
+                // the window keeps when it appears again.
+                ReloadCancellationTokenSource();
                 NavigationService.ShowWindow(this);
 
                 // This resumes from _context, not from the context just received. _context is set
@@ -247,6 +251,15 @@ namespace Presentation.Core.ViewModels.Shortcut
         public override void ViewAppeared()
         {
             base.ViewAppeared();
+
+            // Processing starts once; when the window comes back after a child screen, the
+            // running loop resumes it.
+            if (_isProcessing)
+            {
+                return;
+            }
+
+            _isProcessing = true;
 
             // Processing runs off the UI thread with nothing awaiting it, so faults only reach the
             // log through this continuation.
