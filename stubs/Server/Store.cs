@@ -24,6 +24,7 @@ namespace Server
         readonly List<PendingCode> _codes = new();
         readonly Dictionary<string, DateTime> _lastConnect = new();
         readonly Dictionary<Guid, HashSet<Guid>> _licensedUsers = new();
+        static readonly JsonSerializerOptions StateOptions = new() { WriteIndented = true };
         readonly string _statePath;
         string _saved;
 
@@ -47,7 +48,7 @@ namespace Server
         {
             if (_statePath == null)
                 return;
-            var json = JsonSerializer.Serialize(Data, new JsonSerializerOptions { WriteIndented = true });
+            var json = JsonSerializer.Serialize(Data, StateOptions);
             if (json == _saved)
                 return;
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(_statePath)));
