@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using AppKit;
 using FenleLio.Tests.Harness;
+using Presentation.Mac.Controls.Dialogs;
 using Presentation.Mac.Views.Login;
 using Presentation.Mac.Views.PostLogin;
 using Xunit;
@@ -102,6 +103,10 @@ namespace FenleLio.Tests
 
             UserInput.DeminiaturizeWindow(window);
             app.WaitUntil(OnlyModalLoginShown, "the sign-out after the window came back");
+
+            // The machines load that the return started ends quietly: no error over the login.
+            Thread.Sleep(1000);
+            Assert.Empty(RunningApp.OnMain(() => RunningApp.ShownViews<FenleLioDialog>().ToList()));
         }
     }
 }

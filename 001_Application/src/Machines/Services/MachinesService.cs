@@ -44,6 +44,10 @@ namespace Application.Machines.Services
         {
             try
             {
+                // A load cancelled between its requests (e.g. by a sign-out) ends here, before the
+                // cleared context is read.
+                cancellationToken.ThrowIfCancellationRequested();
+
                 IEnumerable<UserMachineDto> machinesData = null;
                 PaginationInfo paginationInfo = null;
 
