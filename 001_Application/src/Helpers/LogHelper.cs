@@ -120,9 +120,9 @@ public static class LogHelper
                 // throws.
                 var lines = File.ReadAllLines(logFileName);
 
-                // A line 3 containing "Is64BitOperatingSystem" means the header was written in
+                // A line 3 containing "Is64BitOperatingSystem" or "IsOS64" means the header was written in
                 // another layout, so the file is recreated with the Mac header.
-                if (lines[3].Contains("Is64BitOperatingSystem"))
+                if (lines[3].Contains("Is64BitOperatingSystem") || lines[3].Contains("IsOS64"))
                 {
                     File.Delete(logFileName);
                     InitLogFile(logFileName, isMac);
