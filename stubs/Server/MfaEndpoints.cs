@@ -20,8 +20,7 @@ namespace Server
             app.MapGet("/api/auth/mfa/RequestVerificationCodeByEmail", (HttpContext ctx) =>
             {
                 var user = store.UserById(Req.Query(ctx, "userId"));
-                // The client does not escape the address, so a '+' arrives as a space.
-                var email = Req.Query(ctx, "emailAddress")?.Replace(' ', '+');
+                var email = Req.Query(ctx, "emailAddress");
                 if (user == null || !string.Equals(email, user.Login, StringComparison.OrdinalIgnoreCase))
                     return Reply.Reason(400, "The e-mail address does not belong to this account.");
                 if (++user.CodeRequests > Store.MaxCodeRequests)

@@ -62,9 +62,8 @@ namespace Application.Services.LoginApi
 
         public async Task<MfaVerificationCodeDto> RequestVerificationCodeByEmailAsync(string userEmail, System.Guid userId, CancellationToken cancellationToken = default)
         {
-            // The email is put into the query string without escaping, so characters such as "+"
-            // or "&" in it change the query.
-            var urlQuery = $"api/auth/mfa/RequestVerificationCodeByEmail?emailAddress={userEmail}&userId={userId}";
+            // The email is escaped before it is put into the query string.
+            var urlQuery = $"api/auth/mfa/RequestVerificationCodeByEmail?emailAddress={System.Uri.EscapeDataString(userEmail ?? string.Empty)}&userId={userId}";
 
             var request = new HttpRequestMessage(HttpMethod.Get, $"{urlQuery}");
 
