@@ -38,8 +38,10 @@ namespace Infrustucture.Mfa
             {
                 // A fresh source per call means one receiver runs one wait at a time; a second
                 // start replaces the fields that Cancel acts on.
-                _requestMfaCompletionSrc = new TaskCompletionSource<Status>();
-                _authCodeReceivingCancellation = new CancellationTokenSource(timeout);
+                var completionSrc = new TaskCompletionSource<Status>();
+                var cancellation = new CancellationTokenSource(timeout);
+                _requestMfaCompletionSrc = completionSrc;
+                _authCodeReceivingCancellation = cancellation;
 
                 // The event is never set, so the wait below ends only when the token is cancelled,
                 // by approval, by timeout or by Cancel.
@@ -55,9 +57,9 @@ namespace Infrustucture.Mfa
                     // raises finds the result already set and Timeout is not recorded.
                     automationHub.OnApproveSignIn += (code) =>
                     {
-                        _requestMfaCompletionSrc.TrySetResult(Status.Completed);
+                        completionSrc.TrySetResult(Status.Completed);
 
-                        _authCodeReceivingCancellation.Cancel();
+                        cancellation.Cancel();
 
                         onReceived(code);
                     };
@@ -67,32 +69,32 @@ namespace Infrustucture.Mfa
                     await automationHub.RegisterClient(userId);
                     await _userService.RequestMfaCodeAsync(userId);
                     
-                    handle.Wait(_authCodeReceivingCancellation.Token);
+                    handle.Wait(cancellation.Token);
                 }
                 catch (OperationCanceledException)
                 {
                     // TrySetResult keeps an earlier Completed or Canceled; only a wait ended by
                     // the timer reports Timeout.
-                    _requestMfaCompletionSrc.TrySetResult(Status.Timeout);
+                    completionSrc.TrySetResult(Status.Timeout);
                 }
                 catch (Exception ex)
                 {
-                    _authCodeReceivingCancellation.Cancel();
+                    cancellation.Cancel();
 
                     // SetException throws if the result was already set, such as when Cancel ran
                     // before the failure.
-                    _requestMfaCompletionSrc.SetException(ex);
+                    completionSrc.SetException(ex);
                 }
                 finally
                 {
-                    _authCodeReceivingCancellation?.Dispose();
-                    _authCodeReceivingCancellation = null;
+                    cancellation.Dispose();
+                    Interlocked.CompareExchange(ref _authCodeReceivingCancellation, null, cancellation);
                     automationHub?.Dispose();
                 }
             
                 // The outcome is read from the completion source, not from the wait, so Cancel and
                 // the approval handler decide it too.
-                return await _requestMfaCompletionSrc.Task;
+                return await completionSrc.Task;
             });
         }
 
