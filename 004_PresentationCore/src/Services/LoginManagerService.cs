@@ -64,14 +64,14 @@ namespace Presentation.Core.Services
         }
 
         /// <summary>
-        /// Reruns sign-in when the result was cleared; the fields below assume that rerun produced
+        /// Reruns sign-in when the result was cleared, and navigates only when that rerun produced
         /// a result.
         /// </summary>
         public async Task SigninAndProcessNavigation()
         {
-            if (_signInResult == null)
+            if (_signInResult == null && !await PerformSignin(_login))
             {
-                await PerformSignin(_login);
+                return;
             }
 
             var loginParameter = new LoginParameter
