@@ -26,6 +26,7 @@ namespace Presentation.Core.Services
         private DateTime _savedState;
         private bool _isStarted;
         private bool _isSleepRequested;
+        private volatile bool _isClosed;
         public ICommand TimerStarted { get; set; }
         public ICommand TimerStopped { get; set; }
 
@@ -53,6 +54,9 @@ namespace Presentation.Core.Services
         /// </summary>
         public void MouseMoved()
         {
+            if (_isClosed)
+                return;
+
             if (_isStarted)
             {
                 TimerStopped?.Execute(null);
@@ -113,6 +117,7 @@ namespace Presentation.Core.Services
         private void LogOut(Object source, ElapsedEventArgs e)
         {
             TimerStopped?.Execute(null);
+            _isClosed = true;
             _timeoutTimer.Stop();
             _timeoutTimer.Close();
             _delayTimer.Stop();
