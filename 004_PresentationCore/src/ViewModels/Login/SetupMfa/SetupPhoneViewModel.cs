@@ -55,7 +55,7 @@ namespace Presentation.Core.ViewModels.Login.SetupMfa
                     // the code screen shows it as its subtitle.
                     NavParameter.LoginParameter.PhoneMask = verificationCode.PhoneMask;
                     await NavigationService.Navigate<SetupMfaVerificationCodeViewModel, EnterVerificationCodeNavModel>(
-                        new EnterVerificationCodeNavModel(NavParameter.LoginParameter, verificationCode.PinHash, GetCountryCode(), PhoneNumber,
+                        new EnterVerificationCodeNavModel(NavParameter.LoginParameter, verificationCode.PinHash, GetCountryCode(), PhoneNumber.Value,
                             new EnterVerificationCodeViewConfig(NavParameter.VerificationCodeViewState, "Verify Your Phone",
                                 NavParameter.LoginParameter.PhoneMask, SmsCodeSellCount, true).ShowTimer()));
                 },
