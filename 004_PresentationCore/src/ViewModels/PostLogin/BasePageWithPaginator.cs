@@ -184,9 +184,15 @@ namespace Presentation.Core.ViewModels.PostLogin
             Analytics.TrackEvent("Connect");
             IsButtonPressed = true;
 
-            // IsButtonPressed is set again only if the connect call returns without throwing.
-            await _connectionService.ConnectToRemoteResourceAsync(value, 20);
-            IsButtonPressed = false;
+            // IsButtonPressed is reset once the connect call ends, whether or not it throws.
+            try
+            {
+                await _connectionService.ConnectToRemoteResourceAsync(value, 20);
+            }
+            finally
+            {
+                IsButtonPressed = false;
+            }
         }
 
         private void OnEmptyPageButton()
