@@ -67,8 +67,8 @@ namespace Presentation.Core.ViewModels.PostLogin
         private void OnPaginatorEnable(PaginatorMessage paginatorEnable)
         {
             Enable = paginatorEnable.Enable;
-            IsHidden = paginatorEnable.Hidden;
             CheckIfPaginatorNeeded();
+            IsHidden = IsHidden || paginatorEnable.Hidden;
         }
 
         /// <summary>
