@@ -57,6 +57,7 @@ namespace Presentation.Core.ViewModels.Settings.ApplySettings
                 var message = string.Empty;
                 var userIdCollection = new List<Guid>();
                 var updateRdpSettingsOperations = new List<Func<Task>>();
+                var applyToSelectedDomains = IsApplyToSelectedDomains && SelectedDomainsIndexes != null && SelectedDomainsIndexes.Any();
                 if (IsApplyToMyself)
                 {
                     updateRdpSettingsOperations.Add(() => RdpConfigurationApiService.UpdateUserRdpConfigurationAsync(NavigationParameters.Configuration));
@@ -66,7 +67,7 @@ namespace Presentation.Core.ViewModels.Settings.ApplySettings
                     message = "Settings {0}";
                 }
 
-                if (IsApplyToSelectedDomains)
+                if (applyToSelectedDomains)
                 {
                     updateRdpSettingsOperations.Add(() => RdpConfigurationApiService.UpdateDomainsRdpConfigurationAsync(NavigationParameters.Configuration, SelectedDomains));
                     userIdCollection.AddRange(SelectedDomains);
@@ -75,7 +76,7 @@ namespace Presentation.Core.ViewModels.Settings.ApplySettings
 
                 // With both targets the combined message overrides the single-target ones set
                 // above.
-                if (IsApplyToMyself && IsApplyToSelectedDomains)
+                if (IsApplyToMyself && applyToSelectedDomains)
                 {
                     message = "Settings {0} for myself and selected domains";
                 }
