@@ -203,16 +203,25 @@ namespace Presentation.Core.ViewModels.Settings
             }
             else if (await _dialogService.ShowConfirmation("Reset Settings", "Do you really want to reset all settings to default?", "Yes", "No"))
             {
-                // An empty DomainId marks the user's own entry, so the reset is keyed by the user
-                // id instead.
-                await _rdpConfigurationApiService.ResetRdpConfigurationAsync(SelectedDomain.DomainId == Guid.Empty
-                    ? SelectedDomain.UserId
-                    : SelectedDomain.DomainId);
-                WasChanged = false;
-                // Reloads the domain list and configurations from the server so the reset values
-                // are shown.
-                await Initialize();
-                _dialogService.ShowToast("Settings reset", ToastTypeEnum.Success);
+                await TryInvokeAsync(async () =>
+                {
+                    // An empty DomainId marks the user's own entry, so the reset is keyed by the user
+                    // id instead.
+                    await _rdpConfigurationApiService.ResetRdpConfigurationAsync(SelectedDomain.DomainId == Guid.Empty
+                        ? SelectedDomain.UserId
+                        : SelectedDomain.DomainId);
+                    WasChanged = false;
+                    // Reloads the domain list and configurations from the server so the reset values
+                    // are shown.
+                    await Initialize();
+                    _dialogService.ShowToast("Settings reset", ToastTypeEnum.Success);
+                }, new InvokeAsyncParameter
+                {
+                    // Not busy, so the Initialize call inside, which takes the busy state, still
+                    // reloads.
+                    UseBusyState = false,
+                    OnException = OnSaveSettingError
+                });
             }
         }
 
@@ -279,8 +288,13 @@ namespace Presentation.Core.ViewModels.Settings
 
             await TryInvokeAsync(async () =>
             {
-                var rdpConfiguration = await RetrieveRdpConfigurationAsync(SelectedDomain);
-                _domainConfigurationCollection[SelectedDomain] = rdpConfiguration;
+                var domain = SelectedDomain;
+                var rdpConfiguration = await RetrieveRdpConfigurationAsync(domain);
+                _domainConfigurationCollection[domain] = rdpConfiguration;
+                if (domain != SelectedDomain)
+                {
+                    return;
+                }
                 // Each selection reloads from the server, replacing any unsaved edits in the
                 // collection for that domain.
                 _originalRdpConfigurationHash = rdpConfiguration.GetHashCode();
