@@ -231,7 +231,7 @@ namespace Presentation.Core.ViewModels.Shortcut
                     break;
                 case ApiResponseException _:
                     Mfa.WithError(ex.Message);
-                    Log.LogError(ex, "");
+                    Log.LogError(ex, string.Empty);
                     break;
             }
         }
@@ -259,7 +259,7 @@ namespace Presentation.Core.ViewModels.Shortcut
                 case OperationCanceledException _:
                     NavigationService.Close(this,
                         new ShortcutViewModelResult(ShortcutProcessingStatus.RequestCanceled));
-                    Log.LogError(ex, "");
+                    Log.LogError(ex, string.Empty);
                     break;
                 // Server validation errors are routed to the field they concern, so only that
                 // field shows the message.
@@ -276,7 +276,7 @@ namespace Presentation.Core.ViewModels.Shortcut
                 default:
                     Mfa.WithError(ex.Message);
                     Password.WithError(default);
-                    Log.LogError(ex, "");
+                    Log.LogError(ex, string.Empty);
                     break;
             }
         }
@@ -305,7 +305,7 @@ namespace Presentation.Core.ViewModels.Shortcut
 
             // An empty password clears and disables the code field. This means a code is never
             // entered or auto-submitted without a password.
-            if (string.IsNullOrWhiteSpace(Password))
+            if (string.IsNullOrWhiteSpace(Password.Value))
             {
                 Mfa.Clear();
                 IsCodeFieldEnabled = false;
@@ -327,8 +327,8 @@ namespace Presentation.Core.ViewModels.Shortcut
 
         /// <summary>
         /// This is async void: Prepare returns before the authenticator check completes. Until then
-        /// _isTgAuthenticator is false and a TOTP request does nothing. A failure here is not
-        /// caught by TryInvokeAsync.
+        /// _isTgAuthenticator is false and a TOTP request does nothing. A failure here is logged
+        /// and leaves it false.
         /// </summary>
         public override async void Prepare(ExtendedShortcutProcessorContext context)
         {
@@ -337,7 +337,14 @@ namespace Presentation.Core.ViewModels.Shortcut
             // MFA type from the sign-in result.
             Login = context.ShortcutData.Username;
             MfaType = context.SignInResult.MfaType;
-            _isTgAuthenticator = await _loginApiService.CheckIfMfaSetupWithTGAuthenticatorAsync(Login);
+            try
+            {
+                _isTgAuthenticator = await _loginApiService.CheckIfMfaSetupWithTGAuthenticatorAsync(Login);
+            }
+            catch (Exception ex)
+            {
+                Log.LogError(ex, string.Empty);
+            }
         }
         public override void ViewAppeared()
         {
