@@ -95,7 +95,7 @@ namespace Presentation.Core.ViewModels.Shortcut
                 NavigationService.ShowWindow(this);
 
                 // This resumes from _context, not from the context just received. _context is set
-                // only when an MFA or password-login screen returns a completed result.
+                // only when an MFA, login or password-update screen returns a completed result.
                 task = _shortcutHandler.ContinueProcessFile(_context, CancellationTokenSource.Token);
             }
 
@@ -161,6 +161,10 @@ namespace Presentation.Core.ViewModels.Shortcut
                 case ShortcutProcessingStatus.PasswordUpdateRequired:
                     {
                         var result = await NavigationService.Navigate<UpdatePasswordShortcutViewModel, ExtendedShortcutProcessorContext, ShortcutViewModelResult>(context);
+                        if (result != null && result.IsCompleted)
+                        {
+                            _context = result.Context;
+                        }
                         return result != null && result.IsCompleted;
                     }
 
@@ -206,8 +210,13 @@ namespace Presentation.Core.ViewModels.Shortcut
                 result = await NavigationService.Navigate<AzureLoginShortcutViewModel,
                     ExtendedShortcutProcessorContext, ShortcutViewModelResult>(context);
 
-                // The Azure result is returned as it is, so _context is not refreshed on this path
-                // and a non-completed status is not handled further.
+                if (result != null && result.IsCompleted)
+                {
+                    _context = result.Context;
+                }
+
+                // The Azure result is returned as it is, and a non-completed status is not
+                // handled further.
                 return result;
             }
 
