@@ -122,6 +122,7 @@ namespace Presentation.Mac.Controls
             if (InnerTableView == null) return;
 
             InnerTableView.ReloadData();
+            if (SelectedItemIndex < 0) return;
             InnerTableView.SelectRow(SelectedItemIndex, false);
 
             var idx = SelectedItemIndex;
