@@ -255,6 +255,11 @@ namespace Presentation.Mac.Controls
             base.AwakeFromNib();
             // Uses Bounds as they are when the nib loads, and reports only while the window is
             // key.
+            if (_trackingArea != null)
+            {
+                RemoveTrackingArea(_trackingArea);
+                _trackingArea.Dispose();
+            }
             _trackingArea = new NSTrackingArea(Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveInKeyWindow, this, null);
             AddTrackingArea(_trackingArea);
         }
@@ -371,6 +376,7 @@ namespace Presentation.Mac.Controls
                 ShadowOffset = CGSize.Empty,
                 ShadowColor = NSColor.Clear.CGColor,
                 Frame = new CGRect(0, 0, Bounds.Width, Bounds.Height),
+                AutoresizingMask = CAAutoresizingMask.WidthSizable | CAAutoresizingMask.HeightSizable,
                 Delegate = this
             };
             ContainerLayer.AddSublayer(TitleLayer);
@@ -499,6 +505,11 @@ namespace Presentation.Mac.Controls
         {
             if (Enabled)
             {
+                if (_trackingArea != null)
+                {
+                    RemoveTrackingArea(_trackingArea);
+                    _trackingArea.Dispose();
+                }
                 _trackingArea = new NSTrackingArea(Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveInKeyWindow, this, null);
                 AddTrackingArea(_trackingArea);
             }
@@ -583,7 +594,7 @@ namespace Presentation.Mac.Controls
                 }
                 if (ImageAlignment == NSImageAlignment.Right)
                 {
-                    iconFrame.X = titleFrame.X + iconFrame.Width + 20;
+                    iconFrame.X = titleFrame.X + titleFrame.Width + 20;
                 }
 
                 IconLayer.Frame = iconFrame;

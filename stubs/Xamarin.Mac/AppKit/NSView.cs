@@ -37,6 +37,7 @@ namespace AppKit
             {
                 _frame = value;
                 _bounds = new CGRect(_bounds.Location, value.Size);
+                if (_layer != null) _layer.Frame = new CGRect(_layer.Frame.Location, value.Size);
                 if (PostsFrameChangedNotifications)
                     NSNotificationCenter.DefaultCenter.PostNotificationName(FrameChangedNotification, this);
                 if (PostsBoundsChangedNotifications)

@@ -1,5 +1,6 @@
-// Stand-in for Xamarin.Mac: Core Animation layers. Every property keeps what is set; layers form a tree; added
-// animations are kept by key (nothing moves on screen).
+// Stand-in for Xamarin.Mac: Core Animation layers. Every property keeps what is set; layers form a tree; a
+// sublayer with a width or height autoresizing mask grows with its superlayer; added animations are kept by key
+// (nothing moves on screen).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,6 +17,7 @@ namespace CoreAnimation
         private readonly List<CALayer> _sublayers = new List<CALayer>();
         private readonly Dictionary<string, CAAnimation> _animations = new Dictionary<string, CAAnimation>();
         private CGRect _frame;
+        private CGRect _bounds;
 
         public CALayer() { }
         public CALayer(IntPtr handle) : base(handle) { }
@@ -30,7 +32,18 @@ namespace CoreAnimation
             }
         }
 
-        public CGRect Bounds { get; set; }
+        public CGRect Bounds
+        {
+            get => _bounds;
+            set
+            {
+                var oldSize = _bounds.Size;
+                _bounds = value;
+                foreach (var layer in _sublayers.ToArray()) layer.ResizeWithOldSuperlayerSize(oldSize, value.Size);
+            }
+        }
+
+        public CAAutoresizingMask AutoresizingMask { get; set; }
         public CGColor BackgroundColor { get; set; }
         public CGColor BorderColor { get; set; }
         public nfloat BorderWidth { get; set; }
@@ -75,6 +88,14 @@ namespace CoreAnimation
         }
 
         public void LayoutIfNeeded() { }
+
+        private void ResizeWithOldSuperlayerSize(CGSize oldSize, CGSize newSize)
+        {
+            var frame = _frame;
+            if (AutoresizingMask.HasFlag(CAAutoresizingMask.WidthSizable)) frame.Width += newSize.Width - oldSize.Width;
+            if (AutoresizingMask.HasFlag(CAAutoresizingMask.HeightSizable)) frame.Height += newSize.Height - oldSize.Height;
+            if (frame != _frame) Frame = frame;
+        }
 
         public void AddAnimation(CAAnimation animation, string key) => _animations[key ?? string.Empty] = animation;
         public void RemoveAnimation(string key) => _animations.Remove(key ?? string.Empty);
@@ -130,6 +151,13 @@ namespace CoreAnimation
 
         public void SetFrom(NSObject value) => From = value;
         public void SetTo(NSObject value) => To = value;
+    }
+
+    [Flags]
+    public enum CAAutoresizingMask : uint
+    {
+        WidthSizable = 2,
+        HeightSizable = 16,
     }
 
     [Flags]
