@@ -76,7 +76,7 @@ namespace Presentation.Mac.Controls
 
             // Deselects only when the pointer has really left the row bounds, not when an exit is
             // reported while it is still inside.
-            if (0 > cell.X || cell.X > this.Frame.Width || 0 > cell.Y || cell.Y > this.Frame.Height)
+            if (AutoSelectRow && _tableView.Enabled && Enabled && (0 > cell.X || cell.X > this.Frame.Width || 0 > cell.Y || cell.Y > this.Frame.Height))
             {
                 _tableView.DeselectRow(_tableView.SelectedRow);
             }
