@@ -1342,6 +1342,7 @@ namespace Presentation.Mac.Controls
             // TextField refers to a different instance, so the typed value has to be copied into
             // it.
             var previousTextField = TextField;
+            var previousValue = previousTextField.StringValue;
             switch (previousTextField)
             {
                 // Keep this case first. NSSecureTextField derives from NSTextField, so if the
@@ -1349,12 +1350,12 @@ namespace Presentation.Mac.Controls
                 // would never switch to plain text.
                 case NSSecureTextField secureTextField:
                     Type = FenleLioTextFieldType.Text;
-                    TextField.StringValue = secureTextField.StringValue;
+                    TextField.StringValue = previousValue;
                     ShowPasswordButton.Image = NSImage.ImageNamed("ImageOpenEye");
                     break;
                 case NSTextField _:
                     Type = FenleLioTextFieldType.Password;
-                    TextField.StringValue = previousTextField.StringValue;
+                    TextField.StringValue = previousValue;
                     ShowPasswordButton.Image = NSImage.ImageNamed("ImageCloseEye");
                     break;
             }
