@@ -34,8 +34,8 @@ namespace Presentation.Mac.Controls.NewControls.Buttons
         }
         
         /// <summary>
-        /// The tracking area is created from Bounds at this point, so the frame must be set first
-        /// or the area would be empty.
+        /// The frame is set before the tracking area is created; the area then follows the
+        /// button's visible rectangle.
         /// </summary>
         public BaseNsButton(int width, int height)
         {
@@ -238,9 +238,9 @@ namespace Presentation.Mac.Controls.NewControls.Buttons
         
         private void AddTrackingArea()
         {
-            // The area covers Bounds as they are at creation and is never rebuilt, so a later
-            // resize leaves hover tracking on the old rectangle.
-            _trackingArea = new NSTrackingArea(Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveInKeyWindow, this, null);
+            // The area follows the view's visible rectangle, so hover tracking keeps up with any
+            // later resize.
+            _trackingArea = new NSTrackingArea(Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect, this, null);
             AddTrackingArea(_trackingArea);
         }
 
@@ -249,7 +249,7 @@ namespace Presentation.Mac.Controls.NewControls.Buttons
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            if (disposing)
+            if (disposing && _trackingArea != null)
             {
                 RemoveTrackingArea(_trackingArea);
             }
