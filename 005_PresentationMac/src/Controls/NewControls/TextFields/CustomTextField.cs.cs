@@ -365,13 +365,14 @@ namespace Presentation.Mac.Controls.NewControls.TextFields
                 TextField.Window.MakeFirstResponder(TextField);
                 var fieldEditor = TextField.CurrentEditor;
                 fieldEditor.SelectedRange =
-                    new NSRange((nint) TextField.StringValue.Length, (nint) TextField.StringValue.Length);
+                    new NSRange((nint) TextField.StringValue.Length, 0);
                 fieldEditor.ScrollRangeToVisible(new NSRange((nint) TextField.StringValue.Length, 0));
             }
         }
 
         private void ClearButtonClick(NSClickGestureRecognizer sender)
         {
+            if (!Enabled) return;
             Text = string.Empty;
             // Focus goes to the inner field so typing can continue after clearing.
             BecomeFirstResponder();
@@ -410,7 +411,7 @@ namespace Presentation.Mac.Controls.NewControls.TextFields
             BorderedView.Layer.BorderWidth = 1;
             BorderedView.Layer.BorderColor = IsErrorState
                 ? NewColors.Error.CGColor
-                : NewColors.FocusedTextFieldBorder.CGColor;
+                : NewColors.DefaultTextFieldBorder.CGColor;
             LostFocusCommand?.Execute(null);
         }
 
