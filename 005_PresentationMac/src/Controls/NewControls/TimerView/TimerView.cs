@@ -42,6 +42,7 @@ namespace Presentation.Mac.Controls.NewControls.TimerView
         private int               _secondPerInterval;
         private int               _timerCounter;
         private NSTimer           _progressTimer;
+        private NSTimer           _stopTimer;
         private TimeSpan          _timerAt;
         private bool              _shouldUseNativeClickToStart = true;
         private ICommand _refreshCommand;
@@ -137,7 +138,7 @@ namespace Presentation.Mac.Controls.NewControls.TimerView
 
             // The one-shot timer ends the countdown after the full span, independent of how many
             // ticks have run.
-            NSTimer.CreateScheduledTimer(_timerAt, e =>
+            _stopTimer = NSTimer.CreateScheduledTimer(_timerAt, e =>
             {
                 StopTimer();
             });
@@ -220,6 +221,8 @@ namespace Presentation.Mac.Controls.NewControls.TimerView
         {
             if (disposing) {
                 RefreshButton.Activated -= RefreshButtonOnActivated;
+                _stopTimer?.Invalidate();
+                _stopTimer = null;
                 _progressTimer?.Dispose();
                 _progressTimer = null;
             }
