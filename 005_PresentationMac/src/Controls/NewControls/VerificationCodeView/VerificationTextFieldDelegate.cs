@@ -114,7 +114,7 @@ namespace Presentation.Mac.Controls.NewControls.VerificationCodeView
                 return;
             }
 
-            responder.BecomeFirstResponder();
+            ((NSTextField)responder).Window?.MakeFirstResponder(responder);
         }
         
         private string GetLastChangedValue(string value)
