@@ -68,8 +68,9 @@ namespace Presentation.Mac.Controls.PullUpButtonControl
                     textWithImageItem.Text = model.Text;
                     textWithImageItem.Image = model.Image;
                     textWithImageItem.Padding = model.Padding;
-                    // This runs every time the row is asked for, so a row the collection view asks
-                    // for again gets another handler and then reports one click more than once.
+                    // This runs every time the row is asked for, so the handler is detached first
+                    // and each row keeps a single handler that reports one click once.
+                    textWithImageItem.ClickAction -= ItemClickAction;
                     textWithImageItem.ClickAction += ItemClickAction;
 
                     TextItemTextProcessing(textWithImageItem, model);
