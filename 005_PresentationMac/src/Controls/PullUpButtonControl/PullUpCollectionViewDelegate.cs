@@ -23,10 +23,12 @@ namespace Presentation.Mac.Controls.PullUpButtonControl
             switch (item)
             {
                 case PullUpCollectionViewTextItem textItem:
-                    // Text rows are measured against the whole collection view bounds, not the
-                    // width left after padding, and the vertical padding is then added. Example: a
+                    // Text rows are measured against the width left after horizontal padding,
+                    // and the vertical padding is then added. Example: a
                     // label fitting 17 with padding of 6 at top and bottom gives a row 29 high.
-                    var fittingSize = textItem.Label.SizeThatFits(collectionView.Bounds.Size);
+                    var fittingSize = textItem.Label.SizeThatFits(new CoreGraphics.CGSize(
+                        collectionView.Bounds.Width - textItem.Padding.Left - textItem.Padding.Right,
+                        collectionView.Bounds.Height));
                     var height = fittingSize.Height + textItem.Padding.Bottom + textItem.Padding.Top;
 
                     return new CoreGraphics.CGSize(collectionView.Bounds.Width, height);
