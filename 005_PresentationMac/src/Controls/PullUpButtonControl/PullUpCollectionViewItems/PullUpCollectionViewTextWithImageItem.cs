@@ -89,9 +89,9 @@ namespace Presentation.Mac.Controls.PullUpButtonControl.PullUpCollectionViewItem
 
         protected override void Initialize()
         {
-            // The tracking area uses the view bounds at the time of creation and is not updated
-            // when the view later changes size.
-            var trackingArea = new NSTrackingArea(View.Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveInActiveApp, this, null);
+            // The tracking area follows the view's visible rect, so it stays in step when the
+            // view later changes size.
+            var trackingArea = new NSTrackingArea(View.Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveInActiveApp | NSTrackingAreaOptions.InVisibleRect, this, null);
             View.AddTrackingArea(trackingArea);
         }
 
