@@ -501,7 +501,9 @@ namespace Presentation.Mac.Controls
             // Indicators are positioned from button frames, so each layout pass realigns them.
             if (_buttons != null && CurrentPage > 0)
             {
-                SetCurrentPage(_buttons[CurrentPage - 1], EventArgs.Empty);
+                var item = _buttons.FirstOrDefault(t => t.Title == CurrentPage.ToString());
+                if (item != null)
+                    SetCurrentPage(item, EventArgs.Empty);
             }
 
             OnItemPerPageChanged();
