@@ -9,11 +9,14 @@ namespace Presentation.Mac.Helpers.Converters
     public class ByteToImageConverter : IMvxValueConverter
     {
         /// <summary>
-        /// Anything that is not a byte array becomes null here, so image creation gets no data.
+        /// Anything that is not a byte array gives no image.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var image = new NSImage(NSData.FromArray(value as byte[]));
+            var bytes = value as byte[];
+            if (bytes == null)
+                return null;
+            var image = new NSImage(NSData.FromArray(bytes));
             return image;
         }
 
