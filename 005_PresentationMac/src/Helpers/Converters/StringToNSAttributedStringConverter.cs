@@ -30,9 +30,9 @@ namespace Presentation.Mac.Helpers.Converters
             }
             else
             {
-                // Input with no space gives index -1, and Remove then throws.
+                // Input with no space has no regular part, so the whole word is bold.
                 var index = value.LastIndexOf(' ');
-                str1 = value.Remove(index).TrimEnd() + " ";
+                str1 = index < 0 ? string.Empty : value.Remove(index).TrimEnd() + " ";
             }
 
             return new AttributedStringHelper()
