@@ -208,7 +208,7 @@ namespace Presentation.Mac.Helpers.Extensions
                 {
                     // Plain containers are not controls, so the walk continues into their
                     // subviews.
-                    subView.SetEnableToSubviews(enabled);
+                    subView.SetEnableToSubviews(enabled, exceptedView);
                 }
             }
         }
