@@ -75,10 +75,12 @@ namespace Presentation.Mac.Helpers.MvvmCross
                 // path uses the controller as created.
                 vc.ViewModel = (request as MvxViewModelInstanceRequest)?.ViewModelInstance;
 
-                // If the top sheet is not a ShellViewController, the cast yields null.
-                AddViewToRegion(_modalStack.Peek() as ShellViewController, attribute.Name, vc);
+                // The top sheet must be a ShellViewController that has this region.
+                if (_modalStack.Peek() is not ShellViewController modalShell ||
+                    !modalShell.Regions.ContainsKey(attribute.Name))
+                    return Task.FromResult(false);
 
-                return Task.FromResult(true);
+                return Task.FromResult(AddViewToRegion(modalShell, attribute.Name, vc));
             }
             else
             {
@@ -339,9 +341,10 @@ namespace Presentation.Mac.Helpers.MvvmCross
 
                     if (_modalStack.Count > 0)
                     {
-                        // The count is read again on every pass while CloseSheet pops, so two
-                        // sheets lead to only one close here.
-                        for (var i = 0; i < _modalStack.Count; i++)
+                        // The count is read once before CloseSheet starts popping, so every open
+                        // sheet gets a close here.
+                        var sheetCount = _modalStack.Count;
+                        for (var i = 0; i < sheetCount; i++)
                         {
                             var viewModel = _modalStack.Peek().ViewModel;
                             await CloseSheet(viewModel);
