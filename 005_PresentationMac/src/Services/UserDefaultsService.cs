@@ -68,6 +68,9 @@ namespace Presentation.Mac.Services
 			
 			var value = _userDefaults.ValueForKey(new NSString(key));
 			
+			if (value != null && typeof(T) == typeof(string))
+				return (T)(object)value.ToString();
+
 			if (value != null)
 				return JsonConvert.DeserializeObject<T>(value.ToString());
 			
