@@ -212,8 +212,18 @@ namespace Presentation.Mac.Views.Login
         /// </summary>
         async void ProcessNavigation()
         {
-            await ViewModel.NavigateAndUpdateUi();
-            RemovePlaceholder();
+            try
+            {
+                await ViewModel.NavigateAndUpdateUi();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex);
+            }
+            finally
+            {
+                RemovePlaceholder();
+            }
         }
 
         void RemovePlaceholder()
@@ -248,6 +258,9 @@ namespace Presentation.Mac.Views.Login
             PoweredByLabel.Hidden = false;
             CopyrightLabel.Hidden = true;
             VersionLabel.Hidden = true;
+            ContactButton.Hidden = false;
+            SupportButton.Hidden = false;
+            ConnectWithUsButton.Hidden = false;
 
             // Without a branding colour the default side images stay; with one, they are hidden
             // and the background image is tinted instead.
