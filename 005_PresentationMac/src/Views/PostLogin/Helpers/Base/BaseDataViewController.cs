@@ -39,8 +39,7 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.Base
         IMvxCommand<IRemoteResource> _createShortcutCommand;
 
         /// <summary>
-        /// Only the IntPtr constructor creates this; InitializeUi dereferences it, so a controller
-        /// built through any other constructor throws there.
+        /// Every constructor creates this; InitializeUi dereferences it.
         /// </summary>
         readonly NSProgressIndicator _spinner;
         EmptyPageView _emptyPageView;
@@ -90,11 +89,13 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.Base
                 if (_emptyPageType == EmptyPageType.None)
                 {
                     RemoveEmptyPageView();
+                    RemoveTableView();
                     InitTableView();
                 }
                 else
                 {
                     RemoveTableView();
+                    RemoveEmptyPageView();
                     InitEmptyPageView();
                 }
 
@@ -224,18 +225,21 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.Base
 
         protected BaseDataViewController()
         {
+            _spinner = new NSProgressIndicator();
         }
 
         protected BaseDataViewController(NSCoder coder) : base(coder)
         {
+            _spinner = new NSProgressIndicator();
         }
         
         protected BaseDataViewController(string nibName, NSBundle bundle) : base(nibName, bundle)
         {
+            _spinner = new NSProgressIndicator();
         }
 
         /// <summary>
-        /// Only this constructor creates the spinner.
+        /// Creates the spinner, as every constructor does.
         /// </summary>
         protected BaseDataViewController(IntPtr handle) : base(handle)
         {
