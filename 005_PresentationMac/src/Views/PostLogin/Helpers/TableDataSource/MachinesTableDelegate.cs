@@ -58,6 +58,9 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.TableDataSource
                         // Active rows turn the expansion tooltip off so that it does not sit over
                         // the green badge.
                         statusTextField.AllowsExpansionToolTips = false;
+                        var rowView = tableView.GetRowView(row, true);
+                        if (rowView != null)
+                            rowView.ToolTip = null;
                     }
                     else
                     {
@@ -67,7 +70,7 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.TableDataSource
                         statusCell.Box.FillColor = NSColor.Clear;
 
                         // The offline tooltip is put on the whole row view. The online branch
-                        // never clears it, so a reused row view may still carry it after the
+                        // clears it, so a reused row view does not carry it after the
                         // machine comes online.
                         var rowView = tableView.GetRowView(row, true);
                         if (rowView != null)
