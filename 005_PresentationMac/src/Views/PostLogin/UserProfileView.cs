@@ -110,6 +110,10 @@ namespace Presentation.Mac.Views.PostLogin
             {
                 return;
             }
+            if (ClosePopoverWhenIsVisible())
+            {
+                OnClose(this, EventArgs.Empty);
+            }
             _popoverDelegate.OnClose -= OnClose;
         }
 
