@@ -69,14 +69,24 @@ namespace Presentation.Mac.Views.Settings
                     // dictionary indexer throws for any other string, including the empty piece
                     // left by a trailing comma.
                     var drivers = _drivers.Split(',');
+                    _isSelectAllRun = true;
+                    foreach (var box in _driversCheckBoxes)
+                    {
+                        if (box.Value.IsChecked && !drivers.Contains(box.Key))
+                        {
+                            box.Value.IsChecked = false;
+                        }
+                    }
+                    _isSelectAllRun = false;
+
                     foreach (var driver in drivers)
                     {
                         var driverCheckbox = _driversCheckBoxes[driver];
 
                         if (driverCheckbox is not null)
                         {
-                            // Listed boxes are only ever checked here; boxes not in the list keep
-                            // whatever state they had. Checking a box runs
+                            // Boxes not in the list were unchecked above; listed boxes are
+                            // checked here. Checking a box runs
                             // DriverCheckBoxOnPropertyChanged, which re-enters this setter with
                             // the joined list of checked keys. Skipping boxes that are already
                             // checked keeps that from going on.
