@@ -139,10 +139,9 @@ namespace Presentation.Mac.Views.Shortcut
             set.Bind(PasswordTextField).For(view => view.Text).To(vm => vm.NewPassword.Value).TwoWay();
             set.Bind(PasswordTextField).For(view => view.IsErrorState).To(vm => vm.NewPassword.HasErrors).OneWay();
             set.Bind(ConfirmPasswordTextField).For(view => view.Text).To(vm => vm.ConfirmNewPassword.Value).TwoWay();
-            // Error state follows NewPassword.HasErrors, not ConfirmNewPassword, while the message
-            // below comes from ConfirmNewPassword.Error, so both fields turn red together on a
-            // new-password error.
-            set.Bind(ConfirmPasswordTextField).For(view => view.IsErrorState).To(vm => vm.NewPassword.HasErrors).OneWay();  
+            // Error state follows ConfirmNewPassword.HasErrors, matching the message below, which
+            // comes from ConfirmNewPassword.Error.
+            set.Bind(ConfirmPasswordTextField).For(view => view.IsErrorState).To(vm => vm.ConfirmNewPassword.HasErrors).OneWay();  
             set.Bind(ConfirmPasswordTextField).For(view => view.ErrorMessage).To(vm => vm.ConfirmNewPassword.Error);
 
             set.Apply();
