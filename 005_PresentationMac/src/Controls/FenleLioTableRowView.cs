@@ -17,8 +17,8 @@ namespace Presentation.Mac.Controls
         }
         public bool AutoSelectRow { get; set; }
         /// <summary>
-        /// Each time this is set to true a new tracking area is created and added. Only the most
-        /// recently stored one is removed on false.
+        /// Each time this is set to true the stored tracking area is replaced by a new one; on false
+        /// it is removed.
         /// </summary>
         public bool Enabled
         {
@@ -28,6 +28,11 @@ namespace Presentation.Mac.Controls
                 _enabled = value;
                 if (_enabled)
                 {
+                    if (_trackingArea != null)
+                    {
+                        RemoveTrackingArea(_trackingArea);
+                        _trackingArea.Dispose();
+                    }
                     _trackingArea = new NSTrackingArea(Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect, this, null);
                     AddTrackingArea(_trackingArea);
                 }

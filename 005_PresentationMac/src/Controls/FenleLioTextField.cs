@@ -1234,6 +1234,11 @@ namespace Presentation.Mac.Controls
             // The hover tracking area exists only while enabled.
             if (Enabled)
             {
+                if (_trackingArea != null)
+                {
+                    this.RemoveTrackingArea(_trackingArea);
+                    _trackingArea.Dispose();
+                }
                 _trackingArea = new NSTrackingArea(Bounds,NSTrackingAreaOptions.ActiveInActiveApp | NSTrackingAreaOptions.MouseEnteredAndExited, this, null);
                 AddTrackingArea(_trackingArea);
             }
