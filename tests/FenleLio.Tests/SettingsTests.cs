@@ -140,9 +140,11 @@ namespace FenleLio.Tests
             Assert.Equal("My Settings", Text(shell, "DomainsTextField"));
 
             // An admin confirms a reset on the apply sheet; the own settings then follow the domain's.
+            // The domains target ticked with no domain chosen leaves the reset to the own settings.
             RunningApp.Click(shell, "ResetToDefaultButton");
             apply = app.WaitForView<ApplySettingsView>();
             Assert.Equal("Reset All Settings to Default", RunningApp.OnMain(() => RunningApp.Outlet<NSTextField>(apply, "TitleLabel").StringValue));
+            RunningApp.Click(apply, "ApplyToSelectedDomainsSwitchView");
             mark = app.Server.Mark();
             RunningApp.Click(apply, "ConfirmButton");
             app.Server.WaitForLine(line => line == "[rdp] admin@contoso.test reset settings of 1 id(s)", mark, "the reset");
