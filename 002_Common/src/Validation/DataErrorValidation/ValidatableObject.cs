@@ -9,8 +9,8 @@ namespace Common.Validation.DataErrorValidation
 {
     /// <summary>
     /// A bound form value with its rules. Validate checks every rule and keeps the first failing
-    /// rule's message as Error; WithError sets an error from outside (a server answer); Clear
-    /// empties both.
+    /// rule's message as Error; WithError sets an error from outside (a server answer), and
+    /// WithError(null) clears it; Clear empties both.
     /// </summary>
     public class ValidatableObject<T> : IValidatableObject<T>
     {
@@ -58,7 +58,7 @@ namespace Common.Validation.DataErrorValidation
 
         public void WithError(string errorMessage = null)
         {
-            SetError(errorMessage ?? string.Empty);
+            SetError(errorMessage);
         }
 
         /// <summary>
