@@ -18,6 +18,7 @@ using Presentation.Core.Helpers;
 using Presentation.Core.Services;
 using Presentation.Mac.Controls;
 using Presentation.Mac.Controls.Dialogs;
+using Presentation.Mac.Controls.NewControls.TextFields;
 using Presentation.Mac.Views.Login;
 using Presentation.Mac.Views.PostLogin;
 using Presentation.Mac.Views.PostLogin.CustomerUser;
@@ -142,7 +143,14 @@ namespace FenleLio.Tests
 
             app.WaitUntil(() => DateTime.UtcNow > expiry, "the password to expire");
             await app.RestartAsync(shortcut);
-            ChangePassword(app.WaitForView<UpdatePasswordShortcutView>(), "", "N3werPassw0rd!", "SetNewPasswordButton");
+            // A confirmation that differs turns the confirmation field red, and only that one.
+            var update = app.WaitForView<UpdatePasswordShortcutView>();
+            RunningApp.Type(update, "PasswordTextField", "N3werPassw0rd!");
+            RunningApp.Type(update, "ConfirmPasswordTextField", "N3werPassw0rd?");
+            RunningApp.Click(update, "SetNewPasswordButton");
+            app.WaitUntil(() => RunningApp.Outlet<CustomTextField>(update, "ConfirmPasswordTextField").IsErrorState, "the mismatch");
+            Assert.False(RunningApp.OnMain(() => RunningApp.Outlet<CustomTextField>(update, "PasswordTextField").IsErrorState));
+            ChangePassword(update, "", "N3werPassw0rd!", "SetNewPasswordButton");
             _output.WaitForLine(app, "open: rdp://127.0.2.11", 2);
 
             await OpenWithOldCredentials(app, "expired@contoso.test", shortcut);
