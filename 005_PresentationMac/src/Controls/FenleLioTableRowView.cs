@@ -17,8 +17,8 @@ namespace Presentation.Mac.Controls
         }
         public bool AutoSelectRow { get; set; }
         /// <summary>
-        /// Each time this is set to true a new tracking area is created and added. Only the most
-        /// recently stored one is removed on false.
+        /// Each time this is set to true the stored tracking area is replaced by a new one; on false
+        /// it is removed.
         /// </summary>
         public bool Enabled
         {
@@ -28,6 +28,11 @@ namespace Presentation.Mac.Controls
                 _enabled = value;
                 if (_enabled)
                 {
+                    if (_trackingArea != null)
+                    {
+                        RemoveTrackingArea(_trackingArea);
+                        _trackingArea.Dispose();
+                    }
                     _trackingArea = new NSTrackingArea(Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect, this, null);
                     AddTrackingArea(_trackingArea);
                 }
@@ -76,7 +81,7 @@ namespace Presentation.Mac.Controls
 
             // Deselects only when the pointer has really left the row bounds, not when an exit is
             // reported while it is still inside.
-            if (0 > cell.X || cell.X > this.Frame.Width || 0 > cell.Y || cell.Y > this.Frame.Height)
+            if (AutoSelectRow && _tableView.Enabled && Enabled && (0 > cell.X || cell.X > this.Frame.Width || 0 > cell.Y || cell.Y > this.Frame.Height))
             {
                 _tableView.DeselectRow(_tableView.SelectedRow);
             }
