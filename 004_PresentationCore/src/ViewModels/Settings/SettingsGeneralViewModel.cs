@@ -158,9 +158,10 @@ namespace Presentation.Core.ViewModels.Settings
             Configuration.DesktopHeight = Convert.ToInt32(CustomScreenHeight.Value);
             Configuration.DesktopWidth = Convert.ToInt32(CustomScreenWidth.Value);
 
-            // ScreenResolutionOptions holds one entry per Dimension value, plus one custom entry
-            // at the end. When the counts differ, a custom entry is already present, so it is
-            // removed first. This keeps at most one custom entry, and that entry stays last.
+            // ScreenResolutionOptions holds one entry per Dimension value but Custom, plus one
+            // custom entry at the end once a size is set. When the counts match, a custom entry is
+            // already present, so it is removed first. This keeps at most one custom entry, and
+            // that entry stays last.
             if (EnumExtensions.GetDescriptions<Dimension>().Count == ScreenResolutionOptions.Count)
             {
                 ScreenResolutionOptions.RemoveAt(ScreenResolutionOptions.Count - 1);
