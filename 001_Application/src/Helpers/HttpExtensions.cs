@@ -27,9 +27,9 @@ public static class HttpExtensions
     {
         var keyValues = new Dictionary<string, string>();
 
-        var type = System.ComponentModel.TypeDescriptor.GetProperties(content);
+        var properties = System.ComponentModel.TypeDescriptor.GetProperties(content);
 
-        foreach (System.ComponentModel.PropertyDescriptor prop in type)
+        foreach (System.ComponentModel.PropertyDescriptor prop in properties)
         {
             var name = prop.Name;
             var value = prop.GetValue(content).ToString(); ;

@@ -251,15 +251,15 @@ public static class LogHelper
     /// </summary>
     private static LogEventInfo ComposeLog(string logger, LogLevel level, string message, Exception exception = null, IEnumerable<KeyValuePair<string, object>> additionalParams = null)
     {
-        var logParams = new LogEventInfo(level, logger, message)
+        var logEvent = new LogEventInfo(level, logger, message)
         {
             Exception = exception
         };
 
         if (additionalParams != null && additionalParams.Any())
-            logParams.Properties["arguments"] = FormatLogParams(additionalParams);
+            logEvent.Properties["arguments"] = FormatLogParams(additionalParams);
 
-        return logParams;
+        return logEvent;
     }
 
     private static string FormatLogParams(IEnumerable<KeyValuePair<string, object>> additionalParams)
@@ -267,10 +267,10 @@ public static class LogHelper
         var argumentsBuilder = new StringBuilder();
 
         // The flow id, when present in the logical context, is written before the arguments.
-        object requestUuid = MappedDiagnosticsLogicalContext.GetObject("Flow_ID");
-        if (requestUuid != null)
+        object flowId = MappedDiagnosticsLogicalContext.GetObject("Flow_ID");
+        if (flowId != null)
         { 
-            argumentsBuilder.Append($"Flow_ID -> {requestUuid}|");
+            argumentsBuilder.Append($"Flow_ID -> {flowId}|");
         }
         
         argumentsBuilder.Append("arguments: ("); 

@@ -28,12 +28,12 @@ namespace Application.User
 		private readonly ISessionManager _sessionManager;
 
 		public UserService(ILoginApiService loginApiService,
-			ICredentialsManager credentialsManager, HttpClientProvider clientHandler, Common.Network.ISessionManager sessionManager)
+			ICredentialsManager credentialsManager, HttpClientProvider clientProvider, Common.Network.ISessionManager sessionManager)
 		{
 			_loginApiService = loginApiService;
 			_credentialsManager = credentialsManager;
 			_sessionManager = sessionManager;
-			_httpClientProvider = clientHandler;
+			_httpClientProvider = clientProvider;
 		}
 
 		private static readonly Logger Logger = LogManager.GetCurrentClassLogger();

@@ -138,9 +138,7 @@ namespace Application.Services.LoginApi
 
         public async Task RequestMfaCodeAsync(Guid userId)
         {
-            var content = $"?userId={userId}";
-
-            var request = new HttpRequestMessage(HttpMethod.Get, "/api/auth/RequestMfaCode" + content);
+            var request = new HttpRequestMessage(HttpMethod.Get, "/api/auth/RequestMfaCode" + $"?userId={userId}");
             var response = await _httpClientProvider.Client.SendAsync(request).ConfigureAwait(false);
 
             if (response.IsSuccessStatusCode)
@@ -166,8 +164,7 @@ namespace Application.Services.LoginApi
                     throw new VerificationCodeAttemptsExceededException(errorMessage);
                 default:
                     // Falls back to the reason phrase when the body is no object with a message.
-                    string message2 = (parsedResponse as Newtonsoft.Json.Linq.JObject)?["message"]?.ToString() ?? response.ReasonPhrase;
-                    throw new ApiResponseException(response.StatusCode, message2);
+                    throw new ApiResponseException(response.StatusCode, (parsedResponse as Newtonsoft.Json.Linq.JObject)?["message"]?.ToString() ?? response.ReasonPhrase);
             }
         }
 

@@ -46,9 +46,9 @@ namespace Application.Services.MachinesApi
         public async Task<string> EncryptAsync(string text)
         {
             // The text is URL-encoded because it travels in the query string.
-            var content = "?text=" + HttpUtility.UrlEncode(text);
+            var query = "?text=" + HttpUtility.UrlEncode(text);
 
-            var request = new HttpRequestMessage(HttpMethod.Get, "api/encryption/encrypt" + content);
+            var request = new HttpRequestMessage(HttpMethod.Get, "api/encryption/encrypt" + query);
             return await GetResultAsync<string>(request, CancellationToken.None, "Encrypt");
         }
 
@@ -57,10 +57,10 @@ namespace Application.Services.MachinesApi
         {
             // The machine id needs no encoding because a Guid formats as hex digits and hyphens.
             // The appName parameter is left out entirely when no application name is given.
-            var content = $"?machineId={machineId}&userLogin={HttpUtility.UrlEncode(userLogin)}&passwordHash={HttpUtility.UrlEncode(passwordHash)}"
+            var query = $"?machineId={machineId}&userLogin={HttpUtility.UrlEncode(userLogin)}&passwordHash={HttpUtility.UrlEncode(passwordHash)}"
                 + (applicationName == null ? null : $"&appName={HttpUtility.UrlEncode(applicationName)}");
 
-            var request = new HttpRequestMessage(HttpMethod.Get, "api/connectors/getconnectoruri" + content);
+            var request = new HttpRequestMessage(HttpMethod.Get, "api/connectors/getconnectoruri" + query);
             var result = await GetResultAsync<object>(request, CancellationToken.None, "GetConnectorUri", async resp =>
             {
                 // These statuses are turned into specific exceptions so callers can tell licence,
@@ -100,62 +100,62 @@ namespace Application.Services.MachinesApi
             // searchAttributes is appended verbatim, so the caller must supply it already
             // formatted and encoded, starting with "?" (for example "?page=2&pageSize=20"). A null
             // value adds nothing.
-            var content = "api/v2/MachinesApplications/GetAssignedPublishedApplications" + searchAttributes;
+            var requestUri = "api/v2/MachinesApplications/GetAssignedPublishedApplications" + searchAttributes;
 
-            var request = new HttpRequestMessage(HttpMethod.Get, content);
+            var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
             return await GetPaginationResultAsync<PublishedAppDto>(request, "LoadApps", cancellationToken);
         }
 
         public async Task<PaginationResult<CustomerDomainDto>> LoadCustomerDomainsAsync(string searchAttributes, CancellationToken cancellationToken)
         {
-            var content = "api/v2/Domains/GetCustomerDomains" + searchAttributes;
+            var requestUri = "api/v2/Domains/GetCustomerDomains" + searchAttributes;
 
-            var request = new HttpRequestMessage(HttpMethod.Get, content);
+            var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
             return await GetPaginationResultAsync<CustomerDomainDto>(request, "LoadDomains", cancellationToken);
         }
 
         /// <inheritdoc />
         public async Task<PaginationResult<CustomerMachineDto>> LoadCustomerMachinesAsync(string searchAttributes, CancellationToken cancellationToken)
         {
-            var content = "api/v2/machines/CustomerDomainMachines" + searchAttributes;
+            var requestUri = "api/v2/machines/CustomerDomainMachines" + searchAttributes;
 
-            var request = new HttpRequestMessage(HttpMethod.Get, content);
+            var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
             return await GetPaginationResultAsync<CustomerMachineDto>(request, "LoadCustomerMachines", cancellationToken);
         }
 
         /// <inheritdoc />
         public async Task<PaginationResult<CustomerPublishedAppDto>> LoadCustomerPublishedAppsAsync(string searchAttributes, CancellationToken cancellationToken)
         {
-            var content = "api/v2/MachinesApplications/GetCustomerPublishedApplications" + searchAttributes;
+            var requestUri = "api/v2/MachinesApplications/GetCustomerPublishedApplications" + searchAttributes;
 
-            var request = new HttpRequestMessage(HttpMethod.Get, content);
+            var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
             return await GetPaginationResultAsync<CustomerPublishedAppDto>(request, "LoadCustomerMachines", cancellationToken);
         }
 
         /// <inheritdoc />
         public async Task<PaginationResult<UserMachineDto>> LoadMspMachinesAsync(string searchAttributes, CancellationToken cancellationToken)
         {
-            var content = "api/v2/Machines/DomainMachines" + searchAttributes;
+            var requestUri = "api/v2/Machines/DomainMachines" + searchAttributes;
 
-            var request = new HttpRequestMessage(HttpMethod.Get, content);
+            var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
             return await GetPaginationResultAsync<UserMachineDto>(request, "LoadMachines", cancellationToken);
         }
 
         /// <inheritdoc />
         public async Task<PaginationResult<UserMachineDto>> LoadPersonalUserMachinesAsync(string searchAttributes, CancellationToken cancellationToken)
         {
-            var content = "api/v2/Machines/PersonalMachines" + searchAttributes;
+            var requestUri = "api/v2/Machines/PersonalMachines" + searchAttributes;
 
-            var request = new HttpRequestMessage(HttpMethod.Get, content);
+            var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
             return await GetPaginationResultAsync<UserMachineDto>(request, "LoadMachines", cancellationToken);
         }
 
         /// <inheritdoc />
         public async Task<PaginationResult<UserMachineDto>> LoadUserRoleMachinesAsync(string searchAttributes, CancellationToken cancellationToken)
         {
-            var content = "api/v2/Machines/AssignedMachines" + searchAttributes;
+            var requestUri = "api/v2/Machines/AssignedMachines" + searchAttributes;
 
-            var request = new HttpRequestMessage(HttpMethod.Get, content);
+            var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
             return await GetPaginationResultAsync<UserMachineDto>(request, "LoadMachines", cancellationToken);
         }
 
@@ -185,8 +185,8 @@ namespace Application.Services.MachinesApi
         private async Task<T> GetResultAsync<T>(HttpRequestMessage requestMessage,
             CancellationToken cancellationToken, string tag, Func<HttpResponseMessage, ValueTask> onError = null)
         {
-            var content = await GetResponseAsync(requestMessage, cancellationToken, tag, onError).ConfigureAwait(false);
-            var stream = await content.Content.ReadAsStreamAsync().ConfigureAwait(false);
+            var response = await GetResponseAsync(requestMessage, cancellationToken, tag, onError).ConfigureAwait(false);
+            var stream = await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
 
             return DeserializeContent<T>(stream);
         }

@@ -136,13 +136,13 @@ namespace Application.Services.RdpConfigurationApi
                 throw new ApiResponseException(response.StatusCode, response.Content != null ? await response.Content.ReadAsStringAsync().ConfigureAwait(false) : string.Empty);
             }
 
-            var configuration = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+            var content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             // The configuration sits inside a "rdpConfiguration" property of the response, not at
             // the root.
             var anonymousTypeDefinition = new { rdpConfiguration = default(RdpConfiguration) };
 
             // A missing or null property gives an empty configuration, not the prepared default.
-            return JsonConvert.DeserializeAnonymousType(configuration, anonymousTypeDefinition).rdpConfiguration
+            return JsonConvert.DeserializeAnonymousType(content, anonymousTypeDefinition).rdpConfiguration
                 ?? new RdpConfiguration();
         }
 

@@ -58,9 +58,7 @@ namespace Application.Services.RdpSessionConfigurationApi
             }
             // The body is read as a JSON string literal, so a quoted string is expected, not raw
             // text.
-            var ren = JsonConvert.DeserializeObject<string>(content);
-
-            return ren;
+            return JsonConvert.DeserializeObject<string>(content);
         }
     }
 }

@@ -47,15 +47,15 @@ namespace Infrustucture.Mfa
                 // by approval, by timeout or by Cancel.
                 var handle = new ManualResetEventSlim();
 
-                FenleLio.WindowsConnector.Infrastructure.SignalR.Hub automationHub = null;
+                FenleLio.WindowsConnector.Infrastructure.SignalR.Hub mfaHub = null;
 
                 try
                 {
-                    automationHub = await FenleLio.WindowsConnector.Infrastructure.SignalR.Hub.CreateRceiveMfaAsync();
+                    mfaHub = await FenleLio.WindowsConnector.Infrastructure.SignalR.Hub.CreateRceiveMfaAsync();
                     
                     // The result is set before cancelling, so the OperationCanceledException this
                     // raises finds the result already set and Timeout is not recorded.
-                    automationHub.OnApproveSignIn += (code) =>
+                    mfaHub.OnApproveSignIn += (code) =>
                     {
                         completionSrc.TrySetResult(Status.Completed);
 
@@ -66,7 +66,7 @@ namespace Infrustucture.Mfa
 
                     // Registration and the code request come after the handler is attached, so an
                     // approval arriving at once is not missed.
-                    await automationHub.RegisterClient(userId);
+                    await mfaHub.RegisterClient(userId);
                     await _userService.RequestMfaCodeAsync(userId);
                     
                     handle.Wait(cancellation.Token);
@@ -89,7 +89,7 @@ namespace Infrustucture.Mfa
                 {
                     cancellation.Dispose();
                     Interlocked.CompareExchange(ref _authCodeReceivingCancellation, null, cancellation);
-                    automationHub?.Dispose();
+                    mfaHub?.Dispose();
                 }
             
                 // The outcome is read from the completion source, not from the wait, so Cancel and
