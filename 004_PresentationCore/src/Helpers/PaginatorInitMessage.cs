@@ -9,9 +9,9 @@ namespace Presentation.Core.Helpers
     /// </summary>
     public class PaginatorInitMessage : MvxMessage
     {
-        public PaginatorInitMessage(object sender, PaginationInfo paginationInfoDao) : base(sender)
+        public PaginatorInitMessage(object sender, PaginationInfo paginationInfo) : base(sender)
         {
-            PaginationInfo = paginationInfoDao;
+            PaginationInfo = paginationInfo;
         }
 
         public PaginationInfo PaginationInfo { get; }

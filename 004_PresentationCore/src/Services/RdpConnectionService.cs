@@ -123,10 +123,10 @@ namespace Presentation.Core.Services
             _mainThreadAsyncDispatcher.ExecuteOnMainThreadAsync(async () => await _dialogService.ShowAlert(title, message, "Ok"));
         }
 
-        private void ShowToast(string title)
+        private void ShowToast(string message)
         {
             _mainThreadAsyncDispatcher.ExecuteOnMainThreadAsync(() =>
-                _dialogService.ShowToast(title, ToastTypeEnum.Error, 2000));
+                _dialogService.ShowToast(message, ToastTypeEnum.Error, 2000));
         }
 
         /// <summary>

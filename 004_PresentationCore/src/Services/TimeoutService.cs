@@ -23,7 +23,7 @@ namespace Presentation.Core.Services
         private readonly System.Timers.Timer _delayTimer;
         private readonly System.Timers.Timer _timeoutTimer;
 
-        private DateTime _savedState;
+        private DateTime _pausedAt;
         private bool _isStarted;
         private bool _isSleepRequested;
         private volatile bool _isClosed;
@@ -81,7 +81,7 @@ namespace Presentation.Core.Services
         public void PauseAndSaveState()
         {
             _isStarted = false;
-            _savedState = DateTime.UtcNow;
+            _pausedAt = DateTime.UtcNow;
             _timeoutTimer.Stop();
             _delayTimer.Stop();
             TimerStopped?.Execute(null);
@@ -93,7 +93,7 @@ namespace Presentation.Core.Services
         /// </summary>
         public void ResumeSavedState()
         {
-            if (DateTime.UtcNow - _savedState >= _timeoutDuration || _isSleepRequested)
+            if (DateTime.UtcNow - _pausedAt >= _timeoutDuration || _isSleepRequested)
             {
                 LogOut(this, null);
             }

@@ -67,10 +67,10 @@ namespace Presentation.Core.Services.Branding
             return new BrandingModel() { IsActive = false };
         }
 
-        private void SaveBranding(BrandingModel branding, Guid key, DateTime lastUpdate)
+        private void SaveBranding(BrandingModel branding, Guid domainId, DateTime lastUpdate)
         {
             _userDefaultsService.SetValue(BrandingKey, branding);
-            _userDefaultsService.SetValue(BrandingDomainIdKey, key);
+            _userDefaultsService.SetValue(BrandingDomainIdKey, domainId);
             _userDefaultsService.SetValue(BrandingLastUpdateKey, lastUpdate);
         }
     }

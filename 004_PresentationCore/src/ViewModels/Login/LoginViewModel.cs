@@ -65,7 +65,7 @@ namespace Presentation.Core.ViewModels.Login
         static readonly string SmsSentMessage = "SMS has been sent";
         static readonly string EmailSentMessage = "Email has been sent";
 
-        static readonly int SmsCodeSellCount = 4;
+        static readonly int LastDigitCodeSellCount = 4;
         static readonly int MfaCodeSellCount = 6;
 
         public bool IsPhoneSetup
@@ -387,7 +387,7 @@ namespace Presentation.Core.ViewModels.Login
                             EnterVerificationCodeStepViewState.FirstStep,
                             "Validate Your Phone",
                             _loginParameter.PhoneMask,
-                            SmsCodeSellCount,
+                            LastDigitCodeSellCount,
                             isVerificationCode: false)
                         {
                             IsRegisteredAdmin = _isRegisteredAdmin

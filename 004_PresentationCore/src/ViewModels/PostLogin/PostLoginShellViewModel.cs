@@ -183,7 +183,7 @@ namespace Presentation.Core.ViewModels.PostLogin
             var isCustomer = ApplicationContext.Instance.UserInfo.CanHaveCustomerElements;
             var isSpAppWasApproved = ApplicationContext.Instance.UserInfo.SpApplicationWasApproved;
             var isPersonal = RolesHelper.IsPersonalUser(ApplicationContext.Instance.UserRole);
-            var isAuthorSpUser = isSpAppWasApproved && isCustomer;
+            var isApprovedSpCustomer = isSpAppWasApproved && isCustomer;
 
             // Reset first so domain tabs show only on the SP path.
             HasDomains = false;
@@ -193,7 +193,7 @@ namespace Presentation.Core.ViewModels.PostLogin
             {
                 await NavigationService.Navigate<PersonalUser.PersonalMachinesViewModel>();
             }
-            else if (isAuthorSpUser)
+            else if (isApprovedSpCustomer)
             {
                 await NavigationService.Navigate<SpUser.SpMachinesViewModel>();
                 HasDomains = isSpAppWasApproved;

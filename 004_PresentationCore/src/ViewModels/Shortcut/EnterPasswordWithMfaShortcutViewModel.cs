@@ -263,13 +263,13 @@ namespace Presentation.Core.ViewModels.Shortcut
                     break;
                 // Server validation errors are routed to the field they concern, so only that
                 // field shows the message.
-                case NotValidUserInputException validUserInputException when validUserInputException.LoginErrorType == LoginErrorType.InvalidPassword:
-                    Password.WithError(validUserInputException.Message);
-                    Log.LogWarning(validUserInputException, "");
+                case NotValidUserInputException invalidInputException when invalidInputException.LoginErrorType == LoginErrorType.InvalidPassword:
+                    Password.WithError(invalidInputException.Message);
+                    Log.LogWarning(invalidInputException, "");
                     break;
-                case NotValidUserInputException validUserInputException when validUserInputException.LoginErrorType == LoginErrorType.InvalidMfa:
-                    Mfa.WithError(validUserInputException.Message);
-                    Log.LogWarning(validUserInputException, "");
+                case NotValidUserInputException invalidInputException when invalidInputException.LoginErrorType == LoginErrorType.InvalidMfa:
+                    Mfa.WithError(invalidInputException.Message);
+                    Log.LogWarning(invalidInputException, "");
                     break;
                 // For any other error, the message is shown on the code field and the password
                 // field's error is cleared with default.

@@ -21,7 +21,7 @@ namespace Presentation.Core.ViewModels.Login.ResetMfa
         private readonly ISetupMfaApiService _setupMfaApiService;
 
         private static readonly string SuccessResetMfaMessage = "MFA has been successfully reset";
-        private static readonly string OnRequestVerificationCodeError = "The code is incorrect";
+        private static readonly string IncorrectCodeMessage = "The code is incorrect";
 
         public ResetMfaVerificationCodeViewModel(IViewModelContext viewModelContext,
             IResetMfaApiService resetMfaApiService,
@@ -79,8 +79,8 @@ namespace Presentation.Core.ViewModels.Login.ResetMfa
 
             // The server message is logged but not shown; the user always sees the generic
             // incorrect-code text.
-            Log.LogError(exception, OnRequestVerificationCodeError);
-            VerificationCode.WithError(OnRequestVerificationCodeError);
+            Log.LogError(exception, IncorrectCodeMessage);
+            VerificationCode.WithError(IncorrectCodeMessage);
         }
 
         protected override Task ResendCodeAction()

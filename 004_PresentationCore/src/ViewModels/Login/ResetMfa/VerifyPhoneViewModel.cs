@@ -46,7 +46,7 @@ namespace Presentation.Core.ViewModels.Login.ResetMfa
                 {
                     // The result is the hash of the sent SMS; it becomes PinHash on the next
                     // screen, where it is checked together with the code.
-                    var smsCode = await _resetMfaApiService.VerifyPhoneNumberAsync(VerificationCode,
+                    var pinHash = await _resetMfaApiService.VerifyPhoneNumberAsync(VerificationCode,
                         CancellationTokenSource.Token);
 
                     _viewModelContext.DialogService.ShowToast("SMS has been sent", ToastTypeEnum.Success);
@@ -55,7 +55,7 @@ namespace Presentation.Core.ViewModels.Login.ResetMfa
                     await NavigationService.Navigate<ResetMfaVerificationCodeViewModel, EnterVerificationCodeNavModel>(
                         new EnterVerificationCodeNavModel(
                             NavModel.LoginParameter,
-                            smsCode,
+                            pinHash,
                             VerificationCode,
                             new EnterVerificationCodeViewConfig(EnterVerificationCodeStepViewState.SecondStep,
                                     "Reset Your MFA",

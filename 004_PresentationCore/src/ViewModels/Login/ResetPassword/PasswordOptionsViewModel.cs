@@ -77,11 +77,11 @@ namespace Presentation.Core.ViewModels.Login.ResetPassword
                 case MfaType.Code:
                     // The authenticator path needs no hash or mask; it uses a 6-cell input and no
                     // earlier step.
-                    var navParameterText = new EnterVerificationCodeNavModel(null, string.Empty,
+                    var navParameterCode = new EnterVerificationCodeNavModel(null, string.Empty,
                         new EnterVerificationCodeViewConfig(EnterVerificationCodeStepViewState.NoneStep,
                             "Reset Your Password", string.Empty, MfaCodeSellCount, true).SetResetPasswordFlow());
                     await NavigationService.Navigate<ResetPasswordWithMfaViewModel, EnterVerificationCodeNavModel>(
-                        navParameterText);
+                        navParameterCode);
                     break;
                 case MfaType.Text:
                     // The texted-code path first asks for the last four phone digits, shown

@@ -57,7 +57,7 @@ namespace Presentation.Core.ViewModels.Login.ResetPassword
 
                     // The first argument is null because this flow has no login parameter; the
                     // next screen gets the hash plus the digits already entered.
-                    var code = new EnterVerificationCodeNavModel(
+                    var navParameter = new EnterVerificationCodeNavModel(
                         null,
                         smsHash,
                         VerificationCode,
@@ -74,7 +74,7 @@ namespace Presentation.Core.ViewModels.Login.ResetPassword
 
                     // The toast is shown before navigating, so it appears even if navigation then
                     // fails and lands in OnGetSmsHashException.
-                    await NavigationService.Navigate<ResetPasswordWithSmsViewModel, EnterVerificationCodeNavModel>(code);
+                    await NavigationService.Navigate<ResetPasswordWithSmsViewModel, EnterVerificationCodeNavModel>(navParameter);
                 }, new InvokeAsyncParameter {OnException = OnGetSmsHashException});
 
         private void OnGetSmsHashException(Exception ex)
