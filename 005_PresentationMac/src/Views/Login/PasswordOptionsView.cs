@@ -239,9 +239,9 @@ namespace Presentation.Mac.Views.Login
         /// </summary>
         private void SetDefaultViewsState()
         {
-            foreach (var gestureRecognizer in _radioButtons)
+            foreach (var radioButton in _radioButtons)
             {
-                gestureRecognizer.SetDefaultState();
+                radioButton.SetDefaultState();
             }
         }
         

@@ -40,7 +40,7 @@ namespace Presentation.Mac.Views.PostLogin
             {
                 _type = value;
                 SetDescription();
-                SetButtonTitle();
+                SetTitle();
             }
         }
 
@@ -98,10 +98,10 @@ namespace Presentation.Mac.Views.PostLogin
         }
 
         /// <summary>
-        /// This writes TitleLabel, not the button. Any EmptyPageType value not listed here leaves
-        /// the previous title on screen.
+        /// Writes the title for the current Type into TitleLabel. Any EmptyPageType value not listed
+        /// here leaves the previous title on screen.
         /// </summary>
-        void SetButtonTitle()
+        void SetTitle()
         {
             switch (Type)
             {

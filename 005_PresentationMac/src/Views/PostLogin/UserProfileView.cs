@@ -69,7 +69,7 @@ namespace Presentation.Mac.Views.PostLogin
             { 
                 _shouldUseInvertedColors = value;
                 if(value)
-                    RefreshButtonInvertedDesign();
+                    UserMenuButtonInvertedDesign();
                 else
                     UserMenuButtonDefaultDesign();
             }
@@ -169,7 +169,7 @@ namespace Presentation.Mac.Views.PostLogin
         {
             _isHovered = false;
             if(ShouldUseInvertedColors)
-                RefreshButtonInvertedDesign();
+                UserMenuButtonInvertedDesign();
             else
                 UserMenuButtonDefaultDesign();
         }
@@ -183,7 +183,7 @@ namespace Presentation.Mac.Views.PostLogin
             UserMenuButton.Layer.BackgroundColor = NSColor.Clear.CGColor;
         }
 
-        private void RefreshButtonInvertedDesign()
+        private void UserMenuButtonInvertedDesign()
         {
             UserMenuButton.Layer.BorderColor = DesignHelper.Colors.Placeholder.CGColor;
             UserMenuButton.Layer.BorderWidth = 1;
@@ -253,7 +253,7 @@ namespace Presentation.Mac.Views.PostLogin
             }
             
             if(ShouldUseInvertedColors)
-                RefreshButtonInvertedDesign();
+                UserMenuButtonInvertedDesign();
             else
                 UserMenuButtonDefaultDesign();
         }

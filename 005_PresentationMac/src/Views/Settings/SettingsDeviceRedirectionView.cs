@@ -213,10 +213,10 @@ namespace Presentation.Mac.Views.Settings
             // dictionary keys from the entry keys.
             foreach (var driver in Drive.All)
             {
-                var boxes = driverCheckboxes[counter];
-                boxes.PropertyChanged += DriverCheckBoxOnPropertyChanged;
-                boxes.Title = driver.Value;
-                _driversCheckBoxes.Add(driver.Key, boxes);
+                var box = driverCheckboxes[counter];
+                box.PropertyChanged += DriverCheckBoxOnPropertyChanged;
+                box.Title = driver.Value;
+                _driversCheckBoxes.Add(driver.Key, box);
 
                 counter++;
             }
@@ -271,10 +271,10 @@ namespace Presentation.Mac.Views.Settings
                 case nameof(FenleLioCheckBox.IsChecked):
                     {
                         var list = new List<string>();
-                        var dos = _driversCheckBoxes.Where(cb => cb.Value.IsChecked);
-                        foreach (var critiera in dos)
+                        var checkedBoxes = _driversCheckBoxes.Where(cb => cb.Value.IsChecked);
+                        foreach (var checkedBox in checkedBoxes)
                         {
-                            list.Add(critiera.Key);
+                            list.Add(checkedBox.Key);
                         }
 
                         var count = _driversCheckBoxes.Count(cb => cb.Value.IsChecked);

@@ -216,9 +216,7 @@ namespace Presentation.Mac.Views.Shortcut
 
 		private void CodeTextFieldChanged(object sender, PropertyChangedEventArgs e)
 		{
-			// nameof gives only the member name, "IsErrorState", so this test matches the MFA
-			// field's own property change even though it names the password field.
-			if (e.PropertyName != nameof(PasswordTextField.IsErrorState))
+			if (e.PropertyName != nameof(MfaTextField.IsErrorState))
 				return;
 			// Adds 12 points below the MFA field while its error message shows, so the message
 			// does not overlap the timer.

@@ -360,7 +360,7 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.Base
             // Read once at creation, so later view-model changes take effect only when the table
             // is rebuilt.
             TableViewController.ShouldShowContextMenu = ViewModel.IsShortcutEnabled;
-            TableViewController.PropertyChanged += MachinesViewOnPropertyChanged;
+            TableViewController.PropertyChanged += TableViewControllerOnPropertyChanged;
             // Goes through the setter so OnDataSourceChanged runs and the new table receives the
             // list.
             DataSource = ViewModel.DataSource;
@@ -372,14 +372,14 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.Base
             {
                 // Detach before disposing so a disposed controller cannot push a sort order to the
                 // view model.
-                TableViewController.PropertyChanged -= MachinesViewOnPropertyChanged;
+                TableViewController.PropertyChanged -= TableViewControllerOnPropertyChanged;
                 TableViewController.View.RemoveFromSuperview();
                 TableViewController.Dispose();
                 TableViewController = null;
             }
         }
 
-        private void MachinesViewOnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void TableViewControllerOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Forwards only sort-order changes from the table to the view model; other property
             // changes are ignored.
