@@ -36,31 +36,31 @@ namespace Presentation.Mac.Controls
             
         }
 
-        private void DrawWithFrame2(CGRect cellFrame, bool isHighlighted, NSView inView)
+        private void DrawHeader(CGRect cellFrame, bool isHighlighted, NSView inView)
         {
             var theRect = new CGRect();
-            var highlightRect = new CGRect();
+            var dividerRect = new CGRect();
 
             // Splits off a 0.75-point strip at the MaxY edge for the divider; the remainder holds
             // the background and title.
-            NSDivideRect(cellFrame, ref highlightRect, ref theRect, (nfloat)0.75, NSRectEdge.MaxYEdge);
+            NSDivideRect(cellFrame, ref dividerRect, ref theRect, (nfloat)0.75, NSRectEdge.MaxYEdge);
 
             NSColor.White.Set();
             NSGraphics.RectFill(theRect, NSCompositingOperation.SourceOver);
 
             NSColor.FromRgba(0.89f, 0.91f, 0.933f, 1f).Set();
-            NSGraphics.RectFill(highlightRect);
+            NSGraphics.RectFill(dividerRect);
 
             this.DrawInteriorWithFrame(this.TitleRectForBounds(theRect), inView);
         }
 
-        public override void DrawWithFrame(CGRect cellFrame, NSView inView) => DrawWithFrame2(cellFrame, false, inView);
+        public override void DrawWithFrame(CGRect cellFrame, NSView inView) => DrawHeader(cellFrame, false, inView);
 
         /// <summary>
         /// Highlighting redraws the same way as a normal draw; the highlight flag is passed along
         /// but not used.
         /// </summary>
-        public override void Highlight(bool highlight, CGRect withFrame, NSView inView) => DrawWithFrame2(withFrame, highlight, inView);
+        public override void Highlight(bool highlight, CGRect withFrame, NSView inView) => DrawHeader(withFrame, highlight, inView);
         public override CGRect TitleRectForBounds(CGRect theRect)
         {
             var value = theRect;

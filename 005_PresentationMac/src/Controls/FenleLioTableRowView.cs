@@ -77,11 +77,11 @@ namespace Presentation.Mac.Controls
 
             // LocationInWindow is in window coordinates; passing null converts it from the window
             // into this row's coordinates.
-            CGPoint cell = this.ConvertPointFromView(theEvent.LocationInWindow, null);
+            CGPoint location = this.ConvertPointFromView(theEvent.LocationInWindow, null);
 
             // Deselects only when the pointer has really left the row bounds, not when an exit is
             // reported while it is still inside.
-            if (AutoSelectRow && _tableView.Enabled && Enabled && (0 > cell.X || cell.X > this.Frame.Width || 0 > cell.Y || cell.Y > this.Frame.Height))
+            if (AutoSelectRow && _tableView.Enabled && Enabled && (0 > location.X || location.X > this.Frame.Width || 0 > location.Y || location.Y > this.Frame.Height))
             {
                 _tableView.DeselectRow(_tableView.SelectedRow);
             }

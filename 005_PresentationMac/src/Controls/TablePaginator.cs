@@ -441,16 +441,16 @@ namespace Presentation.Mac.Controls
 
         private void SetItemsPerPage(object sender, EventArgs e)
         {
-            var newPerPageIndicator = sender as FenleLioButton;
+            var itemsPerPageButton = sender as FenleLioButton;
 
-            _pageCountIndicatorLayoutConstraint.Constant = newPerPageIndicator.Frame.X -
+            _pageCountIndicatorLayoutConstraint.Constant = itemsPerPageButton.Frame.X -
                                                            PageCountIndicatorView.Superview.Frame.Width +
-                                                           newPerPageIndicator.Frame.Width;
+                                                           itemsPerPageButton.Frame.Width;
 
             // A blank title moves the indicator but leaves ItemsPerPage unchanged. Any other title
             // must parse as an integer, or int.Parse throws.
-            if (!string.IsNullOrWhiteSpace(newPerPageIndicator.Title))
-                ItemsPerPage = int.Parse(newPerPageIndicator.Title);
+            if (!string.IsNullOrWhiteSpace(itemsPerPageButton.Title))
+                ItemsPerPage = int.Parse(itemsPerPageButton.Title);
         }
 
         private void SetIndicatorView(params NSView[] views)
@@ -471,7 +471,7 @@ namespace Presentation.Mac.Controls
         {
             view.TranslatesAutoresizingMaskIntoConstraints = false;
 
-            var horizontalConstraints = NSLayoutConstraint.Create(view, NSLayoutAttribute.Trailing,
+            var trailingConstraint = NSLayoutConstraint.Create(view, NSLayoutAttribute.Trailing,
                 NSLayoutRelation.Equal, view.Superview, NSLayoutAttribute.Trailing, 1, right);
 
             view.Superview.AddConstraints(new[]
@@ -481,7 +481,7 @@ namespace Presentation.Mac.Controls
                     NSLayoutRelation.Equal, null, NSLayoutAttribute.Height, 1, height),
                 NSLayoutConstraint.Create(view, NSLayoutAttribute.Width,
                     NSLayoutRelation.Equal, null, NSLayoutAttribute.Width, 1, width),
-                horizontalConstraints,
+                trailingConstraint,
                 //top
                 NSLayoutConstraint.Create(view, NSLayoutAttribute.Top,
                     NSLayoutRelation.Equal, view.Superview, NSLayoutAttribute.Top, 1, top)
@@ -491,7 +491,7 @@ namespace Presentation.Mac.Controls
 
             // The trailing constraint is returned so callers can slide the indicator under another
             // button.
-            return horizontalConstraints;
+            return trailingConstraint;
         }
 
         public override void Layout()

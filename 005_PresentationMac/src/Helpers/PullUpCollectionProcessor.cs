@@ -20,39 +20,39 @@ namespace Presentation.Mac.Helpers
 
         public List<IPullUpButtonCollectionItemModel> GetContactCollection()
         {
-            var signInPullUpButtonCollection = new List<IPullUpButtonCollectionItemModel>();
+            var contactPullUpButtonCollection = new List<IPullUpButtonCollectionItemModel>();
 
             // If the section is off, the individual fields are ignored even when they are filled.
             if (!_contactInfoModel.ShouldShowContact)
-                return signInPullUpButtonCollection;
+                return contactPullUpButtonCollection;
 
             // The free-form contact text may wrap to 12 lines and the address to 2; the other
             // fields keep the single-line default.
             if (!string.IsNullOrWhiteSpace(_contactInfoModel.ContactInfo))
-                signInPullUpButtonCollection.Add(
+                contactPullUpButtonCollection.Add(
                     ConstructPullUpButtonCollectionTextItemModel(string.Empty, _contactInfoModel.ContactInfo, new NSEdgeInsets(6, 14, 6, 14), 12));
 
             if (!string.IsNullOrWhiteSpace(_contactInfoModel.Address))
-                signInPullUpButtonCollection.Add(
+                contactPullUpButtonCollection.Add(
                     ConstructPullUpButtonCollectionTextItemModel("Address: ", _contactInfoModel.Address, new NSEdgeInsets(6, 14, 6, 14), 2));
 
             if (!string.IsNullOrWhiteSpace(_contactInfoModel.City))
-                signInPullUpButtonCollection.Add(
+                contactPullUpButtonCollection.Add(
                     ConstructPullUpButtonCollectionTextItemModel("City: ", _contactInfoModel.City, new NSEdgeInsets(6, 14, 6, 14)));
 
             if (!string.IsNullOrWhiteSpace(_contactInfoModel.State))
-                signInPullUpButtonCollection.Add(
+                contactPullUpButtonCollection.Add(
                     ConstructPullUpButtonCollectionTextItemModel("State: ", _contactInfoModel.State, new NSEdgeInsets(6, 14, 6, 14)));
 
             if (!string.IsNullOrWhiteSpace(_contactInfoModel.ZipCode))
-                signInPullUpButtonCollection.Add(
+                contactPullUpButtonCollection.Add(
                     ConstructPullUpButtonCollectionTextItemModel("Zip Code: ", _contactInfoModel.ZipCode, new NSEdgeInsets(6, 14, 6, 14)));
 
             if (!string.IsNullOrWhiteSpace(_contactInfoModel.Country))
-                signInPullUpButtonCollection.Add(
+                contactPullUpButtonCollection.Add(
                     ConstructPullUpButtonCollectionTextItemModel("Country: ", _contactInfoModel.Country, new NSEdgeInsets(6, 14, 6, 14)));
 
-            return signInPullUpButtonCollection;
+            return contactPullUpButtonCollection;
         }
 
         /// <summary>
@@ -75,26 +75,26 @@ namespace Presentation.Mac.Helpers
 
         public List<IPullUpButtonCollectionItemModel> GetSupportCollection()
         {
-            var contactPullUpButtonCollection = new List<IPullUpButtonCollectionItemModel>();
+            var supportPullUpButtonCollection = new List<IPullUpButtonCollectionItemModel>();
 
             if (!_contactInfoModel.ShouldShowSupport)
-                return contactPullUpButtonCollection;
+                return supportPullUpButtonCollection;
 
             // Phone and email get an empty link, and only the website passes its own value as the
             // link.
             if (!string.IsNullOrWhiteSpace(_contactInfoModel.PhoneNumber))
-                contactPullUpButtonCollection.Add(
+                supportPullUpButtonCollection.Add(
                     ConstructPullUpButtonCollectionImageItemModel(_contactInfoModel.PhoneNumber, DesignHelper.Images.Phone, ""));
 
             if (!string.IsNullOrWhiteSpace(_contactInfoModel.EmailAddress))
-                contactPullUpButtonCollection.Add(
+                supportPullUpButtonCollection.Add(
                     ConstructPullUpButtonCollectionImageItemModel(_contactInfoModel.EmailAddress, DesignHelper.Images.Mail, ""));
 
             if (!string.IsNullOrWhiteSpace(_contactInfoModel.Website))
-                contactPullUpButtonCollection.Add(
+                supportPullUpButtonCollection.Add(
                     ConstructPullUpButtonCollectionImageItemModel(_contactInfoModel.Website, DesignHelper.Images.Web, _contactInfoModel.Website));
 
-            return contactPullUpButtonCollection;
+            return supportPullUpButtonCollection;
         }
 
         public List<IPullUpButtonCollectionItemModel> GetConnectWithUsCollection()

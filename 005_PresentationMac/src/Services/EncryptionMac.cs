@@ -59,7 +59,7 @@ namespace Presentation.Mac.Services
             return Convert.ToBase64String(encryptedData, 0, encryptedData.Length);
         }
 
-        private static byte[] Encrypt(byte[] encryptedData, byte[] key)
+        private static byte[] Encrypt(byte[] data, byte[] key)
         {
             if (key.Length != 16) throw new ArgumentException($@"Key must have length of {16} characters.");
 
@@ -74,9 +74,9 @@ namespace Presentation.Mac.Services
                 csp.IV = csp.Key;
                 csp.Padding = PaddingMode.PKCS7;
 
-                var enc = csp.CreateEncryptor();
+                var encryptor = csp.CreateEncryptor();
 
-                encryptedDataBytes = enc.TransformFinalBlock(encryptedData, 0, encryptedData.Length);
+                encryptedDataBytes = encryptor.TransformFinalBlock(data, 0, data.Length);
             }
             catch (FormatException ex)
             {
@@ -105,9 +105,9 @@ namespace Presentation.Mac.Services
                 csp.IV = csp.Key;
                 csp.Padding = PaddingMode.PKCS7;
                 
-                var enc = csp.CreateDecryptor();
+                var decryptor = csp.CreateDecryptor();
 
-                decryptedData = enc.TransformFinalBlock(encryptedData, 0, encryptedData.Length);
+                decryptedData = decryptor.TransformFinalBlock(encryptedData, 0, encryptedData.Length);
             }
             catch (FormatException ex)
             {

@@ -24,7 +24,7 @@ namespace Presentation.Mac.Controls.PullUpButtonControl {
         private bool _shouldShowBelow;
         private CGSize _actionViewSize;
         private ICommand _itemClickCommand;
-        private PullUpButtonActionViewController _pullUpButton;
+        private PullUpButtonActionViewController _actionViewController;
 
         /// <summary>
         /// Not routed through SetField, so no change notification. TextView must already be loaded.
@@ -148,14 +148,14 @@ namespace Presentation.Mac.Controls.PullUpButtonControl {
             // Items and size are read at click time, so later changes to ActionViewItems or
             // ActionViewSize apply at the next opening. Each click creates a new controller and
             // delegate.
-            _pullUpButton = new PullUpButtonActionViewController(ActionViewItems, ActionViewSize);
-            _pullUpButton.OnItemClick += PullUpButtonOnItemClick;
+            _actionViewController = new PullUpButtonActionViewController(ActionViewItems, ActionViewSize);
+            _actionViewController.OnItemClick += PullUpButtonOnItemClick;
 
             var popover = new NSPopover();
             var popoverDelegate = new PopoverDelegate();
 
             popoverDelegate.OnClose += OnActionViewClose;
-            popover.ContentViewController = _pullUpButton;
+            popover.ContentViewController = _actionViewController;
 
             // WantsLayer must be true before Layer is used, or there is no layer to colour.
             popover.ContentViewController.View.WantsLayer = true;
@@ -182,16 +182,16 @@ namespace Presentation.Mac.Controls.PullUpButtonControl {
 
         /// <summary>
         /// Both handlers are detached and the controller and delegate disposed, so that each
-        /// opening's objects can be released. This relies on _pullUpButton still being the
+        /// opening's objects can be released. This relies on _actionViewController still being the
         /// controller of the popover that closed.
         /// </summary>
         private void OnActionViewClose(object sender, EventArgs e) {
             ImageView.Image = DesignHelper.Images.TriangleDown.WithColor(_isMouseHovered ? HoverColor : MainColor);
-            _pullUpButton.DismissController(_pullUpButton);
+            _actionViewController.DismissController(_actionViewController);
             _isActionViewOpened = false;
-            _pullUpButton.OnItemClick -= PullUpButtonOnItemClick;
+            _actionViewController.OnItemClick -= PullUpButtonOnItemClick;
             ((PopoverDelegate)sender).OnClose -= OnActionViewClose;
-            _pullUpButton.Dispose();
+            _actionViewController.Dispose();
             sender.DisposeIfDisposable();
         }
 

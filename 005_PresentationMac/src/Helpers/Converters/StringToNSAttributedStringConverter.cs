@@ -20,23 +20,23 @@ namespace Presentation.Mac.Helpers.Converters
                     .Build();
             }
 
-            string str1;
+            string regularPart;
 
             // Contains is a plain substring test, so words like "token" match too.
             var isToExist = value.Contains("to");
             if (isToExist)
             {
-                str1 = value.Substring(0, value.IndexOf("to", StringComparison.Ordinal) + 2 - 0);
+                regularPart = value.Substring(0, value.IndexOf("to", StringComparison.Ordinal) + 2 - 0);
             }
             else
             {
                 // Input with no space has no regular part, so the whole word is bold.
                 var index = value.LastIndexOf(' ');
-                str1 = index < 0 ? string.Empty : value.Remove(index).TrimEnd() + " ";
+                regularPart = index < 0 ? string.Empty : value.Remove(index).TrimEnd() + " ";
             }
 
             return new AttributedStringHelper()
-                .Add(str1, DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 14))
+                .Add(regularPart, DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 14))
                 .Add(
                     isToExist ? value.Split("to", StringSplitOptions.None).Last() : value.Split(' ').Last(),
                     DesignHelper.Font.CTIBMPlexSans(FontType.SemiBold, 14))

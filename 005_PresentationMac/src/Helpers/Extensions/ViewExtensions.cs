@@ -21,7 +21,7 @@ namespace Presentation.Mac.Helpers.Extensions
         /// constraints are written superview-first, so a positive value always insets the view
         /// rather than pushing it outside. The superview must already be set or this throws.
         /// </summary>
-        public static void SetMargin(this NSView view, int left, int top, int right, int button)
+        public static void SetMargin(this NSView view, int left, int top, int right, int bottom)
         {
             // Must be turned off before adding constraints, or the autoresizing mask is translated
             // into constraints that conflict with these.
@@ -32,7 +32,7 @@ namespace Presentation.Mac.Helpers.Extensions
                 NSLayoutConstraint.Create(view, NSLayoutAttribute.Leading, NSLayoutRelation.Equal, view.Superview, NSLayoutAttribute.Leading, 1, left),
                 NSLayoutConstraint.Create(view, NSLayoutAttribute.Top, NSLayoutRelation.Equal, view.Superview, NSLayoutAttribute.Top, 1, top),
                 NSLayoutConstraint.Create(view.Superview, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, view, NSLayoutAttribute.Trailing, 1, right),
-                NSLayoutConstraint.Create(view.Superview, NSLayoutAttribute.Bottom, NSLayoutRelation.Equal, view, NSLayoutAttribute.Bottom, 1, button)
+                NSLayoutConstraint.Create(view.Superview, NSLayoutAttribute.Bottom, NSLayoutRelation.Equal, view, NSLayoutAttribute.Bottom, 1, bottom)
             });
 
             view.AutoresizingMask = NSViewResizingMask.HeightSizable | NSViewResizingMask.WidthSizable;

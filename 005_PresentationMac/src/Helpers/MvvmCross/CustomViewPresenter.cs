@@ -53,11 +53,11 @@ namespace Presentation.Mac.Helpers.MvvmCross
             // Region views go through ShowRegion, and closing them goes through Close, which sends
             // IRegion view models to CloseRegion.
             AttributeTypesToActionsDictionary.Register<RegionAttribute>(
-                (_, attribute, request) =>
-                ShowRegion(_, attribute, request),
-                 (_, attribute) =>
+                (viewType, attribute, request) =>
+                ShowRegion(viewType, attribute, request),
+                 (viewModel, attribute) =>
                 {
-                    return Close(_);
+                    return Close(viewModel);
             });
         }
 
@@ -170,12 +170,12 @@ namespace Presentation.Mac.Helpers.MvvmCross
         private void WillClose(object window, EventArgs e)
         {
             // Windows that this presenter did not register are ignored.
-            var saveKey = _windowsHolderService.GetAllWindows().FirstOrDefault(x => Equals(x, window));
+            var trackedWindow = _windowsHolderService.GetAllWindows().FirstOrDefault(x => Equals(x, window));
 
-            if (saveKey is null)
+            if (trackedWindow is null)
                 return;
 
-            _navigations.TryGetValue(saveKey, out var viewController);
+            _navigations.TryGetValue(trackedWindow, out var viewController);
 
             if (viewController is not null && 
                 viewController.ViewModel is BaseViewModel bvm && 
@@ -185,11 +185,11 @@ namespace Presentation.Mac.Helpers.MvvmCross
 
             }
 
-            WindowWithEventDelegate.WillCloseRemove(saveKey, WillClose);
+            WindowWithEventDelegate.WillCloseRemove(trackedWindow, WillClose);
 
-            _windowsHolderService.RemoveWindow(saveKey);
+            _windowsHolderService.RemoveWindow(trackedWindow);
 
-            _navigations.Remove(saveKey);
+            _navigations.Remove(trackedWindow);
         }
 
 

@@ -17,7 +17,7 @@ namespace Presentation.Mac.Controls.NewControls.TextFields
 	{
 		private System.Windows.Input.ICommand _gotFocusCommand;
 		private System.Windows.Input.ICommand _lostFocusCommand;
-		private System.Windows.Input.ICommand _enterButtonPressed;
+		private System.Windows.Input.ICommand _enterButtonCommand;
 		private System.Windows.Input.ICommand _textChangedCommand;
 
 		public event EventHandler GotFocus;
@@ -45,10 +45,10 @@ namespace Presentation.Mac.Controls.NewControls.TextFields
 
 		public System.Windows.Input.ICommand EnterButtonCommand
 		{
-			get => _enterButtonPressed;
+			get => _enterButtonCommand;
 			set
 			{
-				_enterButtonPressed = value;
+				_enterButtonCommand = value;
 				OnPropertyChanged();
 			}
 		}

@@ -206,35 +206,35 @@ namespace Presentation.Mac.Controls.NewControls.VerificationCodeView
 
                 Container.AddSubview(_borderedTextFields[i]);
 
-                var topConstraint = NSLayoutConstraint.Create(_borderedTextFields[i],
-                                                              NSLayoutAttribute.CenterY,
-                                                              NSLayoutRelation.Equal,
-                                                              _borderedTextFields[i].Superview,
-                                                              NSLayoutAttribute.CenterY,
-                                                              1,
-                                                              0);
-                NSLayoutConstraint widthConstraint;
+                var centerYConstraint = NSLayoutConstraint.Create(_borderedTextFields[i],
+                                                                  NSLayoutAttribute.CenterY,
+                                                                  NSLayoutRelation.Equal,
+                                                                  _borderedTextFields[i].Superview,
+                                                                  NSLayoutAttribute.CenterY,
+                                                                  1,
+                                                                  0);
+                NSLayoutConstraint leadingConstraint;
                 // Cells are chained left to right: the first sits on the container's leading edge,
                 // and each next one sits `space` after the previous.
                 if (i == 0)
                 {
-                    widthConstraint = NSLayoutConstraint.Create(_borderedTextFields[i],
-                                                                NSLayoutAttribute.Leading,
-                                                                NSLayoutRelation.Equal,
-                                                                _borderedTextFields[i].Superview,
-                                                                NSLayoutAttribute.Leading,
-                                                                1,
-                                                                0);
+                    leadingConstraint = NSLayoutConstraint.Create(_borderedTextFields[i],
+                                                                  NSLayoutAttribute.Leading,
+                                                                  NSLayoutRelation.Equal,
+                                                                  _borderedTextFields[i].Superview,
+                                                                  NSLayoutAttribute.Leading,
+                                                                  1,
+                                                                  0);
                 }
                 else
                 {
-                    widthConstraint = NSLayoutConstraint.Create(_borderedTextFields[i],
-                                                                NSLayoutAttribute.Leading,
-                                                                NSLayoutRelation.Equal,
-                                                                _borderedTextFields[i - 1],
-                                                                NSLayoutAttribute.Trailing,
-                                                                1,
-                                                                space);
+                    leadingConstraint = NSLayoutConstraint.Create(_borderedTextFields[i],
+                                                                  NSLayoutAttribute.Leading,
+                                                                  NSLayoutRelation.Equal,
+                                                                  _borderedTextFields[i - 1],
+                                                                  NSLayoutAttribute.Trailing,
+                                                                  1,
+                                                                  space);
                 }
 
                 // Pinning the container's trailing edge to the last box closes the chain so the
@@ -270,8 +270,8 @@ namespace Presentation.Mac.Controls.NewControls.VerificationCodeView
 
                 Container.AddConstraints(new[]
                 {
-                    topConstraint,
-                    widthConstraint
+                    centerYConstraint,
+                    leadingConstraint
                 });
             }
 
@@ -357,21 +357,21 @@ namespace Presentation.Mac.Controls.NewControls.VerificationCodeView
 
             box.AddSubview(textField);
 
-            var bottomConstraint = NSLayoutConstraint.Create(textField,
-                                                             NSLayoutAttribute.CenterX,
-                                                             NSLayoutRelation.Equal,
-                                                             textField.Superview,
-                                                             NSLayoutAttribute.CenterX,
-                                                             1,
-                                                             0);
+            var centerXConstraint = NSLayoutConstraint.Create(textField,
+                                                              NSLayoutAttribute.CenterX,
+                                                              NSLayoutRelation.Equal,
+                                                              textField.Superview,
+                                                              NSLayoutAttribute.CenterX,
+                                                              1,
+                                                              0);
 
-            var topConstraint = NSLayoutConstraint.Create(textField,
-                                                          NSLayoutAttribute.CenterY,
-                                                          NSLayoutRelation.Equal,
-                                                          textField.Superview,
-                                                          NSLayoutAttribute.CenterY,
-                                                          1,
-                                                          0);
+            var centerYConstraint = NSLayoutConstraint.Create(textField,
+                                                              NSLayoutAttribute.CenterY,
+                                                              NSLayoutRelation.Equal,
+                                                              textField.Superview,
+                                                              NSLayoutAttribute.CenterY,
+                                                              1,
+                                                              0);
 
             textField.AddConstraint(NSLayoutConstraint.Create(textField,
                                                               NSLayoutAttribute.Width,
@@ -383,8 +383,8 @@ namespace Presentation.Mac.Controls.NewControls.VerificationCodeView
 
             box.AddConstraints(new[]
             {
-                bottomConstraint,
-                topConstraint
+                centerXConstraint,
+                centerYConstraint
             });
 
             return box;
