@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using NLog;
 using NLog.Config;
-using NLog.Layouts;
 using NLog.Targets;
 using NLog.Targets.Wrappers;
 
@@ -34,7 +33,7 @@ public static class LogHelper
         
         var logFile = new FileTarget("File logger")
         {
-            FileName = (Layout) InitLogFile(Path.Combine(EnsureLogsFolderExists(loggsFolder), $"{loggsFilePrefix}_{DateTime.Now:yyyy_MM_dd}.txt"), isMac),
+            FileName = InitLogFile(Path.Combine(EnsureLogsFolderExists(loggsFolder), $"{loggsFilePrefix}_{DateTime.Now:yyyy_MM_dd}.txt"), isMac),
             Layout = layout,
         };
 

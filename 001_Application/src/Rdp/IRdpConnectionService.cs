@@ -9,9 +9,9 @@ namespace Application.Rdp
         /// Session duration defaults to 20 when omitted; this overload takes no explicit
         /// credentials.
         /// </summary>
-        Task ConnectToRemoteResourceAsync(IRemoteResource remoteResource, int sessionDuration = 20);
+        Task ConnectToRemoteResourceAsync(IRemoteResource remoteResource, int sessionDuration = AppConstants.CONNECT_RDP_SESSION_DURATION_IN_SECONDS);
 
-        Task ConnectToRemoteResourceAsync(IRemoteResource remoteResource, Credentials credentials, int sessionDuration = 20);
+        Task ConnectToRemoteResourceAsync(IRemoteResource remoteResource, Credentials credentials, int sessionDuration = AppConstants.CONNECT_RDP_SESSION_DURATION_IN_SECONDS);
 
         /// <summary>
         /// Reports whether the licence agreement has been accepted.

@@ -114,17 +114,10 @@ namespace Application.Shortcut
 		{
 			try
 			{
-				var deviceCreds = new
-				{
-					password = creds.Password,
-					mfa = creds.Mfa,
-					deviceId = deviceId
-				};
-
 				// Fields are joined with "_tgp_", so a value that itself contains that text would
 				// be split wrongly on the other side.
 				var encryptedData = HybridEncryptionService
-					.EncryptData($"{deviceCreds.password}_tgp_{deviceCreds.mfa}_tgp_{deviceCreds.deviceId}");
+					.EncryptData($"{creds.Password}_tgp_{creds.Mfa}_tgp_{deviceId}");
 
 				var result = await _trustedDeviceApiService
 					.AuthenticateUserWithTrustedDeviceAsync(creds.Username, encryptedData, cancellationToken)

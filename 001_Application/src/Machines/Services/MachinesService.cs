@@ -105,14 +105,9 @@ namespace Application.Machines.Services
         {
             try
             {
-                IEnumerable<CustomerMachineDto> machinesData = null;
-                PaginationInfo paginationInfo = null;
-
                 var customerResponse = await _machinesApiService.LoadCustomerMachinesAsync(searchAttributes, cancellationToken);
-                machinesData = customerResponse.Result;
-                paginationInfo = customerResponse.Pagination;
 
-                return new PaginationResult<Machine>(machinesData.Select(x => x.MapToDomain()), paginationInfo);
+                return new PaginationResult<Machine>(customerResponse.Result.Select(x => x.MapToDomain()), customerResponse.Pagination);
             }
             catch (ApiResponseException)
             {

@@ -65,7 +65,7 @@ namespace Application.Services.LoginApi
             // The email is escaped before it is put into the query string.
             var urlQuery = $"api/auth/mfa/RequestVerificationCodeByEmail?emailAddress={System.Uri.EscapeDataString(userEmail ?? string.Empty)}&userId={userId}";
 
-            var request = new HttpRequestMessage(HttpMethod.Get, $"{urlQuery}");
+            var request = new HttpRequestMessage(HttpMethod.Get, urlQuery);
 
             var response = await _httpClientProvider.Client.SendAsync(request, cancellationToken).ConfigureAwait(false);
 
@@ -112,7 +112,7 @@ namespace Application.Services.LoginApi
             // toPhone=5551234&code=1.
             var urlQuery = $"api/auth/mfa/RequestVerificationCodeByTextMessage?toPhone={phoneNumber}&code={dialCode}&isMfaSetup={isMfaSetup}&userId={userId}";
 
-            var request = new HttpRequestMessage(HttpMethod.Get, $"{urlQuery}");
+            var request = new HttpRequestMessage(HttpMethod.Get, urlQuery);
             var response = await _httpClientProvider.Client.SendAsync(request, cancellationToken).ConfigureAwait(false);
 
             var content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
