@@ -37,8 +37,7 @@ namespace Presentation.Core.Helpers
         {
             var props = GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance);
             var sb = new StringBuilder("?");
-            var nameOfOrderByField = "OrderByField";
-            foreach (var pi in props.Where(t => t.Name != nameOfOrderByField))
+            foreach (var pi in props.Where(t => t.Name != nameof(OrderByField)))
             {
                 var value = pi.GetValue(this)?.ToString();
 

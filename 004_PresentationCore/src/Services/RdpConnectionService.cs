@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Application;
 using Application.Context;
 using Application.Machines.Services;
 using Application.Rdp;
@@ -45,7 +46,7 @@ namespace Presentation.Core.Services
         /// <summary>
         /// Uses the credentials of the current session context.
         /// </summary>
-        public async Task ConnectToRemoteResourceAsync(IRemoteResource remoteResource, int sessionDuration = 20)
+        public async Task ConnectToRemoteResourceAsync(IRemoteResource remoteResource, int sessionDuration = AppConstants.CONNECT_RDP_SESSION_DURATION_IN_SECONDS)
         {
             var credentials = new Credentials()
             {
@@ -60,14 +61,13 @@ namespace Presentation.Core.Services
         /// ConnectingRemoteResource is set for the whole attempt and always reset in finally, even
         /// when the client check fails or an exception escapes.
         /// </summary>
-        public async Task ConnectToRemoteResourceAsync(IRemoteResource remoteResource, Credentials credentials, int sessionDuration = 20)
+        public async Task ConnectToRemoteResourceAsync(IRemoteResource remoteResource, Credentials credentials, int sessionDuration = AppConstants.CONNECT_RDP_SESSION_DURATION_IN_SECONDS)
         {
             ApplicationContext.Instance.ConnectingRemoteResource = remoteResource;
 
             try
             {
-                var clientCheck = _ensureRdpClientService.Check();
-                if (clientCheck == false)
+                if (!_ensureRdpClientService.Check())
                     return;
 
                 // Runs off the caller's thread; dialogs are therefore marshalled to the main

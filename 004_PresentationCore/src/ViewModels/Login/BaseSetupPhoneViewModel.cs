@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Application;
 using Application.Dto;
 using Application.Services.LoginApi;
 using Common.Exceptions;
@@ -57,8 +58,8 @@ namespace Presentation.Core.ViewModels.Login
                                                         new IValidationRule<string>[]
                                                         {
                                                             new ValueRequiredValidation(),
-                                                            new MinLengthValidation(5),
-                                                            new MaxLengthValidation(11),
+                                                            new MinLengthValidation(AppConstants.PhoneNumberMinLength),
+                                                            new MaxLengthValidation(AppConstants.PhoneNumberMaxLength),
                                                         });
 
             BackCommand = new MvxAsyncCommand(OnBackAction);
@@ -92,7 +93,7 @@ namespace Presentation.Core.ViewModels.Login
             }
 
             var length = PhoneNumber.Value.Length;
-            return length >= 5 && length <= 11;
+            return length >= AppConstants.PhoneNumberMinLength && length <= AppConstants.PhoneNumberMaxLength;
         }
 
         public override void Prepare(SetupPhoneNavModel parameter)

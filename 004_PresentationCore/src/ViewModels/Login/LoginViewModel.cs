@@ -104,7 +104,7 @@ namespace Presentation.Core.ViewModels.Login
 
         public IMvxCommand MfaLostFocusCommand { get; }
 
-        public int MaxMfaCharacters => 6;
+        public int MaxMfaCharacters => AppConstants.MfaLength;
 
         public MfaType MfaType => _loginParameter.MfaType;
         
@@ -149,7 +149,7 @@ namespace Presentation.Core.ViewModels.Login
             // button disabled.
             Mfa = new ValidatableObject<string>(string.Empty, new ValueRequiredValidation(),
                 new RegexValidation("([0-9][0-9]*)") { ValidationMessage = "Numbers only" },
-                new MinLengthValidation(6) { ValidationMessage = "Please enter 6 digits" });
+                new MinLengthValidation(AppConstants.MfaLength) { ValidationMessage = "Please enter 6 digits" });
 
             LoginCommand = new MvxAsyncCommand(OnLogin, CanLogin);
             RequestMfaCodeCommand = new MvxAsyncCommand(OnRequestMfaCode);
@@ -213,7 +213,7 @@ namespace Presentation.Core.ViewModels.Login
             // The enabled flag is set here as a side effect, so the button state follows every
             // CanExecute query. The code must be exactly six characters, for example "123456"
             // enables and "12345" does not.
-            IsLoginButtonEnabled = !string.IsNullOrWhiteSpace(Password.Value) && !string.IsNullOrWhiteSpace(Mfa.Value) && Mfa.Value.Length == 6;
+            IsLoginButtonEnabled = !string.IsNullOrWhiteSpace(Password.Value) && !string.IsNullOrWhiteSpace(Mfa.Value) && Mfa.Value.Length == AppConstants.MfaLength;
 
             return IsLoginButtonEnabled;
         }

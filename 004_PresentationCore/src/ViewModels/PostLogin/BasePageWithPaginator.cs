@@ -187,7 +187,7 @@ namespace Presentation.Core.ViewModels.PostLogin
             // IsButtonPressed is reset once the connect call ends, whether or not it throws.
             try
             {
-                await _connectionService.ConnectToRemoteResourceAsync(value, 20);
+                await _connectionService.ConnectToRemoteResourceAsync(value, AppConstants.CONNECT_RDP_SESSION_DURATION_IN_SECONDS);
             }
             finally
             {

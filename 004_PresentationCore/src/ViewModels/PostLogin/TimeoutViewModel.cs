@@ -1,4 +1,5 @@
 using System;
+using Application;
 using Application.Context;
 using Application.Models;
 using MvvmCross.Commands;
@@ -96,7 +97,7 @@ namespace Presentation.Core.ViewModels.PostLogin
         /// </summary>
         private static TimeSpan ProcessTimeoutDuration()
         {
-            return ApplicationContext.Instance.UserInfo.TimeoutDuration == 1440 ?
+            return ApplicationContext.Instance.UserInfo.TimeoutDuration == AppConstants.MAX_TIMEOUT_DURATION ?
                 TimeSpan.FromMinutes((double)ApplicationContext.Instance.UserInfo.TimeoutDuration) - TimeSpan.FromSeconds(1) :
                 TimeSpan.FromMinutes((double)ApplicationContext.Instance.UserInfo.TimeoutDuration);
         }

@@ -35,8 +35,7 @@ namespace Presentation.Core.ViewModels.Settings
             get => (int)Configuration.SharedAudio - 1;
             set
             {
-                var i = value + 1;
-                Configuration.SharedAudio = (SharedAudio)i;
+                Configuration.SharedAudio = (SharedAudio)(value + 1);
                 RaisePropertyChanged(() => SharedAudioIndex);
             }
         }
@@ -58,8 +57,7 @@ namespace Presentation.Core.ViewModels.Settings
             get => (int)Configuration.RedirectedVideoCompression;
             set
             {
-                var i = value;
-                Configuration.RedirectedVideoCompression = (RedirectedVideoCompression)i;
+                Configuration.RedirectedVideoCompression = (RedirectedVideoCompression)value;
                 RaisePropertyChanged(() => RedirectedVideoCompressionIndex);
             }
         }

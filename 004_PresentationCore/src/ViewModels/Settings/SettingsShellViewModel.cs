@@ -541,8 +541,7 @@ namespace Presentation.Core.ViewModels.Settings
                 // reloaded here.
                 if (_savedState == null)
                 {
-                    var isUserAdmin = await RolesHelper.CheckIfUserAdminAsync(_rdpConfigurationApiService);
-                    IsUserAdmin = isUserAdmin;
+                    IsUserAdmin = await RolesHelper.CheckIfUserAdminAsync(_rdpConfigurationApiService);
                     await InitDomainsListAsync();
                     // Admins start on the first entry, which is the user's own; others on the
                     // entry with their user id, falling back to the first.

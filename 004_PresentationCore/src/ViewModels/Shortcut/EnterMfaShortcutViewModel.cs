@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Application;
 using Application.Context;
 using Application.Models;
 using Application.Shortcut;
@@ -63,7 +64,7 @@ namespace Presentation.Core.ViewModels.Shortcut
                                                 {
                                                     new ValueRequiredValidation(),
                                                     new RegexValidation("([0-9][0-9]*)") {ValidationMessage = "Numbers only"},
-                                                    new MinLengthValidation(6) {ValidationMessage = "Please enter 6 digits"}
+                                                    new MinLengthValidation(AppConstants.MfaLength) {ValidationMessage = "Please enter 6 digits"}
                                                 });
             
             ShouldUpdateUiInteraction = new MvxInteraction<BrandingModel>();
@@ -222,7 +223,7 @@ namespace Presentation.Core.ViewModels.Shortcut
         {
             // Verification starts automatically once six characters are entered, off the UI
             // thread. The length check runs first, so Value must not be null.
-            if (Mfa.Value.Length == 6 && e.PropertyName == "Value")
+            if (Mfa.Value.Length == AppConstants.MfaLength && e.PropertyName == "Value")
                 Task.Run(CodeExecute);
         }
         

@@ -61,7 +61,7 @@ namespace Presentation.Core.ViewModels.Shortcut
         /// <summary>
         /// This must stay in step with MinLengthValidation(6) and the length check in CanLogin.
         /// </summary>
-        public int MaxMfaCharacters => 6;
+        public int MaxMfaCharacters => AppConstants.MfaLength;
         public MvxInteraction<Application.Models.BrandingModel> ShouldUpdateUiInteraction { get; }
         public IMvxAsyncCommand RequestMfaCodeCommand { get; }
         public IMvxCommand MfaLostFocusCommand { get; }
@@ -90,7 +90,7 @@ namespace Presentation.Core.ViewModels.Shortcut
             Password = new ValidatableObject<string>(string.Empty, new IValidationRule<string>[] { new ValueRequiredValidation() });
             // The regex is not anchored, so any digit in the text satisfies it. The six-digit rule
             // is enforced by the minimum length and by CanLogin.
-            Mfa = new ValidatableObject<string>(string.Empty, new IValidationRule<string>[] { new ValueRequiredValidation(), new RegexValidation("([0-9][0-9]*)") { ValidationMessage = "Numbers only" }, new MinLengthValidation(6) { ValidationMessage = "Please enter 6 digits" } });
+            Mfa = new ValidatableObject<string>(string.Empty, new IValidationRule<string>[] { new ValueRequiredValidation(), new RegexValidation("([0-9][0-9]*)") { ValidationMessage = "Numbers only" }, new MinLengthValidation(AppConstants.MfaLength) { ValidationMessage = "Please enter 6 digits" } });
             ShouldUpdateUiInteraction = new MvxInteraction<Application.Models.BrandingModel>();
 
             RequestMfaCodeCommand = new MvxAsyncCommand(OnRequestMfaCode);
@@ -285,7 +285,7 @@ namespace Presentation.Core.ViewModels.Shortcut
         /// This has a side effect: each evaluation also updates IsLoginButtonEnabled, so the button
         /// state follows every RaiseCanExecuteChanged.
         /// </summary>
-        private Boolean CanLogin() => IsLoginButtonEnabled = !string.IsNullOrWhiteSpace(Password.Value) && !string.IsNullOrWhiteSpace(Mfa.Value) && Mfa.Value.Length == 6;
+        private Boolean CanLogin() => IsLoginButtonEnabled = !string.IsNullOrWhiteSpace(Password.Value) && !string.IsNullOrWhiteSpace(Mfa.Value) && Mfa.Value.Length == AppConstants.MfaLength;
 
         private void SaveCredentials()
         {

@@ -68,8 +68,7 @@ namespace Presentation.Core.ViewModels.Shortcut
                 if (processingResult.context != null)
                 {
                     var context = processingResult.context;
-                    var brandingInfo = await _brandingDataProvider.GetBranding();
-                    context.BrandingInfo = brandingInfo;
+                    context.BrandingInfo = await _brandingDataProvider.GetBranding();
                 }
 
                 if (processingResult.status == ShortcutProcessingStatus.Completed)

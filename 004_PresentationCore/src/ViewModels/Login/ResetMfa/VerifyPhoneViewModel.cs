@@ -96,7 +96,7 @@ namespace Presentation.Core.ViewModels.Login.ResetMfa
         }
 
         private bool CanSendPhoneCode()
-            => !string.IsNullOrWhiteSpace(VerificationCode.Value) && VerificationCode.Value.Length == 4;
+            => !string.IsNullOrWhiteSpace(VerificationCode.Value) && VerificationCode.Value.Length == LENGTH_OF_LAST_PHONE_DIGITS;
 
         private void PhoneCodeOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {

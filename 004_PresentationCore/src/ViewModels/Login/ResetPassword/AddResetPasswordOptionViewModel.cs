@@ -44,7 +44,7 @@ namespace Presentation.Core.ViewModels.Login.ResetPassword
                     // Passes false for the flag, the same value the code screen passes on resend
                     // in this flow.
                     var verificationCodeDto = await SetupMfaApiService.RequestVerificationCodeByTextMessageAsync(
-                        (string)PhoneNumber, GetCountryCode(), false, ApplicationContext.Instance.UserInfo.Id,
+                        PhoneNumber, GetCountryCode(), false, ApplicationContext.Instance.UserInfo.Id,
                         CancellationTokenSource.Token);
                     _dialogService.ShowToast("SMS has been sent",
                             ToastTypeEnum.Success, 2000);

@@ -21,8 +21,8 @@ namespace Presentation.Core.ViewModels.Login.ResetPassword
         
         private readonly IPasswordManagementApiService _passwordManagementApiService;
         /// <summary>
-        /// Passed to the next screen's view config, and repeated as the literal 4 in
-        /// CanSendPhoneCode, so both must change together.
+        /// Passed to the next screen's view config, and also used as the required code length
+        /// in CanSendPhoneCode.
         /// </summary>
         private const int LENGTH_OF_LAST_PHONE_DIGITS = 4;
 
@@ -117,7 +117,7 @@ namespace Presentation.Core.ViewModels.Login.ResetPassword
         /// characters pass.
         /// </summary>
         private bool CanSendPhoneCode()
-            => !string.IsNullOrWhiteSpace(VerificationCode.Value) && VerificationCode.Value.Length == 4;
+            => !string.IsNullOrWhiteSpace(VerificationCode.Value) && VerificationCode.Value.Length == LENGTH_OF_LAST_PHONE_DIGITS;
 
         /// <summary>
         /// Only changes to the entered value can change whether the commands are allowed, so other
