@@ -266,8 +266,7 @@ namespace Presentation.Mac.Views.Login
                 default:
                     CodeTextField.Placeholder = "Enter Your MFA";
                     // The exception is created only for crash reporting and is never thrown.
-                    var exception = new NotImplementedException(nameof(ViewModel.MfaType));
-                    Crashes.TrackError(exception);
+                    Crashes.TrackError(new NotImplementedException(nameof(ViewModel.MfaType)));
                     _logger.Error(nameof(ViewModel.MfaType));
                     break;
             }

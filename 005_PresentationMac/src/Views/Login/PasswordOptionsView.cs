@@ -111,10 +111,10 @@ namespace Presentation.Mac.Views.Login
 
                 View.AddConstraints(new[]
                 {
-                    NSLayoutConstraint.Create(customRadioButton.View, NSLayoutAttribute.Width, NSLayoutRelation.Equal, 1, (nfloat)436),
-                    NSLayoutConstraint.Create(customRadioButton.View, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, (nfloat)56),
-                    NSLayoutConstraint.Create(customRadioButton.View, NSLayoutAttribute.Leading, NSLayoutRelation.Equal, customRadioButton.View.Superview, NSLayoutAttribute.Leading, 1, (nfloat)32),
-                    NSLayoutConstraint.Create(customRadioButton.View.Superview, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, customRadioButton.View, NSLayoutAttribute.Trailing, 1, (nfloat)32)
+                    NSLayoutConstraint.Create(customRadioButton.View, NSLayoutAttribute.Width, NSLayoutRelation.Equal, 1, 436),
+                    NSLayoutConstraint.Create(customRadioButton.View, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 56),
+                    NSLayoutConstraint.Create(customRadioButton.View, NSLayoutAttribute.Leading, NSLayoutRelation.Equal, customRadioButton.View.Superview, NSLayoutAttribute.Leading, 1, 32),
+                    NSLayoutConstraint.Create(customRadioButton.View.Superview, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, customRadioButton.View, NSLayoutAttribute.Trailing, 1, 32)
                 });
 
                 // if it is 1st Radio Button to display add constraint from
@@ -122,7 +122,7 @@ namespace Presentation.Mac.Views.Login
                 {
                     View.AddConstraint(NSLayoutConstraint.Create(customRadioButton.View, NSLayoutAttribute.Top,
                         NSLayoutRelation.Equal, DescriptionLabel,
-                        NSLayoutAttribute.Bottom, 1, (nfloat)24));
+                        NSLayoutAttribute.Bottom, 1, 24));
                 }
                 else
                 {
@@ -131,7 +131,7 @@ namespace Presentation.Mac.Views.Login
                     // the end of the loop.
                     View.AddConstraint(NSLayoutConstraint.Create(customRadioButton.View, NSLayoutAttribute.Top,
                         NSLayoutRelation.Equal, _radioButtons[i - 1].View,
-                        NSLayoutAttribute.Bottom, 1, (nfloat)12));
+                        NSLayoutAttribute.Bottom, 1, 12));
                 }
 
                 // if it is the last Radio Button to display add constraint from
@@ -141,7 +141,7 @@ namespace Presentation.Mac.Views.Login
                     // lets the button move down as more methods are shown.
                     View.AddConstraint(NSLayoutConstraint.Create(ContinueButton, NSLayoutAttribute.Top,
                         NSLayoutRelation.Equal, customRadioButton.View,
-                        NSLayoutAttribute.Bottom, 1, (nfloat)24));
+                        NSLayoutAttribute.Bottom, 1, 24));
                 }
 
                 radioButtonModels.Add(new RadioButtonModel(customRadioButton.RadioButton, ViewModel.AvailableResetMethods[i]));
@@ -219,8 +219,7 @@ namespace Presentation.Mac.Views.Login
             ChangeButtonState(tag);
             SetDefaultViewsState();
 
-            var view = obj.View;
-            SetSelectedViewState(view);
+            SetSelectedViewState(obj.View);
         }
 
         /// <summary>
@@ -251,8 +250,7 @@ namespace Presentation.Mac.Views.Login
             if (!int.TryParse(view.Identifier, out tag))
                 return;
 
-            var selectedView = _radioButtons[tag];
-            selectedView.SetActivatedState();
+            _radioButtons[tag].SetActivatedState();
         }
         
         #endregion

@@ -1,4 +1,5 @@
 using System;
+using Application;
 using CoreGraphics;
 using Presentation.Core.ViewModels.Login.SetupMfa;
 using MvvmCross.Platforms.Mac.Views;
@@ -77,8 +78,7 @@ namespace Presentation.Mac.Views.Login
 
         private void InitializeUi()
         {
-            var stringHelper = new AttributedStringHelper();
-            DescriptionLabel.AttributedStringValue = stringHelper.Add("Download the free ", DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 14f))
+            DescriptionLabel.AttributedStringValue = new AttributedStringHelper().Add("Download the free ", DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 14f))
                                                                  .Add("FenleLio Authenticator App ", NSColor.Black, DesignHelper.Font.CTIBMPlexSans(FontType.Bold, 14f))
                                                                  .Add("or your preferred authenticator app, then scan this QR code to set up your account", DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 14f))
                                                                  .Build();
@@ -92,7 +92,7 @@ namespace Presentation.Mac.Views.Login
             CodeView.Title = "Enter Verification Code";
             // Builds six digit boxes to match the six-digit verification code; the 44 and 8 are
             // passed to CreateView as they stand.
-            CodeView.CreateView(6, 44, 8);
+            CodeView.CreateView(AppConstants.MfaLength, 44, 8);
 
             // On phone setup the step label is taken out of the view tree, which also drops its
             // constraints; the top constraint is then set to 32 so the QR section keeps a gap from

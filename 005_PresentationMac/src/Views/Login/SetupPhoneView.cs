@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Application;
 using Application.Dto;
 using Foundation;
 using MvvmCross.Binding.BindingContext;
@@ -96,7 +97,7 @@ namespace Presentation.Mac.Views.Login
 
             PhoneTextField.Placeholder = "Phone number";
             PhoneTextField.EnableOnlyDigit = true;
-            PhoneTextField.MaxLength = 11;
+            PhoneTextField.MaxLength = AppConstants.PhoneNumberMaxLength;
         }
 
         private void InitializeBindings()

@@ -141,7 +141,7 @@ namespace Presentation.Mac.Views.PostLogin
             this.TooltipView.Hidden = true;
             // The result is 4 unless both sides are under 4 pt. A 200×40 box gives radius 4 and a
             // downward offset of 1; a zero-size box gives 0.
-            var shadowRadius = Math.Min(4d, Math.Max((double)this.TooltipView.Frame.Width, (double)this.TooltipView.Frame.Height));
+            var shadowRadius = Math.Min(4d, Math.Max(this.TooltipView.Frame.Width, this.TooltipView.Frame.Height));
             // Layer is only created once WantsLayer is true, so this must come before the shadow
             // settings.
             this.TooltipView.WantsLayer = true;

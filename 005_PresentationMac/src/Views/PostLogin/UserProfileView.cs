@@ -81,9 +81,8 @@ namespace Presentation.Mac.Views.PostLogin
         {
             // A single menu controller is created here and reused for every popover that is
             // opened.
-            var storyBoard = NSStoryboard.FromName("PostLogin", null);
             _userMenuView =
-                storyBoard.InstantiateControllerWithIdentifier("UserProfileMenuView") as UserProfileMenuView;
+                NSStoryboard.FromName("PostLogin", null).InstantiateControllerWithIdentifier("UserProfileMenuView") as UserProfileMenuView;
         }
 
         public override void ViewDidAppear()

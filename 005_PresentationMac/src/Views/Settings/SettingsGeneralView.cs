@@ -1,4 +1,5 @@
 using System;
+using Application;
 using AppKit;
 using Foundation;
 using MvvmCross.Binding.BindingContext;
@@ -118,10 +119,10 @@ namespace Presentation.Mac.Views.Settings
 			CustomResulutionHeightTextField.Type = FenleLioTextFieldType.Simple;
 			CustomResulutionHeightTextField.OnlyNumbers = true;
 			// Four digits is enough for the largest width or height named in the subtitle, 8192.
-			CustomResulutionHeightTextField.MaxLenght = 4;
+			CustomResulutionHeightTextField.MaxLenght = AppConstants.SCREEN_RESOLUTION_MAX_LENGTH;
 			CustomResulutionWidthTextField.Type = FenleLioTextFieldType.Simple;
 			CustomResulutionWidthTextField.OnlyNumbers = true;
-			CustomResulutionWidthTextField.MaxLenght = 4;
+			CustomResulutionWidthTextField.MaxLenght = AppConstants.SCREEN_RESOLUTION_MAX_LENGTH;
 
 			DesignHelper.SetLinkButtonStyle(CustomResulutionCancelButton);
 			DesignHelper.SetPrimary2ButtonStyle(CustomResulutionApplyButton);

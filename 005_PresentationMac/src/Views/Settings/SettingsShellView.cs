@@ -235,7 +235,7 @@ namespace Presentation.Mac.Views.Settings
                 .WithConversion<FenleLioComboBoxWthSearchPopupViewConversion>();
 
             set.Bind(DomainsTextField)
-                .For(v => (object)v.SelectedIndex)
+                .For(v => v.SelectedIndex)
                 .To(vm => vm.SelectedDomainIndex)
                 .TwoWay();
 
@@ -259,12 +259,12 @@ namespace Presentation.Mac.Views.Settings
                 .To(vm => vm.ShowAudioAndVideoSettingCommand);
 
             set.Bind(this)
-                .For(v => (object)v.CanUseSaveAsCommand)
+                .For(v => v.CanUseSaveAsCommand)
                 .To(vm => vm.CanUseSaveAsCommand);
 
             // Only administrators see the domain picker.
             set.Bind(this)
-                .For(v => (object)v.IsDomainsFieldVisible)
+                .For(v => v.IsDomainsFieldVisible)
                 .To(vm => vm.IsUserAdmin);
 
             // The save commands are also kept on the view, because the Save As menu's buttons call
@@ -282,7 +282,7 @@ namespace Presentation.Mac.Views.Settings
                 .To(vm => vm.ActiveTab);
 
             set.Bind(SaveAsButton)
-                .For(v => (object)v.Enabled)
+                .For(v => v.Enabled)
                 .To(vm => vm.WasChanged)
                 .OneWay();
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using Application;
 using Application.Models;
 using AppKit;
 using Common.Enums;
@@ -172,7 +173,7 @@ namespace Presentation.Mac.Views.Shortcut
 
         private void InitializeUi()
         {
-            MfaTextField.MaxLength = 6;
+            MfaTextField.MaxLength = AppConstants.MfaLength;
             MfaTextField.EnableOnlyDigit = true;
 
             // Authenticator codes need no resend, so the timer is removed and the field's bottom

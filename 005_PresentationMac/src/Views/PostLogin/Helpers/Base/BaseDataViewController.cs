@@ -427,10 +427,10 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.Base
                 DataViewType == DataViewType.Machines ? 
                     ViewModel is BaseMachinesViewModel model && model.IsAdmin ? "All Computers " : "My Computers " : 
                     DataViewType == DataViewType.Apps ? "My Apps " : "All Domains ";
-            var attrStr = new AttributedStringHelper()
+            TotalLabel.AttributedStringValue = new AttributedStringHelper()
                 .Add(label, DesignHelper.Colors.Placeholder, DesignHelper.Font.CTIBMPlexSans(FontType.Regular, 14))
-                .Add($"({_totalCount})", DesignHelper.Colors.DarkText, DesignHelper.Font.CTIBMPlexSans(FontType.Bold, 14));
-            TotalLabel.AttributedStringValue = attrStr.Build();
+                .Add($"({_totalCount})", DesignHelper.Colors.DarkText, DesignHelper.Font.CTIBMPlexSans(FontType.Bold, 14))
+                .Build();
         }
 
         #endregion

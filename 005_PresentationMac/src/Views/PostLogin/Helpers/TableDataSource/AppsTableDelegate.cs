@@ -34,14 +34,12 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.TableDataSource
                     return cell;
                 case "Group Name":
                     var groupNameCell = (NSTableCellView)tableView.MakeView("GroupNameCell", this);
-                    var groupNameTextField = groupNameCell.TextField;
-                    groupNameTextField.StringValue = item?.PooledGroupName ?? string.Empty;
+                    groupNameCell.TextField.StringValue = item?.PooledGroupName ?? string.Empty;
                     return groupNameCell;
                 case "Assigned Users":
                     var assignedUsersCell = (NSTableCellView)tableView.MakeView("AssignedUsersCell", this);
-                    var assignedUsersTextField = assignedUsersCell.TextField;
                     // Zero users shows as a blank cell, not "0".
-                    assignedUsersTextField.StringValue = item.NumberOfUsers != 0 ? item.NumberOfUsers.ToString() : string.Empty;
+                    assignedUsersCell.TextField.StringValue = item.NumberOfUsers != 0 ? item.NumberOfUsers.ToString() : string.Empty;
                     return assignedUsersCell;
                 // The Connect column has an empty title, so this case has to match the empty
                 // string.

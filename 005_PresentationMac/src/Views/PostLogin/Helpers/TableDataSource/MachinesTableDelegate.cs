@@ -33,10 +33,9 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.TableDataSource
             {
                 case "Computer Type":
                     var machineTypeCell = (NSTableCellView)tableView.MakeView("MachineTypeCell", this);
-                    var machineImageView = machineTypeCell.ImageView;
                     // Order matters: a pooled machine gets the group icon whatever its origin, and
                     // ReportedBy and IsAzureJoined are only checked when it is not pooled.
-                    machineImageView.Image = item switch
+                    machineTypeCell.ImageView.Image = item switch
                     {
                         { IsPooled: true } => GroupMachineImage.Value,
                         { ReportedBy: MachineOrigin.ControlUp, IsAzureJoined: false } => SecureConnectMachineImage.Value,

@@ -71,7 +71,7 @@ namespace Presentation.Mac.Views.PostLogin.Helpers.TableViews
                 }
                 // Headers that are not FenleLioHeaderCell are left unchanged.
                 if (column.HeaderCell is FenleLioHeaderCell cell)
-                    cell.AttributedStringValue = (Foundation.NSAttributedString)new AttributedStringHelper().Add(cell.Title, NSColor.FromRgba(0.34f, 0.44f, 0.529f, 1f), DesignHelper.Font.CTIBMPlexSans(FontType.Medium, 16))
+                    cell.AttributedStringValue = new AttributedStringHelper().Add(cell.Title, NSColor.FromRgba(0.34f, 0.44f, 0.529f, 1f), DesignHelper.Font.CTIBMPlexSans(FontType.Medium, 16))
                                                       .SetAlignment(NSTextAlignment.Right)
                                                       .Build();
             }
