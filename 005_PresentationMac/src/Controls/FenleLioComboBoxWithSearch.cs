@@ -24,7 +24,7 @@ namespace Presentation.Mac.Controls
 		public override nint GetRowCount(NSTableView tableView)
 		{
 			// Throws if the data source was built with null items, since Items stays null.
-			return (nint)Items.Count;
+			return Items.Count;
 		}
 	}
 
@@ -83,10 +83,9 @@ namespace Presentation.Mac.Controls
 			{
 				case "ComboBoxColumn":
 					var view = (NSTableCellView)tableView.MakeView("ItemCell", this);
-					var image = view.ImageView;
 					// In single-select the table's selected row also counts, so the check shows
 					// before SelectedItems is updated.
-					image.Image = row == tableView.SelectedRow || SelectedItems.Contains((int)row) ? _checkImage.Value : null;
+					view.ImageView.Image = row == tableView.SelectedRow || SelectedItems.Contains((int)row) ? _checkImage.Value : null;
 					view.TextField.StringValue = value;
 					return view;
 

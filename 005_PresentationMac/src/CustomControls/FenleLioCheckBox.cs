@@ -174,8 +174,7 @@ namespace Presentation.Mac.CustomControls
 
             // Insets the tick inside the box: with a 20 pt box it becomes 12 x 10 at offset (4,
             // 5).
-            var checkImageRect = new CGRect(IconLayer.Frame.X + 4, IconLayer.Frame.Y + 5, IconLayer.Frame.Width - 8, IconLayer.Frame.Height - 10);
-            _checkImage.Frame = checkImageRect;
+            _checkImage.Frame = new CGRect(IconLayer.Frame.X + 4, IconLayer.Frame.Y + 5, IconLayer.Frame.Width - 8, IconLayer.Frame.Height - 10);
         }
 
         public override void MouseDown(NSEvent theEvent)

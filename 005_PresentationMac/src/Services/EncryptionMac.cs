@@ -1,6 +1,7 @@
 using System;
 using System.Security.Cryptography;
 using System.Text;
+using Application;
 using Application.Services;
 using NLog;
 
@@ -39,16 +40,14 @@ namespace Presentation.Mac.Services
         {
 	        var keyBytes = Encoding.UTF8.GetBytes(key);
 
-	        var encryptedBytes = Encrypt(inputData, keyBytes);
-	        return encryptedBytes;
+	        return Encrypt(inputData, keyBytes);
         }
         
         public byte[] DecryptData(byte[] encryptedData, string key)
         {
 	        var keyBytes = Encoding.UTF8.GetBytes(key);
 	        
-	        var decryptedData = Decrypt(encryptedData, keyBytes);
-	        return decryptedData;
+	        return Decrypt(encryptedData, keyBytes);
         }
 
         public string EncryptString(string text)
@@ -61,7 +60,7 @@ namespace Presentation.Mac.Services
 
         private static byte[] Encrypt(byte[] data, byte[] key)
         {
-            if (key.Length != 16) throw new ArgumentException($@"Key must have length of {16} characters.");
+            if (key.Length != AppConstants.ENCRYPTION_KEY_LENGTH) throw new ArgumentException($@"Key must have length of {AppConstants.ENCRYPTION_KEY_LENGTH} characters.");
 
             byte[] encryptedDataBytes = null;
 
@@ -92,7 +91,7 @@ namespace Presentation.Mac.Services
 
         private static byte[] Decrypt(byte[] encryptedData, byte[] key)
         {
-            if (key.Length != 16) throw new ArgumentException($@"Key must have length of {16} characters.");
+            if (key.Length != AppConstants.ENCRYPTION_KEY_LENGTH) throw new ArgumentException($@"Key must have length of {AppConstants.ENCRYPTION_KEY_LENGTH} characters.");
 
             byte[] decryptedData = null;
 

@@ -20,14 +20,12 @@ namespace Presentation.Mac.Services
         public string GetVersion()
         {
             var version = new Version(((NSString)NSBundle.MainBundle.InfoDictionary["CFBundleShortVersionString"]).ToString());
-            var appVersion = AppSettings.Environment == AppEnvironment.Production ? version.ToString(3) : $"{version} {AppSettings.Environment}";
-            return appVersion;
+            return AppSettings.Environment == AppEnvironment.Production ? version.ToString(3) : $"{version} {AppSettings.Environment}";
         }
         
         private string NormalizeUrl(string url)
         {
-	        var withDomain = url.StartsWith("https://") || url.StartsWith("http://") ? url : "https://" + url;
-	        return withDomain;
+	        return url.StartsWith("https://") || url.StartsWith("http://") ? url : "https://" + url;
         }
     }
 }

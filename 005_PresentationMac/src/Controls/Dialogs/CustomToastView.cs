@@ -65,7 +65,7 @@ namespace Presentation.Mac.Controls.Dialogs
 
             // Caps the width at MAX_WIDTH; with 16 points of padding per side a long message gets
             // 436 points for text and a 468-point wide toast.
-            nfloat width = (float)Math.Min(MAX_WIDTH, (double)(fitSize.Width + _innerPadding.Left + _innerPadding.Right));
+            nfloat width = (float)Math.Min(MAX_WIDTH, fitSize.Width + _innerPadding.Left + _innerPadding.Right);
             nfloat height = fitSize.Height + _innerPadding.Top + _innerPadding.Bottom + ADJUST_TEXT_FIELD_POSITION;
 
             Frame = new CGRect(

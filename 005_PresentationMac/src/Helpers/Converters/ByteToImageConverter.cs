@@ -16,8 +16,7 @@ namespace Presentation.Mac.Helpers.Converters
             var bytes = value as byte[];
             if (bytes == null)
                 return null;
-            var image = new NSImage(NSData.FromArray(bytes));
-            return image;
+            return new NSImage(NSData.FromArray(bytes));
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace Presentation.Mac.Helpers.Converters
             // The length argument reduces to 4, so this is the last four characters.
             var lastString = value.Substring(value.Length - 4, value.Length - (value.Length - 4));
 
-            return $"{value.Substring(0, 50 - 0)}...{lastString}";
+            return $"{value.Substring(0, 50)}...{lastString}";
         }
     }
 }

@@ -26,7 +26,7 @@ namespace Presentation.Mac.Helpers.Converters
             var isToExist = value.Contains("to");
             if (isToExist)
             {
-                regularPart = value.Substring(0, value.IndexOf("to", StringComparison.Ordinal) + 2 - 0);
+                regularPart = value.Substring(0, value.IndexOf("to", StringComparison.Ordinal) + 2);
             }
             else
             {

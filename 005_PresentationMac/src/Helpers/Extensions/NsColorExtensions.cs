@@ -13,11 +13,11 @@ namespace Presentation.Mac.Helpers.Extensions
         {
             hexValue = hexValue.TrimStart('#');
 
-            float r = (float)Convert.ToInt32(hexValue[..2], 16) / 255.0f;
+            float r = Convert.ToInt32(hexValue[..2], 16) / 255.0f;
 
-            float g = (float)Convert.ToInt32(hexValue[2..4], 16) / 255.0f;
+            float g = Convert.ToInt32(hexValue[2..4], 16) / 255.0f;
 
-            float b = (float)Convert.ToInt32(hexValue[4..6], 16) / 255.0f;
+            float b = Convert.ToInt32(hexValue[4..6], 16) / 255.0f;
 
             return NSColor.FromRgba(r, g, b, 1.0f);
         }

@@ -143,8 +143,7 @@ namespace Presentation.Mac.Helpers.MvvmCross
 
             var res = await InvokeOnMainThread(async () =>
             {
-                var closed = await _viewPresenter.CloseMultiple(_viewModels);
-                return closed;
+                return await _viewPresenter.CloseMultiple(_viewModels);
             });
 
             // The stack is cleared whether or not every view model actually closed.

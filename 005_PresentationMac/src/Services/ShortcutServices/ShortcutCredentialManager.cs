@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Application;
 using Application.Shortcut;
 using Domain;
 using Presentation.Mac.Services;
@@ -17,7 +18,7 @@ namespace Presentation.Mac.Services.ShortcutServices
 
 		bool IShortcutCredentialsService.IsCredentialsValid(Credentials tgCreds, int expirationPeriod)
 		{
-			if (expirationPeriod == 0) return true; // User set period to forever
+			if (expirationPeriod == AppConstants.TrustedDeviceNoExpirationValue) return true; // User set period to forever
 			return tgCreds.CreatedAt + TimeSpan.FromDays(expirationPeriod) >= DateTime.UtcNow;
 		}
 

@@ -113,8 +113,7 @@ namespace Presentation.Mac.Services.ShortcutServices
 
                 var fileText = await streamReader.ReadToEndAsync();
                 var dataText = _encryptionService.DecryptString(fileText, ENCRYPTION_KEY);
-                var shortcutData = JsonConvert.DeserializeObject<ShortcutData>(dataText);
-                return shortcutData;
+                return JsonConvert.DeserializeObject<ShortcutData>(dataText);
             }
             catch (ArgumentNullException ex)
             {

@@ -80,9 +80,7 @@ namespace Presentation.Mac.Controls.NewControls.Buttons
             View.WantsLayer = true;
             View.Layer.CornerRadius = 4f;
             
-            var image = NewImages.InfoFilled.WithColor(NewColors.Primary);
-            
-            InfoButton.HoverImage = image;
+            InfoButton.HoverImage = NewImages.InfoFilled.WithColor(NewColors.Primary);
             
             // Runs the default state once at load so the border, colours and image are set before
             // the first hover.

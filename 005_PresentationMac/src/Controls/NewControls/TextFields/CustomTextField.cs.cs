@@ -365,8 +365,8 @@ namespace Presentation.Mac.Controls.NewControls.TextFields
                 TextField.Window.MakeFirstResponder(TextField);
                 var fieldEditor = TextField.CurrentEditor;
                 fieldEditor.SelectedRange =
-                    new NSRange((nint) TextField.StringValue.Length, 0);
-                fieldEditor.ScrollRangeToVisible(new NSRange((nint) TextField.StringValue.Length, 0));
+                    new NSRange(TextField.StringValue.Length, 0);
+                fieldEditor.ScrollRangeToVisible(new NSRange(TextField.StringValue.Length, 0));
             }
         }
 
@@ -426,7 +426,7 @@ namespace Presentation.Mac.Controls.NewControls.TextFields
             EyeButtonBox.Hidden = !Enabled || (TextField.StringValue.Length < 1 || !ShouldShowEyeButton);
             // For example, MaxLength 6 and pasted "12345678" leave "123456".
             if (MaxLength > 0 && TextField.StringValue.Length > MaxLength)
-                TextField.StringValue = TextField.StringValue.Substring(0, MaxLength - 0);
+                TextField.StringValue = TextField.StringValue.Substring(0, MaxLength);
             // Any edit clears the error state, which also hides the label and empties
             // ErrorMessage.
             IsErrorState = false;
