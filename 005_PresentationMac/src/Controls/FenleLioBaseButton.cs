@@ -503,24 +503,17 @@ namespace Presentation.Mac.Controls
         /// </summary>
         protected virtual void SetEnabled()
         {
+            if (_trackingArea != null)
+            {
+                RemoveTrackingArea(_trackingArea);
+                _trackingArea.Dispose();
+                _trackingArea = null;
+            }
+
             if (Enabled)
             {
-                if (_trackingArea != null)
-                {
-                    RemoveTrackingArea(_trackingArea);
-                    _trackingArea.Dispose();
-                }
                 _trackingArea = new NSTrackingArea(Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveInKeyWindow, this, null);
                 AddTrackingArea(_trackingArea);
-            }
-            else
-            {
-                if (_trackingArea != null)
-                {
-                    RemoveTrackingArea(_trackingArea);
-                    _trackingArea.Dispose();
-                    _trackingArea = null;
-                }
             }
         }
 

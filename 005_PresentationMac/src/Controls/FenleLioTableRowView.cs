@@ -26,24 +26,17 @@ namespace Presentation.Mac.Controls
             set
             {
                 _enabled = value;
+                if (_trackingArea != null)
+                {
+                    RemoveTrackingArea(_trackingArea);
+                    _trackingArea.Dispose();
+                    _trackingArea = null;
+                }
+
                 if (_enabled)
                 {
-                    if (_trackingArea != null)
-                    {
-                        RemoveTrackingArea(_trackingArea);
-                        _trackingArea.Dispose();
-                    }
                     _trackingArea = new NSTrackingArea(Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect, this, null);
                     AddTrackingArea(_trackingArea);
-                }
-                else
-                {
-                    if (_trackingArea != null)
-                    {
-                        RemoveTrackingArea(_trackingArea);
-                        _trackingArea.Dispose();
-                        _trackingArea = null;
-                    }
                 }
             }
         }

@@ -1232,21 +1232,17 @@ namespace Presentation.Mac.Controls
                 TextField.Editable = false;
 
             // The hover tracking area exists only while enabled.
-            if (Enabled)
-            {
-                if (_trackingArea != null)
-                {
-                    this.RemoveTrackingArea(_trackingArea);
-                    _trackingArea.Dispose();
-                }
-                _trackingArea = new NSTrackingArea(Bounds,NSTrackingAreaOptions.ActiveInActiveApp | NSTrackingAreaOptions.MouseEnteredAndExited, this, null);
-                AddTrackingArea(_trackingArea);
-            }
-            else if (_trackingArea != null)
+            if (_trackingArea != null)
             {
                 this.RemoveTrackingArea(_trackingArea);
                 _trackingArea.Dispose();
                 _trackingArea = null;
+            }
+
+            if (Enabled)
+            {
+                _trackingArea = new NSTrackingArea(Bounds,NSTrackingAreaOptions.ActiveInActiveApp | NSTrackingAreaOptions.MouseEnteredAndExited, this, null);
+                AddTrackingArea(_trackingArea);
             }
         }
         
