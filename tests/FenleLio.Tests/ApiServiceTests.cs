@@ -57,6 +57,19 @@ namespace FenleLio.Tests
             var mark = server.Mark();
             await users.RequestMfaCodeAsync(signIn.UserId);
             await Assert.ThrowsAsync<RapidRequestException>(() => users.RequestMfaCodeAsync(signIn.UserId));
+            // A gateway in front of the service answers with its own plain error page.
+            var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            gateway.Start();
+            _ = gateway.AcceptTcpClientAsync().ContinueWith(accepted =>
+            {
+                using var stream = accepted.Result.GetStream();
+                stream.Read(new byte[4096]);
+                stream.Write(System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 502 Bad Gateway\r\nContent-Type: text/html\r\nContent-Length: 24\r\nConnection: close\r\n\r\n<html>Bad Gateway</html>"));
+            });
+            var gatewayError = await Assert.ThrowsAsync<ApiResponseException>(() =>
+                new LoginApiService(new HttpClientProvider($"http://127.0.0.1:{((System.Net.IPEndPoint)gateway.LocalEndpoint).Port}/")).RequestMfaCodeAsync(signIn.UserId));
+            Assert.Equal("Bad Gateway", gatewayError.Message);
+            gateway.Stop();
             var code = server.WaitForCode(login, "email", mark);
             await users.LoginUserAsync(new LoginModel { UserName = login, Password = Password, UserMfa = code, ShouldDropRememberMe = false });
             Assert.Equal(login, ApplicationContext.Instance.UserInfo.Email);

@@ -146,8 +146,16 @@ namespace Application.Services.LoginApi
 
             var resultContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             // The body is parsed before the status is inspected; its members are read only when it
-            // is a JSON object. For 409 it must be a JSON string.
-            dynamic parsedResponse = JsonConvert.DeserializeObject<object>(resultContent);
+            // is a JSON object. For 409 it must be a JSON string. A body that is no JSON, such as a
+            // gateway's error page, is left unparsed, so the status still reaches the caller.
+            dynamic parsedResponse = null;
+            try
+            {
+                parsedResponse = JsonConvert.DeserializeObject<object>(resultContent);
+            }
+            catch (JsonReaderException)
+            {
+            }
 
             if (!string.IsNullOrEmpty(resultContent))
                 LogHelper.LogWarn(Logger, "RequestMfa", resultContent);
