@@ -66,6 +66,12 @@ namespace FenleLio.Tests
             System.Threading.Thread.Sleep(1000);
             Console.SetError(console);
             Assert.DoesNotContain("exception", errors.ToString());
+
+            // A free personal user with no computers is pointed to the BASIC plan's onboarding.
+            SignIn(app, "free@fenlelio.test");
+            var empty = app.WaitForView<PersonalMachinesView>();
+            app.WaitUntil(() => Texts(empty).Contains("No computers reporting in"), "the empty page");
+            Assert.Contains(RunningApp.OnMain(() => Texts(empty)), text => text.Contains(" BASIC onboarding steps"));
         }
 
         [Fact]

@@ -298,8 +298,10 @@ namespace Presentation.Core.ViewModels.PostLogin
                     {
                         switch (applicationRole.GetValueOrDefault())
                         {
+                            // A paying personal user is on the BUSINESS plan, a free one on
+                            // BASIC (the NoDesktopsPersonalUser page).
                             case ApplicationRoles.PersonalUser:
-                                pageType = EmptyPageType.NoDesktopsPersonalUser;
+                                pageType = EmptyPageType.NoDesktopsBusinessUser;
                                 break;
                             case ApplicationRoles.CustomerAdmin:
                                 pageType = EmptyPageType.NoWorkSpaceCustomerAdmin;
@@ -315,7 +317,7 @@ namespace Presentation.Core.ViewModels.PostLogin
                                 EmptyPageType.NoSentryCustomerAdmin : EmptyPageType.NoComputersAssigned;
                                 break;
                             case ApplicationRoles.FreePersonalUser:
-                                pageType = EmptyPageType.NoDesktopsBusinessUser;
+                                pageType = EmptyPageType.NoDesktopsPersonalUser;
                                 break;
                             case ApplicationRoles.TechAdmin:
                                 pageType = EmptyPageType.NoComputersAssigned;
