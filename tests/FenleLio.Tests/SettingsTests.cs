@@ -133,6 +133,10 @@ namespace FenleLio.Tests
             SaveAs(app, shell);
             var apply = app.WaitForView<ApplySettingsView>();
             Assert.Equal("contoso.test", Text(apply, "SelectDomainTextField"));
+            // The only domain is already chosen, so the list's button offers to unselect it.
+            var domains = RunningApp.Outlet<FenleLioTextField>(apply, "SelectDomainTextField");
+            UserInput.Click(domains);
+            Assert.Equal("Unselect all", RunningApp.OnMain(() => RunningApp.Outlet<FenleLioButton>(domains.ComboBoxPopupView, "SelectAllButton").Title));
             var mark = app.Server.Mark();
             RunningApp.Click(apply, "ConfirmButton");
             app.Server.WaitForLine(line => line == "[rdp] admin@contoso.test saved settings of 1 domain(s)", mark, "the save");

@@ -100,8 +100,10 @@ namespace Presentation.Mac.Controls
 
 					checkView.TextField.StringValue = value;
 					var index = (int)row;
-					// Maps row index to the checkbox currently showing it; a reused checkbox may
-					// stay listed under an older row too.
+					// Maps row index to the checkbox currently showing it; a reused checkbox is
+					// first taken off the row it showed before.
+					foreach (var staleRow in _checkBoxes.Where(x => x.Value == checkView.CheckBox).Select(x => x.Key).ToList())
+						_checkBoxes.Remove(staleRow);
 					if (_checkBoxes.ContainsKey(index))
 					{
 						_checkBoxes[index] = checkView.CheckBox;
@@ -353,6 +355,8 @@ namespace Presentation.Mac.Controls
 			InnerTableView.AllowsMultipleSelection = true;
 			SelectAllButton.Command = new MvxCommand(SelectAllButtonOnActivated);
 			DesignHelper.SetLinkButtonStyle(SelectAllButton);
+			// A selection set before the view loaded gets its title now.
+			OnSelectedItemIndexes();
 		}
 
 		protected override void OnSelectedItemIndexes()
@@ -364,11 +368,10 @@ namespace Presentation.Mac.Controls
 				_isAllSelected = SelectedItemIndexes.Count == DataSource.Count;
 			}
 
-			// Only the "Select all" title is reset here; "Unselect all" is set solely by the
-			// button.
-			if(!_isAllSelected && SelectAllButton != null)
+			// The title follows the flag, so the button says what pressing it does.
+			if(SelectAllButton != null)
 			{
-				SelectAllButton.Title = "Select all";
+				SelectAllButton.Title = _isAllSelected ? "Unselect all" : "Select all";
 			}
 		}
 
